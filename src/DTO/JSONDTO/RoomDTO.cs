@@ -1,0 +1,19 @@
+using Autodesk.Revit.DB.Architecture;
+
+namespace TELTAFEN.DTO.JSONDTO
+{
+    internal class RoomDTO
+    {
+        public int ID;
+        public string Number;
+
+        /// <summary>
+        /// Number is read from the ADSK_Номер помещения квартиры instance parameter.
+        /// </summary>
+        public RoomDTO(Room room)
+        {
+            ID = room.Id.IntegerValue;
+            Number = room.LookupParameter("ADSK_Номер помещения квартиры").AsString();
+        }
+    }
+}

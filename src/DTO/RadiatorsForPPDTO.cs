@@ -1,0 +1,38 @@
+namespace TELTAFEN.DTO
+{
+    class RadiatorsForPPDTO
+    {
+        public string roomType;
+        public string dimensions;
+        public RadiatorsForPPDTO() { }
+        public RadiatorsForPPDTO(string roomType, string dimensions)
+        {
+            this.roomType = roomType;
+            this.dimensions = dimensions;
+        }
+
+        public override bool Equals(object obj)
+        {
+            RadiatorsForPPDTO item = obj as RadiatorsForPPDTO;
+            if((object)item != null)
+            {
+                return this == item;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Equal when the room type and dimensions strings match exactly, ordinal and
+        /// case-sensitive. Two null strings count as equal.
+        /// </summary>
+        public static bool operator ==(RadiatorsForPPDTO left, RadiatorsForPPDTO right)
+        {
+            return left.roomType == right.roomType && left.dimensions == right.dimensions;
+        }
+
+        public static bool operator !=(RadiatorsForPPDTO left, RadiatorsForPPDTO right)
+        {
+            return !(left == right);
+        }
+    }
+}

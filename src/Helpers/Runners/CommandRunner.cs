@@ -1,0 +1,6 @@
+namespace TELTAFEN.Helpers.Runners
+{
+	internal class CommandRunner
+	{
+    }
+}
