@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MathMax = System.Math;
+using FloorType = TELTAFEN.Enums.FloorType;
 
 namespace TELTAFEN.Helpers.Collector
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using TELTAFEN.Extensions;
 using TELTAFEN.Enums;
+using FloorType = TELTAFEN.Enums.FloorType;
 using Autodesk.Revit.DB.Architecture;
 
 namespace TELTAFEN.Helpers.Collector
@@ -96,9 +97,9 @@ namespace TELTAFEN.Helpers.Collector
                 {
                     // проверяем на то, что корзина в комнате лежит в одном из файлов
                     var locationRoom = GetLocationRoom(docs, basket);
-                    // Interior or Exterior is decided before the fallback below, so a room found
+                    // Inside or Outside is decided before the fallback below, so a room found
                     // by the nearby search does not change the location type.
-                    var locType = locationRoom != null ? BasketLocationType.Interior : BasketLocationType.Exterior;
+                    var locType = locationRoom != null ? BasketLocationType.Inside : BasketLocationType.Outside;
 
                     // если корзина в проекте лежит - то находим ее помещения черезть трансформ
                     // а если не проекте не лежит - то ищем любое вокруг помещение для понимания квартиры и проекта в котором искать квартиры

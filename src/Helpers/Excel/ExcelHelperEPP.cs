@@ -201,10 +201,6 @@ namespace TELTAFEN.Helpers.Excel
         /// </summary>
         public static bool ExportValidationResult(IList<ValidationComponent> components, Document doc, FileInfo fileInfo)
         {
-            // EPPlus version 5 and later requires a license context to be set before a package is
-            // created.
-            OfficeOpenXml.ExcelPackage.LicenseContext = OfficeOpenXml.LicenseContext.Commercial;
-
             // generate EPP excel with validation
             using (OfficeOpenXml.ExcelPackage excelPackage = new OfficeOpenXml.ExcelPackage(fileInfo))
             {

@@ -48,7 +48,7 @@ namespace TELTAFEN.Helpers.Geometry
         /// <param name="solid"></param>
         /// <param name="minZValueOfNormal"></param>
         /// <returns></returns>
-        public static List<Face> GetFacesFromSolidByMinNormal(Solid solid, double minZValueOfNormal,bool equality = false)
+        public static List<Face> GetFacesFromSolidByMinNormal(this Solid solid, double minZValueOfNormal = -1, bool equality = false)
         {
             FaceArray faces = solid.Faces;
 
@@ -80,7 +80,7 @@ namespace TELTAFEN.Helpers.Geometry
         /// </summary>
         /// <param name="face"></param>
         /// <returns></returns>
-        public static List<Curve> GetCurveListFromFace(Face face)
+        public static List<Curve> GetCurveListFromFace(this Face face)
         {
             List<Curve> curveLines = new List<Curve>();
             EdgeArrayArray curveArray = face.EdgeLoops;
@@ -171,7 +171,7 @@ namespace TELTAFEN.Helpers.Geometry
         /// </summary>
         /// <param name="elem"></param>
         /// <returns></returns>
-        public static List<Solid> GetSolid(Element elem)
+        public static List<Solid> GetSolid(this Element elem)
         {
             //Получаем солид из детали
             Options gOpt = new Options();

@@ -8,7 +8,6 @@ using System.Linq;
 using System;
 using TELTAFEN.Extensions;
 using System.Windows;
-using TELTAFEN.Model.Room;
 using TELTAFEN.Helpers.Collector;
 using TELTAFEN.Helpers.Geometry;
 using Autodesk.Revit.DB.Architecture;

@@ -1,7 +1,6 @@
 using TELTAFEN.Helpers;
 using TELTAFEN.Helpers.Collector;
 using TELTAFEN.Model;
-using TELTAFEN.Model.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,8 +8,8 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Data;
-using TELTAFEN.Commands.Other.Service.Dev;
 using System.Windows.Media;
+using Transform = Autodesk.Revit.DB.Transform;
 using TELTAFEN.Windows;
 using System.Windows;
 using TELTAFEN.Helpers.Geometry;

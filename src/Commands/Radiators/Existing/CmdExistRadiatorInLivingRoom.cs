@@ -3,11 +3,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using TELTAFEN.Extensions;
 using TELTAFEN.Helpers.Collector;
-using TELTAFEN.Helpers.Validate;
 using TELTAFEN.Model;
-using TELTAFEN.Model.Utils;
-using TELTAFEN.UI;
-using TELTAFEN.Utils;
 using System.Collections.Generic;
 using System.Linq;
 

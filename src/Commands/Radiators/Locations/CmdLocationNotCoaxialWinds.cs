@@ -3,9 +3,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using TELTAFEN.Helpers.Collector;
 using TELTAFEN.Model;
-using TELTAFEN.Model.Utils;
-using TELTAFEN.UI;
-using TELTAFEN.Utils;
 using System;
 using System.Collections.Generic;
 
@@ -129,7 +126,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                     {
                         var isOk = true;
                         var radDims = RoomModelCollector.GetDimensionsOfRadiatorAsTuple(rad);
-                        var radHeight = radDims.height;
+                        var radHeight = radDims.Item2;
                         // Exact comparison in millimetres: a radiator reported as 899 or 901 fails
                         // just like 600.
                         if (radHeight != RadiatorHeight)

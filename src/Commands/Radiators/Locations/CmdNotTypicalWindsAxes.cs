@@ -204,8 +204,8 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 // The probe is built in the radiator's own document, moved into host coordinates
                 // with the radiator's link transform, then taken back into the room's document
                 // with the inverse of the room's transform, so it lands where the wall solids are.
-                line = line.CreateTransformed(radOfSameDoc);
-                line = line.CreateTransformed(transfInv);
+                line = (Line)line.CreateTransformed(radOfSameDoc);
+                line = (Line)line.CreateTransformed(transfInv);
 
                 var pts = new List<XYZ>() { line.GetEndPoint(0), line.GetEndPoint(1) };
 

@@ -10,6 +10,7 @@ using TELTAFEN.Helpers;
 using TELTAFEN.Helpers.Collector;
 using TELTAFEN.Helpers.Geometry;
 using TELTAFEN.Model;
+using FloorType = TELTAFEN.Enums.FloorType;
 using LogSenderLibrary;
 
 namespace TELTAFEN.Commands.Radiators.Locations

@@ -6,6 +6,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
     using TELTAFEN.Helpers.Collector;
     using TELTAFEN.Helpers.Geometry;
     using TELTAFEN.Model;
+    using FloorType = TELTAFEN.Enums.FloorType;
 
     using Autodesk.Revit.Attributes;
     using Autodesk.Revit.DB;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Forms;
 using TELTAFEN.Extensions;
 using TELTAFEN.Helpers.Excel;
-using TELTAFEN.Views;
 using TELTAFEN.Windows.LogWindow;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;

@@ -48,9 +48,9 @@ namespace TELTAFEN.Windows.ValidationWindow.ViewModel
 
         public void ShowLog(object sender, RoutedEventArgs e)
         {
-            // The sender must be a Button whose Name equals a component's Description; otherwise
+            // The sender must be a Button whose Tag holds a component's Description; otherwise
             // no log window opens.
-            var desc = (sender as Button).Name;
+            var desc = (sender as Button).Tag as string;
             var logWindow = Model.GetLogWindow(desc);
             logWindow?.Show();
         }

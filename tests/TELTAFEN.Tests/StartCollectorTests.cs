@@ -1,0 +1,26 @@
+using System.Linq;
+using Autodesk.Revit.DB;
+using TELTAFEN.Helpers.Collector;
+using Xunit;
+
+namespace TELTAFEN.Tests
+{
+    public class StartCollectorTests
+    {
+        [Fact]
+        public void CollectAll_FindsTheLinkedModelAndItsTransform_ThenTheHostLast()
+        {
+            Document doc = Host.Collect("hvac.json");
+
+            Assert.Equal(new[] { "Дом_АР", "Дом_ОВ" }, StartCollector.Documents.Select(d => d.Title));
+            Transform link = StartCollector.Transforms.Single(t => t.Document.Title == "Дом_АР").Transform;
+            Assert.True(link.OfPoint(XYZ.Zero).IsAlmostEqualTo(new XYZ(UnitUtils.ConvertToInternalUnits(10000, UnitTypeId.Millimeters), UnitUtils.ConvertToInternalUnits(5000, UnitTypeId.Millimeters), 0)));
+            Assert.True(StartCollector.Transforms.Last().Transform.IsIdentity);
+
+            Assert.Equal(new[] { 100 }, StartCollector.CollectExternalWalls(StartCollector.Documents).Select(w => w.Id.IntegerValue));
+            Assert.Equal(new[] { 101 }, StartCollector.CollectWindows(StartCollector.Documents).Select(w => w.Id.IntegerValue));
+            Assert.Equal(new[] { 200 }, StartCollector.CollectLivingRooms(StartCollector.Documents).Select(r => r.Id.IntegerValue));
+            Assert.Equal(new[] { 300, 301 }, StartCollector.CollectRadiators(StartCollector.Documents).Select(r => r.Id.IntegerValue));
+        }
+    }
+}
