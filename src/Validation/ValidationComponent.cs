@@ -24,8 +24,16 @@ namespace TELTAFEN.Validation
         protected ValidationComponent(List<Element> collection)
         {
             Collection = collection;
-            // Taken once here; collection must not be null.
-            Count = collection.Count;
+            Reset();
+        }
+
+        /// <summary>
+        /// Back to the state before a check, so that a component can be checked again.
+        /// </summary>
+        internal void Reset()
+        {
+            // Taken from the collection; it must not be null.
+            Count = Collection.Count;
             Result = true;
             Log = "";
             FuckUps = new Dictionary<string, List<int>>();

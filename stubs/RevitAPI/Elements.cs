@@ -97,8 +97,17 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() => TypeId;
 
-        public Parameter LookupParameter(string name) =>
-            Parameters.TryGetValue(name, out object value) ? new Parameter(name, value) : null;
+        /// <summary>Built-in parameters as a user of the Russian interface names them.</summary>
+        private static readonly Dictionary<string, BuiltInParameter> DisplayNames = new Dictionary<string, BuiltInParameter>
+        {
+            { "Имя", BuiltInParameter.ROOM_NAME }
+        };
+
+        public Parameter LookupParameter(string name)
+        {
+            if (Parameters.TryGetValue(name, out object value)) return new Parameter(name, value);
+            return DisplayNames.TryGetValue(name, out BuiltInParameter bip) && this is Room ? get_Parameter(bip) : null;
+        }
 
         public IList<Parameter> GetParameters(string name) =>
             Parameters.Where(p => p.Key == name).Select(p => new Parameter(p.Key, p.Value)).ToList();

@@ -52,7 +52,8 @@ namespace Autodesk.Revit.DB
             {
                 Element e = Create((string)j["class"] ?? "Element");
                 e.Id = Id(j["id"]);
-                e.Name = (string)j["name"] ?? "";
+                // A family instance without a name of its own is named after its type, as in Revit.
+                e.Name = (string)j["name"] ?? (string)j["type"] ?? "";
                 if (j["category"] != null) e.CategoryValue = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), (string)j["category"]);
                 e.LevelId = Id(j["level"]);
                 e.HostId = Id(j["host"]);

@@ -44,7 +44,10 @@ namespace TELTAFEN.Windows.ValidationWindow.Model
         public void RunAll()
         {
             foreach (var component in Components)
+            {
+                component.Reset();
                 component.Check();
+            }
         }
 
         /// <summary>
@@ -74,7 +77,9 @@ namespace TELTAFEN.Windows.ValidationWindow.Model
         /// </summary>
         public void Run(string componentDescription)
         {
-            Components.FirstOrDefault(c => c.Description == componentDescription)?.Check();
+            var component = Components.FirstOrDefault(c => c.Description == componentDescription);
+            component?.Reset();
+            component?.Check();
         }
 
         public LogWindow.LogWindow GetLogWindow(string description)
