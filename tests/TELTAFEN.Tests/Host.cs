@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using TELTAFEN.Helpers.Collector;
@@ -23,6 +27,29 @@ namespace TELTAFEN.Tests
             Document doc = Open(name);
             StartCollector.CollectAll(doc);
             return doc;
+        }
+
+        /// <summary>
+        /// The 25 checks, made and sorted as TELTAFENMainModel.CollectAll makes them. Under Mono the
+        /// add-in's GetTypes can't load its WPF windows, so the loadable types are taken from its exception.
+        /// </summary>
+        public static List<TELTAFENCommand> Commands()
+        {
+            Type[] types;
+            try { types = typeof(TELTAFENCommand).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            return types.Where(t => t.IsSubclassOf(typeof(TELTAFENCommand)))
+                .Select(t => (TELTAFENCommand)Activator.CreateInstance(t))
+                .OrderBy(c => int.Parse(c.Name.Split('.')[0])).ToList();
+        }
+
+        /// <summary>Builds the four model collections as Runner does on the choice "current view" (true) or "whole document".</summary>
+        public static void CollectModels(Document doc, bool onlyActiveView)
+        {
+            RoomModelCollector.CollectRoomModelCollection(doc, onlyActiveView);
+            PPAndRetailRoomModelCollector.CollectRoomModelCollection(doc, onlyActiveView);
+            BasketModelCollector.CollectBasketModelCollection(doc, onlyActiveView);
+            RetailBasketModelCollector.CollectBasketModelCollection(doc, onlyActiveView);
         }
     }
 }

@@ -72,9 +72,9 @@ namespace TELTAFEN.Tests
             var component = Checked(new ValidationComponentLivingRooms(Elements(StartCollector.CollectLivingRooms(StartCollector.Documents))));
 
             Assert.False(component.Result);
-            Assert.Equal("Проверьте заполнение параметра \"BRU_Этаж_Число\"", component.Log);
-            Assert.Equal(new[] { "BRU_Этаж_Число" }, component.FuckUps.Keys);
-            Assert.Equal(new[] { 201 }, component.FuckUps["BRU_Этаж_Число"]);
+            Assert.Equal("Проверьте заполнение параметра \"ADSK_Номер помещения квартиры\"", component.Log);
+            Assert.Equal(new[] { "ADSK_Номер помещения квартиры" }, component.FuckUps.Keys);
+            Assert.Equal(new[] { 201 }, component.FuckUps["ADSK_Номер помещения квартиры"]);
         }
 
         [Fact]
