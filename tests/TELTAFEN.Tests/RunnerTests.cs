@@ -66,8 +66,10 @@ namespace TELTAFEN.Tests
                 ExcelWorksheet sheet = package.Workbook.Worksheets["1. Радиаторы отопления"];
                 var rows = Enumerable.Range(1, sheet.Dimension.End.Row).Select(r => Enumerable.Range(1, 6).Select(c => sheet.Cells[r, c].Text).ToArray()).ToList();
                 Assert.Equal("ПРОДУКТОВЫЕ ПРОВЕРКИ", rows[0][0]);
+                string[] retail = rows.Single(r => r[1] == "Наличие радиатора отопления в ритейле.");
+                Assert.Equal(new[] { "1", "Не соответствует", "В помещении К.01.2 отсутствуют радиаторы\n", "1 / 2" }, new[] { retail[0], retail[2], retail[4], retail[5] });
                 string[] staircase = rows.Single(r => r[1] == "Наличие радиатора отопления в ЛК");
-                Assert.Equal(new[] { "1", "Не соответствует", "В ЛК отсутствуют радиаторы\n", "0 / 1" }, new[] { staircase[0], staircase[2], staircase[4], staircase[5] });
+                Assert.Equal(new[] { "1", "Соответствует", "1 / 1" }, new[] { staircase[0], staircase[2], staircase[5] });
                 Assert.Equal(15, rows.Count(r => r[2] == "Соответствует" || r[2] == "Не соответствует"));
             }
             file.Delete();

@@ -20,7 +20,7 @@ namespace TELTAFEN.Tests
             Assert.Equal(new[] { 100 }, StartCollector.CollectExternalWalls(StartCollector.Documents).Select(w => w.Id.IntegerValue));
             Assert.Equal(new[] { 101, 102 }, StartCollector.CollectWindows(StartCollector.Documents).Select(w => w.Id.IntegerValue));
             Assert.Equal(new[] { 200, 201 }, StartCollector.CollectLivingRooms(StartCollector.Documents).Select(r => r.Id.IntegerValue));
-            Assert.Equal(new[] { 300, 301 }, StartCollector.CollectRadiators(StartCollector.Documents).Select(r => r.Id.IntegerValue));
+            Assert.Equal(new[] { 300, 301, 320, 321, 322, 323 }, StartCollector.CollectRadiators(StartCollector.Documents).Select(r => r.Id.IntegerValue).OrderBy(i => i));
         }
     }
 }

@@ -41,8 +41,8 @@ namespace TELTAFEN.Tests
             var component = Checked(new ValidationComponentThermalHead(Radiators()));
 
             Assert.False(component.Result);
-            Assert.Equal(1, component.Count);
-            Assert.Equal(new[] { 301 }, component.FuckUps["Отсутсвуют термоголовки у радиаторов"]);
+            Assert.Equal(2, component.Count);
+            Assert.Equal(new[] { 301, 320, 322, 323 }, component.FuckUps["Отсутсвуют термоголовки у радиаторов"].OrderBy(i => i));
         }
 
         [Fact]
