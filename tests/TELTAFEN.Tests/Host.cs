@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Autodesk.Revit.DB;
+using Newtonsoft.Json.Linq;
 using Autodesk.Revit.UI;
 using TELTAFEN.Helpers.Collector;
 
@@ -20,6 +21,24 @@ namespace TELTAFEN.Tests
 
         public static ExternalCommandData CommandData(Document doc) =>
             new ExternalCommandData(new UIApplication(new UIDocument(doc)));
+
+        /// <summary>
+        /// A variation of a shared model: its JSON changed by the test, written beside it (so that its
+        /// links still resolve) and returned as the name to open.
+        /// </summary>
+        public static string Variant(string name, Action<JObject> change)
+        {
+            string dir = Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location), "Models");
+            JObject model = JObject.Parse(File.ReadAllText(Path.Combine(dir, name)));
+            change(model);
+            string variant = Path.GetFileNameWithoutExtension(name) + "." + Guid.NewGuid().ToString("N") + ".json";
+            File.WriteAllText(Path.Combine(dir, variant), model.ToString());
+            return variant;
+        }
+
+        /// <summary>Removes the elements of the given ids from a model's JSON.</summary>
+        public static Action<JObject> Without(params int[] ids) =>
+            model => { foreach (JToken e in model["elements"].Where(e => ids.Contains((int)e["id"])).ToList()) e.Remove(); };
 
         /// <summary>Opens the model and collects its documents the way Runner does before the checks.</summary>
         public static Document Collect(string name)
