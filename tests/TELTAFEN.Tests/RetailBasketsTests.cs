@@ -1,0 +1,59 @@
+using System.Linq;
+using TELTAFEN.Commands.ConditionerBasketsInRetail.Dimensions;
+using TELTAFEN.Commands.ConditionerBasketsInRetail.Existing;
+using TELTAFEN.Commands.ConditionerBasketsInRetail.Locations;
+using TELTAFEN.Helpers.Collector;
+using Xunit;
+using static TELTAFEN.Tests.ChecksTests;
+
+namespace TELTAFEN.Tests
+{
+    /// <summary>
+    /// The retail basket checks: each retail room has an entrance (a curtain wall with a door) with a
+    /// basket above it outside; the basket of К.01.1 is standard, that of К.01.2 is not.
+    /// </summary>
+    public class RetailBasketsTests
+    {
+        [Fact]
+        public void TheCollector_FindsEachBasketsRoomAndEntrance_OutsideTheBuilding()
+        {
+            Run(new CmdExistingRetailConditionerBaskets());
+            var baskets = RetailBasketModelCollector.Collection.OrderBy(b => b.Instance.Id.IntegerValue).ToList();
+
+            Assert.Equal(new[] { 120, 121 }, baskets.Select(b => b.Instance.Id.IntegerValue));
+            Assert.Equal(new[] { "К.01.1", "К.01.2" }, baskets.Select(b => b.FlatModel.Number));
+            Assert.Equal(new[] { 110, 112 }, baskets.Select(b => b.Curtains.Single().Id.IntegerValue));
+            Assert.All(baskets, b => Assert.Equal(Enums.BasketLocationType.Outside, b.LocationType));
+            Assert.Equal(new[] { true, false }, baskets.Select(b => b.IsStandart));
+        }
+
+        [Fact]
+        public void ExistingRetailConditionerBaskets_PassWithABasketPerEntrance_AndReportTheRoomWithout()
+        {
+            var c = Run(new CmdExistingRetailConditionerBaskets());
+            Assert.Equal((true, 2, 0), (c.IsValid, c.AllCheckableCount, c.NotValidCheckableCount));
+
+            c = Run(new CmdExistingRetailConditionerBaskets(), Host.Variant("hvac.json", m => m["elements"].First(e => (int)e["id"] == 50)["path"] = Host.Variant("arch.json", Host.Without(121))));
+            Assert.False(c.IsValid);
+            Assert.Equal("В помещении К.01.2 отсутствуют кондиционеры", c.GetLogReport().Trim());
+        }
+
+        [Fact]
+        public void HeightToRetailBasket_ReportsTheBasketBelow2500()
+        {
+            var c = Run(new CmdHeightToRetailBasket());
+            Assert.Equal((false, 2, 1), (c.IsValid, c.AllCheckableCount, c.NotValidCheckableCount));
+            Assert.Equal("В ритейле К.01.2.1 высота расположения корзины радиатора равна 1942 мм. Стандартное значение 2500 мм", c.GetLogReport().Trim());
+            Assert.Equal(new[] { 121 }, FailureIds(c));
+        }
+
+        [Fact]
+        public void DimensionsOfRetailBasketsIsStandart_ReportsTheBasketOtherThan3200x1150x1010()
+        {
+            var c = Run(new CmdDimensionsOfRetailBasketsIsStandart());
+            Assert.Equal((false, 2, 1), (c.IsValid, c.AllCheckableCount, c.NotValidCheckableCount));
+            Assert.Equal("В помещении К.01.2 корзина имеет нестандартный размер", c.GetLogReport().Trim());
+            Assert.Equal(new[] { 121 }, FailureIds(c));
+        }
+    }
+}
