@@ -148,14 +148,17 @@ namespace Autodesk.Revit.DB
         public double Distance { get; set; }
     }
 
-    public class IntersectionResultArray : IEnumerable<IntersectionResult>
+    public class IntersectionResultArray : ApiArray<IntersectionResult> { }
+
+    /// <summary>What the API's array classes share: a list that is appended to, counted, indexed and enumerated.</summary>
+    public abstract class ApiArray<T> : IEnumerable<T>
     {
-        private readonly List<IntersectionResult> _items = new List<IntersectionResult>();
+        private readonly List<T> _items = new List<T>();
         public int Size => _items.Count;
         public bool IsEmpty => _items.Count == 0;
-        public IntersectionResult get_Item(int index) => _items[index];
-        public void Append(IntersectionResult r) => _items.Add(r);
-        public IEnumerator<IntersectionResult> GetEnumerator() => _items.GetEnumerator();
+        public T get_Item(int index) => _items[index];
+        public void Append(T item) => _items.Add(item);
+        public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
@@ -266,14 +269,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class CurveArray : IEnumerable<Curve>
-    {
-        private readonly List<Curve> _curves = new List<Curve>();
-        public int Size => _curves.Count;
-        public void Append(Curve curve) => _curves.Add(curve);
-        public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class CurveArray : ApiArray<Curve> { }
 
     public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
 

@@ -233,37 +233,11 @@ namespace Autodesk.Revit.DB
         public XYZ Evaluate(double parameter) => _a + (_b - _a) * parameter;
     }
 
-    public class EdgeArray : IEnumerable<Edge>
-    {
-        private readonly List<Edge> _edges = new List<Edge>();
-        public int Size => _edges.Count;
-        public bool IsEmpty => _edges.Count == 0;
-        public Edge get_Item(int index) => _edges[index];
-        public void Append(Edge e) => _edges.Add(e);
-        public IEnumerator<Edge> GetEnumerator() => _edges.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class EdgeArray : ApiArray<Edge> { }
 
-    public class EdgeArrayArray : IEnumerable<EdgeArray>
-    {
-        private readonly List<EdgeArray> _loops = new List<EdgeArray>();
-        public int Size => _loops.Count;
-        public EdgeArray get_Item(int index) => _loops[index];
-        public void Append(EdgeArray e) => _loops.Add(e);
-        public IEnumerator<EdgeArray> GetEnumerator() => _loops.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class EdgeArrayArray : ApiArray<EdgeArray> { }
 
-    public class FaceArray : IEnumerable<Face>
-    {
-        private readonly List<Face> _faces = new List<Face>();
-        public int Size => _faces.Count;
-        public bool IsEmpty => _faces.Count == 0;
-        public Face get_Item(int index) => _faces[index];
-        public void Append(Face f) => _faces.Add(f);
-        public IEnumerator<Face> GetEnumerator() => _faces.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
+    public class FaceArray : ApiArray<Face> { }
 
     public abstract class Face : GeometryObject
     {
