@@ -41,8 +41,11 @@ namespace TELTAFEN.Tests
         // Common areas (МОП)
 
         [Fact]
-        public void ExistRadiatorInStaircase_PassesWithARadiatorOnTheFirstFloor() =>
+        public void ExistRadiatorInStaircase_PassesWithARadiatorOnTheFirstFloor_AndFailsWithout()
+        {
             Verdict(Run(new CmdExistRadiatorInStaircase()), true, 1, 0, "");
+            Verdict(Run(new CmdExistRadiatorInStaircase(), Host.Variant("hvac.json", Host.Without(320, 323))), false, 1, 1, "В ЛК отсутствуют радиаторы\n");
+        }
 
         [Fact]
         public void RadiatorsInPPDimensions_ReportsTheSizeOutOfTheStaircaseStandard()
