@@ -47,7 +47,6 @@ namespace Autodesk.Revit.DB
         }
 
         public Element GetElement(ElementId id) => id != null && _byId.TryGetValue(id.IntegerValue, out Element e) ? e : null;
-        public Element GetElement(string uniqueId) => Elements.FirstOrDefault(e => e.UniqueId == uniqueId);
 
         public Room GetRoomAtPoint(XYZ point) => Elements.OfType<Room>().FirstOrDefault(r => r.IsPointInRoom(point));
 
@@ -82,15 +81,10 @@ namespace Autodesk.Revit.DB
         }
 
         public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(e => e.CategoryValue == category);
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => Where(e => e.Category?.Id == categoryId);
         public FilteredElementCollector OfClass(Type type) => Where(e => type.IsInstanceOfType(e));
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.Passes);
         public IList<Element> ToElements() => _elements.ToList();
-        public ICollection<ElementId> ToElementIds() => _elements.Select(e => e.Id).ToList();
-        public Element FirstElement() => _elements.FirstOrDefault();
-        public int GetElementCount() => _elements.Count();
         public IEnumerator<Element> GetEnumerator() => _elements.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -111,27 +105,12 @@ namespace Autodesk.Revit.DB
         internal override bool Passes(Element element) => element.CategoryValue.HasValue && _categories.Contains(element.CategoryValue.Value);
     }
 
-    public class ElementClassFilter : ElementFilter
-    {
-        private readonly Type _type;
-        public ElementClassFilter(Type type) { _type = type; }
-        internal override bool Passes(Element element) => _type.IsInstanceOfType(element);
-    }
-
     public class LogicalOrFilter : ElementFilter
     {
         private readonly List<ElementFilter> _filters;
         public LogicalOrFilter(ElementFilter filter1, ElementFilter filter2) { _filters = new List<ElementFilter> { filter1, filter2 }; }
         public LogicalOrFilter(IList<ElementFilter> filters) { _filters = filters.ToList(); }
         internal override bool Passes(Element element) => _filters.Any(f => f.Passes(element));
-    }
-
-    public class LogicalAndFilter : ElementFilter
-    {
-        private readonly List<ElementFilter> _filters;
-        public LogicalAndFilter(ElementFilter filter1, ElementFilter filter2) { _filters = new List<ElementFilter> { filter1, filter2 }; }
-        public LogicalAndFilter(IList<ElementFilter> filters) { _filters = filters.ToList(); }
-        internal override bool Passes(Element element) => _filters.All(f => f.Passes(element));
     }
 
     public enum DisplayUnitType { DUT_MILLIMETERS = 0, DUT_METERS = 1, DUT_DECIMAL_FEET = 2, DUT_CENTIMETERS = 3 }
@@ -168,7 +147,6 @@ namespace Autodesk.Revit.DB
         public static double ConvertToInternalUnits(double value, ForgeTypeId unit) => value * FeetPer(unit.Unit);
         public static double ConvertFromInternalUnits(double value, DisplayUnitType unit) => value / FeetPer(unit);
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unit) => value / FeetPer(unit.Unit);
-        public static double Convert(double value, ForgeTypeId from, ForgeTypeId to) => value * FeetPer(from.Unit) / FeetPer(to.Unit);
     }
 
     public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3 }

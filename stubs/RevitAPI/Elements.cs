@@ -92,8 +92,6 @@ namespace Autodesk.Revit.DB
         public Category Category => CategoryValue.HasValue ? new Category(CategoryValue.Value) : null;
         public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
         public Location Location { get; internal set; }
-        public string UniqueId => $"{Document?.Title}-{Id}";
-        public bool IsValidObject => true;
 
         public ElementId GetTypeId() => TypeId;
 
@@ -108,9 +106,6 @@ namespace Autodesk.Revit.DB
             if (Parameters.TryGetValue(name, out object value)) return new Parameter(name, value);
             return DisplayNames.TryGetValue(name, out BuiltInParameter bip) && this is Room ? get_Parameter(bip) : null;
         }
-
-        public IList<Parameter> GetParameters(string name) =>
-            Parameters.Where(p => p.Key == name).Select(p => new Parameter(p.Key, p.Value)).ToList();
 
         public Parameter get_Parameter(BuiltInParameter parameter)
         {
@@ -144,19 +139,6 @@ namespace Autodesk.Revit.DB
         }
 
         public virtual GeometryElement get_Geometry(Options options) => null;
-
-        public BoundingBoxXYZ get_BoundingBox(View view)
-        {
-            var solids = get_Geometry(new Options())?.SelectMany(g => g is GeometryInstance gi ? gi.GetInstanceGeometry() : (IEnumerable<GeometryObject>)new[] { g })
-                .OfType<Solid>().Where(s => s.Prisms.Count > 0).ToList();
-            if (solids == null || solids.Count == 0) return null;
-            var boxes = solids.Select(s => s.GetBoundingBox()).ToList();
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
-                Max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z))
-            };
-        }
 
         /// <summary>
         /// The element itself and those that depend on it (nested and hosted parts, and those the model
@@ -194,9 +176,7 @@ namespace Autodesk.Revit.DB
     public class View : Element
     {
         internal HashSet<int> Shown = new HashSet<int>();
-        public Level GenLevel => Document.GetElement(LevelId) as Level;
         public ViewType ViewType { get; internal set; } = ViewType.FloorPlan;
-        public bool IsTemplate => false;
     }
 
     public class ElementType : Element
@@ -232,11 +212,7 @@ namespace Autodesk.Revit.DB
         public Element SuperComponent => Document.GetElement(SuperComponentId);
         public XYZ FacingOrientation { get; internal set; } = XYZ.BasisY;
         public XYZ HandOrientation { get; internal set; } = XYZ.BasisX;
-        public bool FacingFlipped { get; internal set; }
-        public bool HandFlipped { get; internal set; }
         public Room Room => Document.GetRoomAtPoint((Location as LocationPoint)?.Point ?? XYZ.Zero);
-        public ICollection<ElementId> GetSubComponentIds() =>
-            Document.Elements.OfType<FamilyInstance>().Where(e => e.SuperComponentId == Id).Select(e => e.Id).ToList();
 
         /// <summary>From the family's coordinates (hand, facing, up) to the model's.</summary>
         public Transform GetTransform() => new Transform
@@ -246,7 +222,6 @@ namespace Autodesk.Revit.DB
             BasisY = FacingOrientation,
             BasisZ = XYZ.BasisZ
         };
-        public Transform GetTotalTransform() => GetTransform();
 
         public override GeometryElement get_Geometry(Options options)
         {
@@ -294,7 +269,6 @@ namespace Autodesk.Revit.DB
                 return Flipped ? -o : o;
             }
         }
-        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? new CurtainGrid() : null;
 
         public IList<ElementId> FindInserts(bool addRectOpenings, bool includeShadows, bool includeEmbeddedWalls, bool includeSharedEmbeddedInserts) =>
             Document.Elements.OfType<FamilyInstance>().Where(e => e.HostId == Id).Select(e => e.Id).ToList();
@@ -315,8 +289,6 @@ namespace Autodesk.Revit.DB
             return base.BuiltInValue(parameter);
         }
     }
-
-    public class CurtainGrid { }
 
     public class Floor : Element
     {
@@ -343,7 +315,6 @@ namespace Autodesk.Revit.DB
         internal Transform LinkTransform = Transform.Identity;
         public Document GetLinkDocument() => LinkPath == null ? null : Document.OpenLinked(LinkPath);
         public Transform GetTransform() => LinkTransform;
-        public Transform GetTotalTransform() => LinkTransform;
     }
 
     public class DirectShape : Element
@@ -456,6 +427,5 @@ namespace Autodesk.Revit.DB
     public class SpatialElementBoundaryOptions
     {
         public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; } = SpatialElementBoundaryLocation.Finish;
-        public bool StoreFreeBoundaryFaces { get; set; }
     }
 }

@@ -42,12 +42,6 @@ namespace Autodesk.Revit.DB
             double c = DotProduct(o) / (GetLength() * o.GetLength());
             return Math.Acos(Math.Max(-1, Math.Min(1, c)));
         }
-        public double AngleOnPlaneTo(XYZ right, XYZ normal)
-        {
-            XYZ a = this - normal * DotProduct(normal), b = right - normal * right.DotProduct(normal);
-            double angle = Math.Atan2(normal.DotProduct(a.CrossProduct(b)), a.DotProduct(b));
-            return angle < 0 ? angle + 2 * Math.PI : angle;
-        }
 
         public static XYZ operator +(XYZ a, XYZ b) => a.Add(b);
         public static XYZ operator -(XYZ a, XYZ b) => a.Subtract(b);
@@ -85,8 +79,6 @@ namespace Autodesk.Revit.DB
         public static Transform Identity => new Transform();
         public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX)
             && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-        public bool IsTranslation => BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY)
-            && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
 
         public static Transform CreateTranslation(XYZ vector) => new Transform { Origin = vector };
 
@@ -143,7 +135,6 @@ namespace Autodesk.Revit.DB
     public class IntersectionResult
     {
         public XYZ XYZPoint { get; set; }
-        public UV UVPoint { get; set; }
         public double Parameter { get; set; }
         public double Distance { get; set; }
     }
@@ -178,9 +169,6 @@ namespace Autodesk.Revit.DB
         public double Distance(XYZ point) => Project(point).Distance;
         public abstract SetComparisonResult Intersect(Curve curve, out IntersectionResultArray results);
         public SetComparisonResult Intersect(Curve curve) => Intersect(curve, out _);
-        public abstract Curve CreateReversed();
-        public Curve Clone() => CreateTransformed(Transform.Identity);
-        public IList<XYZ> Tessellate() => new List<XYZ> { GetEndPoint(0), GetEndPoint(1) };
     }
 
     public class Line : Curve
@@ -202,7 +190,6 @@ namespace Autodesk.Revit.DB
         public override XYZ Evaluate(double parameter, bool normalized) =>
             _start + Direction * (normalized ? parameter * _start.DistanceTo(_end) : parameter);
         public override Curve CreateTransformed(Transform t) => new Line(t.OfPoint(_start), t.OfPoint(_end), IsBound);
-        public override Curve CreateReversed() => new Line(_end, _start, IsBound);
 
         public override IntersectionResult Project(XYZ point)
         {
@@ -264,7 +251,6 @@ namespace Autodesk.Revit.DB
             foreach (Curve c in curves) loop.Append(c);
             return loop;
         }
-        public double GetExactLength() => _curves.Sum(c => c.Length);
         public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -304,9 +290,7 @@ namespace Autodesk.Revit.DB
             _symbolGeometry = symbolGeometry;
             Transform = transform;
         }
-        public GeometryElement GetSymbolGeometry() => _symbolGeometry;
         public GeometryElement GetInstanceGeometry() => _symbolGeometry.GetTransformed(Transform);
-        public GeometryElement GetInstanceGeometry(Transform transform) => _symbolGeometry.GetTransformed(transform.Multiply(Transform));
     }
 }
 

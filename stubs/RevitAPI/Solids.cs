@@ -97,17 +97,6 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public BoundingBoxXYZ GetBoundingBox()
-        {
-            var pts = Prisms.SelectMany(p => p.Region.SelectMany(r => r).SelectMany(q => new[] { new XYZ(q.x, q.y, p.ZMin), new XYZ(q.x, q.y, p.ZMax) })).ToList();
-            if (pts.Count == 0) return null;
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(pts.Min(q => q.X), pts.Min(q => q.Y), pts.Min(q => q.Z)),
-                Max = new XYZ(pts.Max(q => q.X), pts.Max(q => q.Y), pts.Max(q => q.Z))
-            };
-        }
-
         internal static bool Inside(PathsD region, double x, double y)
         {
             // Non-zero winding over all loops: holes wind the other way.
@@ -179,49 +168,21 @@ namespace Autodesk.Revit.DB
             XYZ a = curve.GetEndPoint(0), b = curve.GetEndPoint(1);
             XYZ dir = (b - a).Normalize();
             var inside = InsideIntervals(curve);
-            if (options != null && options.ResultType == SolidCurveIntersectionMode.CurveSegmentsOutside)
-            {
-                var outside = new List<(double, double)>();
-                double from = 0;
-                foreach (var iv in inside) { if (iv.Item1 - from > Eps) outside.Add((from, iv.Item1)); from = iv.Item2; }
-                if (a.DistanceTo(b) - from > Eps) outside.Add((from, a.DistanceTo(b)));
-                inside = outside;
-            }
-            return new SolidCurveIntersection(inside.Select(iv => (Curve)Line.CreateBound(a + dir * iv.Item1, a + dir * iv.Item2)).ToList(), inside);
+            return new SolidCurveIntersection(inside.Select(iv => (Curve)Line.CreateBound(a + dir * iv.Item1, a + dir * iv.Item2)).ToList());
         }
     }
 
-    public enum SolidCurveIntersectionMode { CurveSegmentsInside = 0, CurveSegmentsOutside = 1 }
-
-    public class SolidCurveIntersectionOptions
-    {
-        public SolidCurveIntersectionMode ResultType { get; set; } = SolidCurveIntersectionMode.CurveSegmentsInside;
-    }
-
-    public class CurveExtents
-    {
-        public double StartParameter { get; set; }
-        public double EndParameter { get; set; }
-    }
+    /// <summary>The segments inside the solid are given, as Revit gives them by default.</summary>
+    public class SolidCurveIntersectionOptions { }
 
     public class SolidCurveIntersection : IEnumerable<Curve>
     {
         private readonly List<Curve> _segments;
-        private readonly List<(double, double)> _extents;
-        internal SolidCurveIntersection(List<Curve> segments, List<(double, double)> extents) { _segments = segments; _extents = extents; }
+        internal SolidCurveIntersection(List<Curve> segments) { _segments = segments; }
         public int SegmentCount => _segments.Count;
         public Curve GetCurveSegment(int index) => _segments[index];
-        public CurveExtents GetCurveSegmentExtents(int index) =>
-            new CurveExtents { StartParameter = _extents[index].Item1, EndParameter = _extents[index].Item2 };
         public IEnumerator<Curve> GetEnumerator() => _segments.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public class BoundingBoxXYZ
-    {
-        public XYZ Min { get; set; }
-        public XYZ Max { get; set; }
-        public Transform Transform { get; set; } = Transform.Identity;
     }
 
     public class Edge : GeometryObject
@@ -229,8 +190,6 @@ namespace Autodesk.Revit.DB
         private readonly XYZ _a, _b;
         internal Edge(XYZ a, XYZ b) { _a = a; _b = b; }
         public Curve AsCurve() => Line.CreateBound(_a, _b);
-        public double ApproximateLength => _a.DistanceTo(_b);
-        public XYZ Evaluate(double parameter) => _a + (_b - _a) * parameter;
     }
 
     public class EdgeArray : ApiArray<Edge> { }
@@ -259,8 +218,6 @@ namespace Autodesk.Revit.DB
             }
             return r;
         }
-        public IList<CurveLoop> GetEdgesAsCurveLoops() =>
-            EdgeLoops.Select(l => CurveLoop.Create(l.Select(e => e.AsCurve()).ToList())).ToList();
     }
 
     /// <summary>A prism's face: a horizontal top or bottom face, or a vertical side rectangle.</summary>
@@ -273,7 +230,6 @@ namespace Autodesk.Revit.DB
         public XYZ FaceNormal { get; private set; }
         public XYZ Origin { get; private set; }
         public XYZ XVector { get; private set; }
-        public XYZ YVector { get; private set; }
 
         internal static PlanarFace Horizontal(PathsD region, double z, bool top)
         {
@@ -282,9 +238,7 @@ namespace Autodesk.Revit.DB
             {
                 _region = region, _z0 = z, _z1 = z,
                 FaceNormal = top ? XYZ.BasisZ : -XYZ.BasisZ,
-                Origin = new XYZ(o.x, o.y, z),
-                XVector = XYZ.BasisX,
-                YVector = top ? XYZ.BasisY : -XYZ.BasisY
+                Origin = new XYZ(o.x, o.y, z)
             };
         }
 
@@ -297,8 +251,7 @@ namespace Autodesk.Revit.DB
                 _a = pa, _b = pb, _z0 = z0, _z1 = z1,
                 FaceNormal = new XYZ(dir.Y, -dir.X, 0),
                 Origin = new XYZ(a.x, a.y, z0),
-                XVector = dir,
-                YVector = XYZ.BasisZ
+                XVector = dir
             };
         }
 
@@ -347,7 +300,7 @@ namespace Autodesk.Revit.DB
             double d = (point - Origin).DotProduct(FaceNormal);
             XYZ p = point - FaceNormal * d;
             if (!Contains(p)) return null;
-            return new IntersectionResult { XYZPoint = p, Distance = Math.Abs(d), UVPoint = new UV((p - Origin).DotProduct(XVector), (p - Origin).DotProduct(YVector)) };
+            return new IntersectionResult { XYZPoint = p, Distance = Math.Abs(d) };
         }
 
         public override SetComparisonResult Intersect(Curve curve)
@@ -441,20 +394,8 @@ namespace Autodesk.Revit.DB
         /// </summary>
         public static Solid CreateLoftGeometry(IList<CurveLoop> profileLoops, SolidOptions solidOptions)
         {
-            List<XYZ> p0 = profileLoops[0].Select(c => c.GetEndPoint(0)).ToList();
-            List<XYZ> p1 = profileLoops[profileLoops.Count - 1].Select(c => c.GetEndPoint(0)).ToList();
-            XYZ shift = p1[0] - p0[0];
-            return Extrude(p0, shift);
-        }
-
-        public static Solid CreateExtrusionGeometry(IList<CurveLoop> profileLoops, XYZ extrusionDir, double extrusionDist)
-        {
-            List<XYZ> p0 = profileLoops[0].Select(c => c.GetEndPoint(0)).ToList();
-            return Extrude(p0, extrusionDir.Normalize() * extrusionDist);
-        }
-
-        private static Solid Extrude(List<XYZ> loop, XYZ shift)
-        {
+            List<XYZ> loop = profileLoops[0].Select(c => c.GetEndPoint(0)).ToList();
+            XYZ shift = profileLoops[profileLoops.Count - 1].First().GetEndPoint(0) - loop[0];
             double zMin = loop.Min(p => p.Z), zMax = loop.Max(p => p.Z);
             XYZ plan = new XYZ(shift.X, shift.Y, 0);
             if (plan.GetLength() < Solid.Eps)

@@ -18,15 +18,6 @@ namespace Autodesk.Revit.Attributes
         public TransactionAttribute(TransactionMode mode) { Mode = mode; }
         public TransactionMode Mode { get; }
     }
-
-    public enum RegenerationOption { Manual = 1 }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class RegenerationAttribute : Attribute
-    {
-        public RegenerationAttribute(RegenerationOption option) { Option = option; }
-        public RegenerationOption Option { get; }
-    }
 }
 
 namespace Autodesk.Revit.UI.Selection
