@@ -30,7 +30,7 @@ namespace TELTAFEN.Tests
             ((System.Collections.Generic.List<ElementId>)typeof(TELTAFENCommand).GetProperty("FailureIds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .GetValue(command)).Select(i => i.IntegerValue).ToArray();
 
-        private static void Verdict(TELTAFENCommand c, bool valid, int all, int notValid, string report)
+        internal static void Verdict(TELTAFENCommand c, bool valid, int all, int notValid, string report)
         {
             Assert.Equal(valid, c.IsValid);
             Assert.Equal(all, c.AllCheckableCount);

@@ -50,7 +50,7 @@ namespace TELTAFEN.Tests
         public void RadsAxes_PassOnTheWindowAxis_AndReportARadiatorMovedOffIt()
         {
             var c = Run(new CmdRadsAxes());
-            Assert.Equal((true, 2, 0), (c.IsValid, c.AllCheckableCount, c.NotValidCheckableCount));
+            Verdict(c, true, 2, 0, "");
 
             string moved = Host.Variant("hvac.json", m => m["elements"].First(e => (int)e["id"] == 300)["point"][0] = 11800);
             c = Run(new CmdRadsAxes(), moved);

@@ -31,7 +31,7 @@ namespace TELTAFEN.Tests
         public void ExistingRetailConditionerBaskets_PassWithABasketPerEntrance_AndReportTheRoomWithout()
         {
             var c = Run(new CmdExistingRetailConditionerBaskets());
-            Assert.Equal((true, 2, 0), (c.IsValid, c.AllCheckableCount, c.NotValidCheckableCount));
+            Verdict(c, true, 2, 0, "");
 
             c = Run(new CmdExistingRetailConditionerBaskets(), Host.Variant("hvac.json", m => m["elements"].First(e => (int)e["id"] == 50)["path"] = Host.Variant("arch.json", Host.Without(121))));
             Assert.False(c.IsValid);
@@ -42,8 +42,7 @@ namespace TELTAFEN.Tests
         public void HeightToRetailBasket_ReportsTheBasketBelow2500()
         {
             var c = Run(new CmdHeightToRetailBasket());
-            Assert.Equal((false, 2, 1), (c.IsValid, c.AllCheckableCount, c.NotValidCheckableCount));
-            Assert.Equal("В ритейле К.01.2.1 высота расположения корзины радиатора равна 1942 мм. Стандартное значение 2500 мм", c.GetLogReport().Trim());
+            Verdict(c, false, 2, 1, "В ритейле К.01.2.1 высота расположения корзины радиатора равна 1942 мм. Стандартное значение 2500 мм\n");
             Assert.Equal(new[] { 121 }, FailureIds(c));
         }
 
@@ -51,8 +50,7 @@ namespace TELTAFEN.Tests
         public void DimensionsOfRetailBasketsIsStandart_ReportsTheBasketOtherThan3200x1150x1010()
         {
             var c = Run(new CmdDimensionsOfRetailBasketsIsStandart());
-            Assert.Equal((false, 2, 1), (c.IsValid, c.AllCheckableCount, c.NotValidCheckableCount));
-            Assert.Equal("В помещении К.01.2 корзина имеет нестандартный размер", c.GetLogReport().Trim());
+            Verdict(c, false, 2, 1, "В помещении К.01.2 корзина имеет нестандартный размер\n");
             Assert.Equal(new[] { 121 }, FailureIds(c));
         }
     }
