@@ -280,6 +280,17 @@ namespace Autodesk.Revit.DB
             XYZ n = Orientation * (Width / 2);
             double z0 = ((Document.GetElement(LevelId) as Level)?.Elevation ?? a.Z) + BaseOffset;
             Solid solid = Solid.FromPolygon(new[] { a + n, b + n, b - n, a - n }, z0, z0 + Height);
+            // Each insert cuts its opening through the wall: its box's stretch along the wall and its heights.
+            XYZ d = (b - a).Normalize();
+            foreach (FamilyInstance insert in Document.Elements.OfType<FamilyInstance>().Where(e => e.HostId == Id && e.BoxMin != null))
+            {
+                Transform t = insert.GetTransform();
+                var corners = new[] { insert.BoxMin, insert.BoxMax, new XYZ(insert.BoxMin.X, insert.BoxMax.Y, 0), new XYZ(insert.BoxMax.X, insert.BoxMin.Y, 0) }
+                    .Select(p => (t.OfPoint(p) - a).DotProduct(d)).ToList();
+                XYZ s0 = a + d * corners.Min(), s1 = a + d * corners.Max(), m = n * 1.01;
+                double zb = t.Origin.Z + insert.BoxMin.Z, zt = t.Origin.Z + insert.BoxMax.Z;
+                solid = BooleanOperationsUtils.ExecuteBooleanOperation(solid, Solid.FromPolygon(new[] { s0 + m, s1 + m, s1 - m, s0 - m }, zb, zt), BooleanOperationsType.Difference);
+            }
             return new GeometryElement(new GeometryObject[] { solid });
         }
 

@@ -1,7 +1,11 @@
 using TELTAFEN.Commands.Radiators.Dimensions;
 using TELTAFEN.Commands.Radiators.Existing;
 using TELTAFEN.Commands.Radiators.Locations;
+using TELTAFEN.Commands.Radiators.ThermalHead;
+using TELTAFEN.Helpers.Collector;
+using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static TELTAFEN.Tests.ChecksTests;
 
@@ -56,6 +60,103 @@ namespace TELTAFEN.Tests
             c = Run(new CmdRadsAxes(), moved);
             Assert.False(c.IsValid);
             Assert.Equal(new[] { 300 }, FailureIds(c));
+        }
+
+        [Fact]
+        public void DimensionsRadiatorUniformByRoom_PassesWithOneHeightAndDepth_AndReportsTheRoomWithTwo()
+        {
+            Verdict(Run(new CmdDimensionsRadiatorUniformByRoom()), false, 0, 0, "Отсутствуют помещения с несколькими радиаторами\n");
+            Verdict(Run(new CmdDimensionsRadiatorUniformByRoom(), SecondRadiator("22-500-600")), true, 1, 0, "");
+
+            var c = Run(new CmdDimensionsRadiatorUniformByRoom(), SecondRadiator("22-300-600"));
+            Verdict(c, false, 1, 1, "В части помещения 1.01.1.1 установлены разные по высоте и глубине радиаторы\n");
+            Assert.Equal(new[] { 200 }, FailureIds(c));
+        }
+
+        [Fact]
+        public void LocationNotCoaxialWinds_PassesWith900AtTheBalconyDoor_AndReportsA500()
+        {
+            Verdict(Run(new CmdLocationNotCoaxialWinds()), false, 0, 0, "Отсутсвуют элементы для проверки\n");
+            Verdict(Run(new CmdLocationNotCoaxialWinds(), Balcony(BesideTheDoor)), true, 1, 0, "");
+
+            var c = Run(new CmdLocationNotCoaxialWinds(), Balcony(LeftOfTheDoor));
+            Verdict(c, false, 1, 1, "В части помещения 1.01.1.1 высота радиатора 500мм. Стандартное значение - 900мм\n");
+            Assert.Equal(new[] { 300 }, FailureIds(c));
+        }
+
+        [Fact]
+        public void NotTypicalWindsAxes_PassesClearOfTheJambsAndWalls_AndReportsARadiatorCloserThan100()
+        {
+            Verdict(Run(new CmdNotTypicalWindsAxes(), Balcony(LeftOfTheDoor)), true, 1, 0, "");
+
+            var c = Run(new CmdNotTypicalWindsAxes(), Balcony(BesideTheDoor));
+            Verdict(c, false, 1, 1, "В части помещения 1.01.1.1 расстояние от стены до радиатора меньше стандартного значения - 100мм\n" +
+                "В части помещения 1.01.1.1 расстояние от проема до радиатора меньше стандартного значения 100мм\n");
+            Assert.Equal(new[] { 300 }, FailureIds(c));
+        }
+
+        [Fact]
+        public void ThermalHead_PassesTurnedToTheBalconyDoor_AndReportsTheHeadTurnedAway()
+        {
+            Verdict(Run(new CmdThermalHead(), Balcony(BesideTheDoor)), true, 2, 0, "");
+
+            var c = Run(new CmdThermalHead(), Balcony(LeftOfTheDoor));
+            Verdict(c, false, 2, 1, "В части помещения 1.01.1.1 нарушена комплектность радиатора или ручка радиатора не смотрит в сторону балконной двери\n");
+            Assert.Equal(new[] { 200 }, FailureIds(c));
+        }
+
+        [Fact]
+        public void TheRoomCollector_GroupsEachRoomsWindowAndRadiatorByWall_AndTypesThemByTheMatrix()
+        {
+            Host.CollectModels(Host.Collect("hvac.json"), false);
+            Assert.Equal(new[] { "200, Coaxial", "201, NonTypicalSystem" }, RoomModelCollector.Collection.Select(r => r.ToString()));
+            Assert.Equal(new[] { 101, 300 }, RoomModelCollector.Collection[0].WindowSystems[0].WindowsIds.Concat(RoomModelCollector.Collection[0].WindowSystems[0].RadiatorsIds));
+
+            // A radiator in front of the balcony door has no external wall behind it, and is left out.
+            Host.CollectModels(Host.Collect(Balcony(m => { })), false);
+            Assert.Equal("200, WindowWithoutRad", RoomModelCollector.Collection[0].ToString());
+        }
+
+        static JToken Element(JObject model, int id) => model["elements"].First(e => (int)e["id"] == id);
+
+        /// <summary>A second radiator of the given size in room 200, beside radiator 300 at the same wall.</summary>
+        static string SecondRadiator(string size) => Host.Variant("hvac.json", m =>
+        {
+            JObject r = (JObject)Element(m, 300).DeepClone();
+            r["id"] = 302; r["point"][0] = 12600; r["params"]["Размер"] = size; r["box"]["min"][0] = -300; r["box"]["max"][0] = 300;
+            ((JArray)m["elements"]).Add(r);
+        });
+
+        /// <summary>
+        /// The models with a balcony door: window 101 reaches the floor (sill 0, 2600 high), a partition
+        /// 104 bounds room 200 at x 3000, and hvac.json, linking them, gets the given change.
+        /// </summary>
+        static string Balcony(Action<JObject> change)
+        {
+            string arch = Host.Variant("arch.json", m =>
+            {
+                JToken w = Element(m, 101);
+                w["point"][2] = 0; w["box"]["max"][2] = 2600; w["params"]["Высота"]["mm"] = 2600;
+                ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 104, 'class': 'Wall', 'category': 'OST_Walls', 'family': 'Перегородка', 'type': 'Перегородка 100', 'level': 1, 'curve': [[3000, 150, 0], [3000, 4000, 0]], 'width': 100, 'height': 3000 }"));
+                Element(m, 200)["boundary"][0][1]["element"] = 104;
+            });
+            return Host.Variant("hvac.json", m => { Element(m, 50)["path"] = arch; change(m); });
+        }
+
+        /// <summary>Radiator 300 made 900 high and 750 long, on the wall between the door (to x 2100) and the partition (from x 2950).</summary>
+        static void BesideTheDoor(JObject hvac)
+        {
+            JToken r = Element(hvac, 300);
+            r["point"][0] = 12525; r["params"]["Размер"] = "22-900-750";
+            r["box"] = JObject.Parse("{ 'min': [-375, 0, 0], 'max': [375, 100, 900] }");
+        }
+
+        /// <summary>Radiator 300 made 600 long, on the wall from x 200 to 800, left of the door (from x 900), its head turned away from it.</summary>
+        static void LeftOfTheDoor(JObject hvac)
+        {
+            JToken r = Element(hvac, 300);
+            r["point"][0] = 10500; r["params"]["Размер"] = "22-500-600"; r["box"]["min"][0] = -300; r["box"]["max"][0] = 300;
+            Element(hvac, 310)["point"][0] = 10050;
         }
     }
 }
