@@ -391,7 +391,7 @@ namespace TELTAFEN.Helpers.Collector
             List<FamilyInstance> result = new List<FamilyInstance>();
             if (room is null)
             {
-                var pointOfBasket = GetCentroidOfInstance(basket);
+                var pointOfBasket = RoomModelCollector.ToHostCoordinates(basket, GetCentroidOfInstance(basket));
                 result = GetWindowsAroundPoint(pointOfBasket, windows);
             }
             else
@@ -644,14 +644,11 @@ namespace TELTAFEN.Helpers.Collector
                 ds[i * 2 + 1] = window.Symbol.LookupParameter(parameters[i])?.AsDouble();
             }
 
-            // Values in internal units are rounded to whole numbers, and missing parameters become
-            // 0. For example, 3.6 gives 4 and null gives 0, so the maximum below is never taken
-            // over an empty set.
-            for (int i = 0; i < ds.Length; i++) ds[i] = Convert.ToInt32(ds[i]);
+            // Values are converted to millimetres and rounded to whole numbers, and missing
+            // parameters become 0, so the maximum below is never taken over an empty set.
+            for (int i = 0; i < ds.Length; i++) ds[i] = Convert.ToInt32(UnitUtils.ConvertFromInternalUnits(ds[i] ?? 0, UnitTypeId.Millimeters));
 
             int res = (int)ds.Where(v => v.HasValue).Max(v => v.Value);
-            var result1 = UnitUtils.ConvertFromInternalUnits(res, UnitTypeId.Millimeters);
-            result1 = Math.Round(result1, 2);
             return res;
         }
     }
