@@ -267,9 +267,12 @@ namespace Autodesk.Revit.DB
                     foreach (PathD path in _region)
                     {
                         var loop = new EdgeArray();
-                        for (int i = 0; i < path.Count; i++)
+                        int n = path.Count;
+                        for (int i = 0; i < n; i++)
                         {
-                            PointD a = path[i], b = path[(i + 1) % path.Count];
+                            PointD a = path[i], b = path[(i + 1) % n];
+                            // A face's loops run counter-clockwise about its normal, so a bottom face's run the other way.
+                            if (FaceNormal.Z < 0) { a = path[(n - i) % n]; b = path[n - 1 - i]; }
                             loop.Append(new Edge(new XYZ(a.x, a.y, _z0), new XYZ(b.x, b.y, _z0)));
                         }
                         loops.Append(loop);

@@ -36,6 +36,12 @@ namespace TELTAFEN.Tests
             return variant;
         }
 
+        /// <summary>An element of a model's JSON, by id.</summary>
+        public static JToken Element(JObject model, int id) => model["elements"].First(e => (int)e["id"] == id);
+
+        /// <summary>A variation of hvac.json that links the given model in place of arch.json.</summary>
+        public static string Linking(string model) => Variant("hvac.json", m => Element(m, 50)["path"] = model);
+
         /// <summary>Removes the elements of the given ids from a model's JSON.</summary>
         public static Action<JObject> Without(params int[] ids) =>
             model => { foreach (JToken e in model["elements"].Where(e => ids.Contains((int)e["id"])).ToList()) e.Remove(); };

@@ -6,6 +6,7 @@ using TELTAFEN.Commands.ConditionerBaskets.Locations;
 using TELTAFEN.Helpers.Collector;
 using Xunit;
 using static TELTAFEN.Tests.ChecksTests;
+using static TELTAFEN.Tests.Host;
 
 namespace TELTAFEN.Tests
 {
@@ -21,7 +22,7 @@ namespace TELTAFEN.Tests
         [Fact]
         public void TheCollector_TypesTheFloorsByFlatNumber_AndFindsEachBasketsPlaceAndWindow_ThroughALink()
         {
-            Run(new CmdExistingConditionerBaskets(), Host.Variant("hvac.json", m => Element(m, 50)["path"] = Flats));
+            Run(new CmdExistingConditionerBaskets(), Linking(Flats));
             Assert.Equal(new[] { "1С_1.01.1_Секция 1_First", "2С_1.02.1_Секция 1_Typical", "1С_1.03.1_Секция 1_Last" },
                 BasketModelCollector.Flats.Select(f => f.ToString()));
             Assert.Equal(new[] { "130 Inside 201 101 1200 True", "131 Outside  111 1200 True", "132 Outside  112 1200 True", "133 Inside 221 121 1200 True" },
@@ -84,7 +85,5 @@ namespace TELTAFEN.Tests
             Verdict(c, false, 2, 1, "В помещении 1.02.1 расположение корзины не соответсвует регламенту\n");
             Assert.Equal(new[] { 132 }, FailureIds(c));
         }
-
-        static JToken Element(JObject model, int id) => model["elements"].First(e => (int)e["id"] == id);
     }
 }

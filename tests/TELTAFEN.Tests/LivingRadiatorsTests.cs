@@ -8,6 +8,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static TELTAFEN.Tests.ChecksTests;
+using static TELTAFEN.Tests.Host;
 
 namespace TELTAFEN.Tests
 {
@@ -56,7 +57,7 @@ namespace TELTAFEN.Tests
             var c = Run(new CmdRadsAxes());
             Verdict(c, true, 2, 0, "");
 
-            string moved = Host.Variant("hvac.json", m => m["elements"].First(e => (int)e["id"] == 300)["point"][0] = 11800);
+            string moved = Host.Variant("hvac.json", m => Element(m, 300)["point"][0] = 11800);
             c = Run(new CmdRadsAxes(), moved);
             Assert.False(c.IsValid);
             Assert.Equal(new[] { 300 }, FailureIds(c));
@@ -116,8 +117,6 @@ namespace TELTAFEN.Tests
             Host.CollectModels(Host.Collect(Balcony(m => { })), false);
             Assert.Equal("200, WindowWithoutRad", RoomModelCollector.Collection[0].ToString());
         }
-
-        static JToken Element(JObject model, int id) => model["elements"].First(e => (int)e["id"] == id);
 
         /// <summary>A second radiator of the given size in room 200, beside radiator 300 at the same wall.</summary>
         static string SecondRadiator(string size) => Host.Variant("hvac.json", m =>

@@ -33,7 +33,7 @@ namespace TELTAFEN.Tests
             var c = Run(new CmdExistingRetailConditionerBaskets());
             Verdict(c, true, 2, 0, "");
 
-            c = Run(new CmdExistingRetailConditionerBaskets(), Host.Variant("hvac.json", m => m["elements"].First(e => (int)e["id"] == 50)["path"] = Host.Variant("arch.json", Host.Without(121))));
+            c = Run(new CmdExistingRetailConditionerBaskets(), Host.Linking(Host.Variant("arch.json", Host.Without(121))));
             Assert.False(c.IsValid);
             Assert.Equal("В помещении К.01.2 отсутствуют кондиционеры", c.GetLogReport().Trim());
         }

@@ -222,6 +222,8 @@ namespace TELTAFEN.Commands.Other.Arch
         private bool NearOtherPlate2(Solid newSolid, Element plate)
         {
             var solid1 = GeometryHelper.GetSolid(plate).Where(pl => pl.Volume > 0).FirstOrDefault();
+            // The side's solid is in host coordinates, so the other slab is moved there too.
+            solid1 = SolidUtils.CreateTransformed(solid1, StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == plate.Document.Title)?.Transform);
             var result =
                 BooleanOperationsUtils.ExecuteBooleanOperation(newSolid, solid1, BooleanOperationsType.Intersect);
             if (result.Volume > 0) return true;
