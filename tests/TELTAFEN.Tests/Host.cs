@@ -39,8 +39,9 @@ namespace TELTAFEN.Tests
         /// <summary>An element of a model's JSON, by id.</summary>
         public static JToken Element(JObject model, int id) => model["elements"].First(e => (int)e["id"] == id);
 
-        /// <summary>A variation of hvac.json that links the given model in place of arch.json.</summary>
-        public static string Linking(string model) => Variant("hvac.json", m => Element(m, 50)["path"] = model);
+        /// <summary>A variation of hvac.json that links the given model in place of arch.json, with the given change.</summary>
+        public static string Linking(string model, Action<JObject> change = null) =>
+            Variant("hvac.json", m => { Element(m, 50)["path"] = model; change?.Invoke(m); });
 
         /// <summary>Removes the elements of the given ids from a model's JSON.</summary>
         public static Action<JObject> Without(params int[] ids) =>

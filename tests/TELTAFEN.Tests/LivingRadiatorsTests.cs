@@ -139,7 +139,7 @@ namespace TELTAFEN.Tests
                 ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 104, 'class': 'Wall', 'category': 'OST_Walls', 'family': 'Перегородка', 'type': 'Перегородка 100', 'level': 1, 'curve': [[3000, 150, 0], [3000, 4000, 0]], 'width': 100, 'height': 3000 }"));
                 Element(m, 200)["boundary"][0][1]["element"] = 104;
             });
-            return Host.Variant("hvac.json", m => { Element(m, 50)["path"] = arch; change(m); });
+            return Linking(arch, change);
         }
 
         /// <summary>Radiator 300 made 900 high and 750 long, on the wall between the door (to x 2100) and the partition (from x 2950).</summary>
