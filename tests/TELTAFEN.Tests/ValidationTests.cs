@@ -8,6 +8,7 @@ using TELTAFEN.Helpers.Excel;
 using TELTAFEN.Validation;
 using TELTAFEN.Windows.ValidationWindow.Model;
 using Xunit;
+using Forms = System.Windows.Forms;
 
 namespace TELTAFEN.Tests
 {
@@ -116,18 +117,61 @@ namespace TELTAFEN.Tests
 
             var file = new FileInfo(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx"));
             Assert.True(ExcelHelperEPP.ExportValidationResult(components, _doc, file));
+            var rows = Rows(file);
+            Assert.Equal("ПРОДУКТОВАЯ ВАЛИДАЦИЯ", rows[0][0]);
+            Assert.Equal(new[] { "Радиаторы", "Окно", "Внешние стены" }, ComponentNames(rows));
+            Assert.Contains(rows, r => r[2] == "Не соответствует" && r[5] == "Значение параметра" && r[6] == "301");
+            Assert.Contains(rows, r => r[5] == "Ширина;Примерная ширина;Ширина проема;BRU_ОкноШирина" && r[6] == "102");
+            Assert.Contains(rows, r => r[1].StartsWith("Подсчёт количества элементов внешних стен") && r[2] == "Соответствует" && r[4] == "1");
+            file.Delete();
+        }
+
+        [Fact]
+        public void SaveAgain_OverTheSameWorkbook_WritesTheNewResults()
+        {
+            var file = new FileInfo(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xlsx"));
+            Assert.True(ExcelHelperEPP.ExportValidationResult(new[] { Checked(new ValidationComponentRadiators(Radiators())) }, _doc, file));
+
+            var walls = Checked(new ValidationComponentExternalWalls(Elements(StartCollector.CollectExternalWalls(new[] { _doc }))));
+            Assert.True(ExcelHelperEPP.ExportValidationResult(new[] { walls }, _doc, file));
+
+            var rows = Rows(file);
+            Assert.Equal(new[] { "Внешние стены" }, ComponentNames(rows));
+            Assert.Contains(rows, r => r[2] == "Не соответствует" && r[3] == "Не найдены стены с группой модели \"Внешняя стена. Кладка\"");
+            file.Delete();
+        }
+
+        [Fact]
+        public void SaveResults_CancelledInTheDialog_ExportsNothing()
+        {
+            var model = new ValidationModel(new[] { Checked(new ValidationComponentRadiators(Radiators())) }, _doc);
+            var output = new StringWriter();
+            var console = System.Console.Out;
+            Forms.Application.Idle += CloseDialogs;
+            System.Console.SetOut(output);
+            try { model.SaveResults(); }
+            finally { System.Console.SetOut(console); Forms.Application.Idle -= CloseDialogs; }
+
+            Assert.DoesNotContain("Отчет сохранен", output.ToString());
+            Assert.False(File.Exists(_doc.Title + "_Валидация.xlsx"));
+        }
+
+        private static void CloseDialogs(object sender, System.EventArgs e)
+        {
+            foreach (var form in Forms.Application.OpenForms.Cast<Forms.Form>().ToList())
+                form.Close();
+        }
+
+        private static List<string[]> Rows(FileInfo file)
+        {
             using (var package = new ExcelPackage(file))
             {
                 ExcelWorksheet sheet = package.Workbook.Worksheets["Валидация"];
-                var rows = Enumerable.Range(1, sheet.Dimension.End.Row)
+                return Enumerable.Range(1, sheet.Dimension.End.Row)
                     .Select(r => Enumerable.Range(1, 7).Select(c => sheet.Cells[r, c].Text).ToArray()).ToList();
-                Assert.Equal("ПРОДУКТОВАЯ ВАЛИДАЦИЯ", rows[0][0]);
-                Assert.Equal(new[] { "Радиаторы", "Окно", "Внешние стены" }, rows.Where(r => r[0] != "" && char.IsDigit(r[0][0])).Select(r => r[1]));
-                Assert.Contains(rows, r => r[2] == "Не соответствует" && r[5] == "Значение параметра" && r[6] == "301");
-                Assert.Contains(rows, r => r[5] == "Ширина;Примерная ширина;Ширина проема;BRU_ОкноШирина" && r[6] == "102");
-                Assert.Contains(rows, r => r[1].StartsWith("Подсчёт количества элементов внешних стен") && r[2] == "Соответствует" && r[4] == "1");
             }
-            file.Delete();
         }
+
+        private static IEnumerable<string> ComponentNames(List<string[]> rows) => rows.Where(r => r[0] != "" && char.IsDigit(r[0][0])).Select(r => r[1]);
     }
 }

@@ -209,6 +209,10 @@ namespace TELTAFEN.Helpers.Excel
                 if (!(doc.Title.Length < 31)) { docTitle = doc.Title.Substring(0, 31); }
                 else { docTitle = doc.Title; }
 
+                // A sheet left in the same file by an earlier save is replaced, as in the checks report.
+                var existingSheet = excelPackage.Workbook.Worksheets["Валидация"];
+                if (existingSheet != null) excelPackage.Workbook.Worksheets.Delete(existingSheet);
+
                 //Создание заголовка в Excel документе
                 var worksheet = excelPackage.Workbook.Worksheets.Add($"Валидация");
 

@@ -90,8 +90,13 @@ namespace TELTAFEN.Windows.ValidationWindow.Model
         }
         
         /// <summary>
-        /// The dialog opens on every save, and a cancelled dialog passes null on to the export.
+        /// The dialog opens on every save; when it is cancelled nothing is exported.
         /// </summary>
-        public void SaveResults() => ExcelHelperEPP.ExportValidationResult(Components, Doc, ChoosePath());
+        public void SaveResults()
+        {
+            var pathInfo = ChoosePath();
+            if (pathInfo != null)
+                ExcelHelperEPP.ExportValidationResult(Components, Doc, pathInfo);
+        }
     }
 }

@@ -60,6 +60,8 @@ namespace TELTAFEN.Windows.ValidationWindow.View
         public void RunFullCheck(object sender, RoutedEventArgs e)
         {
             _dataContext.RunFullCheck(sender, e);
+            // The components are the same objects, so their rows are rebuilt to show the new results.
+            ComponentsList.Items.Refresh();
             // Brings this window back to the front once the checks finish.
             Activate();
         }
