@@ -67,6 +67,26 @@ namespace TELTAFEN.Tests
         }
 
         [Fact]
+        public void BasketProjectionOnWindow_ReportsABasketInFrontOfTheBalconysGlazedDoor_InTheRoomsOwnModel()
+        {
+            Verdict(Run(new CmdBasketProjectionOnWindow(), BalconyDoor(1500)), true, 4, 0, "");
+
+            var c = Run(new CmdBasketProjectionOnWindow(), BalconyDoor(2500));
+            Verdict(c, false, 4, 1, "В помещении 1.03.1 корзина находится в проекции окна\n");
+            Assert.Equal(new[] { 133 }, FailureIds(c));
+        }
+
+        /// <summary>Flats.json with a curtain-wall door from x 2200 to 3000 in the balcony's wall, its basket at the given x.</summary>
+        private static string BalconyDoor(int basketX) => Host.Variant(Flats, m =>
+        {
+            ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 125, 'class': 'Wall', 'category': 'OST_Walls', 'family': 'Витраж', 'type': 'Балконная дверь', " +
+                "'kind': 'Curtain', 'level': 3, 'curve': [ [ 2200, 0, 6000 ], [ 3000, 0, 6000 ] ], 'width': 100, 'height': 2400 }"));
+            ((JArray)Element(m, 221)["boundary"][0]).Insert(1, JObject.Parse("{ 'p': [ 2200, -150 ], 'element': 120 }"));
+            Element(m, 221)["boundary"][0][0]["element"] = 125;
+            Element(m, 133)["point"][0] = basketX;
+        });
+
+        [Fact]
         public void DimensionsOfBasketsIsStandart_PassesByTheMatrix_AndReportsABasketAsWideAsTheWindow()
         {
             Verdict(Run(new CmdDimensionsOfBasketsIsStandart(), Flats), true, 4, 0, "");
@@ -77,11 +97,12 @@ namespace TELTAFEN.Tests
         }
 
         [Fact]
-        public void BasketUnderWindow_PassesWithinTheWindowsWidth_AndReportsABasketPastItsEdge()
+        public void BasketUnderWindow_PassesWithinTheWindowsWidth_AndReportsABasketPastItsEdge_ThroughAnOffsetLink()
         {
             Verdict(Run(new CmdBasketUnderWindow(), Flats), true, 2, 0, "");
+            Verdict(Run(new CmdBasketUnderWindow(), Linking(Flats)), true, 2, 0, "");
 
-            var c = Run(new CmdBasketUnderWindow(), Host.Variant(Flats, m => Element(m, 132)["point"][0] = 5000));
+            var c = Run(new CmdBasketUnderWindow(), Linking(Host.Variant(Flats, m => Element(m, 132)["point"][0] = 5000)));
             Verdict(c, false, 2, 1, "В помещении 1.02.1 расположение корзины не соответсвует регламенту\n");
             Assert.Equal(new[] { 132 }, FailureIds(c));
         }

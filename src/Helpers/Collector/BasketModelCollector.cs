@@ -357,8 +357,8 @@ namespace TELTAFEN.Helpers.Collector
                 }
 
                 ElementId cId = elem.Category.Id;
-                // Only boundaries formed by linked models are searched for curtain walls. A
-                // curtain wall in the room's own document is not collected here.
+                // Boundaries formed by linked models are searched for curtain walls in their own
+                // documents; a curtain wall of the room's own document is taken as it is.
                 if (cId.IntegerValue == (int)BuiltInCategory.OST_RvtLinks)
                 {
                     Document linkDoc = (elem as RevitLinkInstance).GetLinkDocument();
@@ -376,6 +376,11 @@ namespace TELTAFEN.Helpers.Collector
                         if (linkedWall.WallType.Kind == WallKind.Curtain)
                             result.Add(linkedWall);
                     }
+                }
+                else if (cId.IntegerValue == (int)BuiltInCategory.OST_Walls)
+                {
+                    if (elem is Wall wall && wall.WallType.Kind == WallKind.Curtain)
+                        result.Add(wall);
                 }
             }
 

@@ -193,14 +193,12 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
 
         private XYZ GetCentroidOfInstance(FamilyInstance instance)
         {
-            // The point is moved into host coordinates here, and the caller moves it again with
-            // the same transform.
-            Transform transform = StartCollector.Transforms.FirstOrDefault(tr => tr.Document.Title == instance.Document.Title).Transform;
+            // The point stays in the instance's own document; the caller moves it into host
+            // coordinates.
             // The largest solid by volume is taken as the basket body, and smaller solids are
             // ignored.
             double maxSolidVolume = instance.GetSolids().Max(sol => sol.Volume);
             XYZ point = instance.GetSolids().FirstOrDefault(s => s.Volume == maxSolidVolume).ComputeCentroid();
-            point = transform.OfPoint(point);
 
             return point;
         }
