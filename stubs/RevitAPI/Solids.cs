@@ -66,14 +66,28 @@ namespace Autodesk.Revit.DB
         {
             get
             {
+                // Only the solid's boundary: a top or bottom less what the prism touching it covers,
+                // and a side carried on over the same plan edge of the prism above.
                 var faces = new FaceArray();
+                var sides = new List<PlanarFace>();
                 foreach (Prism p in Prisms)
                 {
-                    faces.Append(PlanarFace.Horizontal(p.Region, p.ZMax, true));
-                    faces.Append(PlanarFace.Horizontal(p.Region, p.ZMin, false));
+                    foreach (bool top in new[] { true, false })
+                    {
+                        double z = top ? p.ZMax : p.ZMin;
+                        PathsD region = p.Region;
+                        foreach (Prism q in Prisms.Where(q => Math.Abs((top ? q.ZMin : q.ZMax) - z) <= Eps))
+                            region = Clipper.Difference(region, q.Region, FillRule.NonZero, Precision);
+                        if (Math.Abs(Clipper.Area(region)) > Eps) faces.Append(PlanarFace.Horizontal(region, z, top));
+                    }
                     foreach (PathD path in p.Region)
                         for (int i = 0; i < path.Count; i++)
-                            faces.Append(PlanarFace.Side(path[i], path[(i + 1) % path.Count], p.ZMin, p.ZMax));
+                        {
+                            PlanarFace side = PlanarFace.Side(path[i], path[(i + 1) % path.Count], p.ZMin, p.ZMax);
+                            if (sides.Any(f => f.CarryUp(side))) continue;
+                            sides.Add(side);
+                            faces.Append(side);
+                        }
                 }
                 return faces;
             }
@@ -253,6 +267,14 @@ namespace Autodesk.Revit.DB
                 Origin = new XYZ(a.x, a.y, z0),
                 XVector = dir
             };
+        }
+
+        /// <summary>Takes in the side above it on the same plan edge, if that is what the given side is.</summary>
+        internal bool CarryUp(PlanarFace above)
+        {
+            if (_region != null || Math.Abs(_z1 - above._z0) > Solid.Eps || !_a.IsAlmostEqualTo(above._a, Solid.Eps) || !_b.IsAlmostEqualTo(above._b, Solid.Eps)) return false;
+            _z1 = above._z1;
+            return true;
         }
 
         public override double Area => _region != null ? Math.Abs(Clipper.Area(_region)) : _a.DistanceTo(_b) * (_z1 - _z0);

@@ -6,6 +6,7 @@ using TELTAFEN.Commands.RadiatorsInPP.Locations;
 using TELTAFEN.Commands.RadiatorsInRetail.Dimensions;
 using TELTAFEN.Commands.RadiatorsInRetail.Existing;
 using TELTAFEN.Commands.RadiatorsInRetail.ThermalHead;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TELTAFEN.Tests
@@ -53,6 +54,11 @@ namespace TELTAFEN.Tests
             var c = Run(new CmdRadiatorsInPPDimensions());
             Verdict(c, false, 2, 1, "В части помещения ЛК1 радиатор имеет нестандартную маркировку\n");
             Assert.Equal(new[] { 323 }, FailureIds(c));
+
+            // A mark holding the size among other text is read by the size alone.
+            c = Run(new CmdRadiatorsInPPDimensions(), Host.Variant("hvac.json", m => Host.Element(m, 320)["params"]["BRU_Марка"] = "C22-500-1000"));
+            Verdict(c, false, 2, 1, "В части помещения ЛК1 радиатор имеет нестандартную маркировку\n");
+            Assert.Equal(new[] { 323 }, FailureIds(c));
         }
 
         [Fact]
@@ -60,6 +66,13 @@ namespace TELTAFEN.Tests
         {
             var c = Run(new CmdRadsCommonElevation());
             Verdict(c, false, 2, 1, "В части помещения ЛК1 высота от плиты до низа радиатора 150мм. Стандартное значение 270мм\n");
+            Assert.Equal(new[] { 323 }, FailureIds(c));
+
+            // With a window, both radiators make one system, 323 being its second.
+            string window = Host.Variant("arch.json", m => ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 105, 'class': 'FamilyInstance', 'category': 'OST_Windows', " +
+                "'family': 'Оконный блок', 'type': '1200x1500', 'level': 1, 'point': [ 8000, 0, 1000 ], 'facing': [ 0, -1, 0 ], 'box': { 'min': [ -600, -100, 0 ], 'max': [ 600, 100, 1500 ] } }")));
+            c = Run(new CmdRadsCommonElevation(), Host.Linking(window));
+            Verdict(c, false, 1, 1, "В части помещения ЛК1 высота от плиты до низа радиатора 150мм. Стандартное значение 270мм\n");
             Assert.Equal(new[] { 323 }, FailureIds(c));
         }
 

@@ -49,6 +49,20 @@ namespace TELTAFEN.Tests
             Assert.False(c.IsValid);
             Assert.Equal((2, 1), (c.AllCheckableCount, c.NotValidCheckableCount));
             Assert.Equal("В части помещения  id:201 высота от плиты до низа радиатора id:301 150мм. Стандартное значение 390мм", c.GetLogProject().Trim());
+
+            // The radiator that failed is recorded, not the first of its system.
+            c = Run(new CmdRadsElevation(), SecondRadiator("22-500-600", 450));
+            Assert.Equal((2, 2), (c.AllCheckableCount, c.NotValidCheckableCount));
+            Assert.Equal(new[] { 302, 301 }, FailureIds(c));
+
+            // Radiator 300 ending 10 mm under window 101's sill at 1000.
+            c = Run(new CmdRadsElevation(), Host.Variant("hvac.json", m => Element(m, 300)["box"]["max"][2] = 600));
+            Assert.Equal((2, 2), (c.AllCheckableCount, c.NotValidCheckableCount));
+            Assert.Contains("В части помещения 1.01.1.1 подоконное пространство 10мм. Стандартное значение 100мм", c.GetLogReport());
+
+            // A floor window's system has no sill to measure, and is left out.
+            c = Run(new CmdRadsElevation(), Balcony(BesideTheDoor));
+            Assert.Equal((1, 1), (c.AllCheckableCount, c.NotValidCheckableCount));
         }
 
         [Fact]
@@ -86,6 +100,16 @@ namespace TELTAFEN.Tests
         }
 
         [Fact]
+        public void LocationNotCoaxialWinds_ThroughALinkAtAnOffset_PassesBesideTheGlazing_AndReportsARadiatorInFrontOfIt()
+        {
+            Verdict(Run(new CmdLocationNotCoaxialWinds(), Balcony(m => { BesideTheDoor(m); Moved(m, -11000, -5000); })), true, 1, 0, "");
+
+            var c = Run(new CmdLocationNotCoaxialWinds(), Balcony(m => { InFrontOfTheGlazing(m); Moved(m, -11000, -5000); }, 300));
+            Verdict(c, false, 1, 1, "В части помещения 1.01.1.1 радиатор расположен не на фасадной стене\n");
+            Assert.Equal(new[] { 300 }, FailureIds(c));
+        }
+
+        [Fact]
         public void NotTypicalWindsAxes_PassesClearOfTheJambsAndWalls_AndReportsARadiatorCloserThan100()
         {
             Verdict(Run(new CmdNotTypicalWindsAxes(), Balcony(LeftOfTheDoor)), true, 1, 0, "");
@@ -118,24 +142,24 @@ namespace TELTAFEN.Tests
             Assert.Equal("200, WindowWithoutRad", RoomModelCollector.Collection[0].ToString());
         }
 
-        /// <summary>A second radiator of the given size in room 200, beside radiator 300 at the same wall.</summary>
-        static string SecondRadiator(string size) => Host.Variant("hvac.json", m =>
+        /// <summary>A second radiator of the given size in room 200, beside radiator 300 at the same wall, its bottom at the given height.</summary>
+        static string SecondRadiator(string size, int bottom = 390) => Host.Variant("hvac.json", m =>
         {
             JObject r = (JObject)Element(m, 300).DeepClone();
-            r["id"] = 302; r["point"][0] = 12600; r["params"]["Размер"] = size; r["box"]["min"][0] = -300; r["box"]["max"][0] = 300;
+            r["id"] = 302; r["point"][0] = 12600; r["point"][2] = bottom; r["params"]["Размер"] = size; r["box"]["min"][0] = -300; r["box"]["max"][0] = 300;
             ((JArray)m["elements"]).Add(r);
         });
 
         /// <summary>
-        /// The models with a balcony door: window 101 reaches the floor (sill 0, 2600 high), a partition
-        /// 104 bounds room 200 at x 3000, and hvac.json, linking them, gets the given change.
+        /// The models with a balcony door: window 101 reaches the floor (sill 0, or the given one, 2600 high),
+        /// a partition 104 bounds room 200 at x 3000, and hvac.json, linking them, gets the given change.
         /// </summary>
-        static string Balcony(Action<JObject> change)
+        static string Balcony(Action<JObject> change, int sill = 0)
         {
             string arch = Host.Variant("arch.json", m =>
             {
                 JToken w = Element(m, 101);
-                w["point"][2] = 0; w["box"]["max"][2] = 2600; w["params"]["Высота"]["mm"] = 2600;
+                w["point"][2] = sill; w["box"]["max"][2] = 2600; w["params"]["Высота"]["mm"] = 2600;
                 ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 104, 'class': 'Wall', 'category': 'OST_Walls', 'family': 'Перегородка', 'type': 'Перегородка 100', 'level': 1, 'curve': [[3000, 150, 0], [3000, 4000, 0]], 'width': 100, 'height': 3000 }"));
                 Element(m, 200)["boundary"][0][1]["element"] = 104;
             });
@@ -148,6 +172,22 @@ namespace TELTAFEN.Tests
             JToken r = Element(hvac, 300);
             r["point"][0] = 12525; r["params"]["Размер"] = "22-900-750";
             r["box"] = JObject.Parse("{ 'min': [-375, 0, 0], 'max': [375, 100, 900] }");
+        }
+
+        /// <summary>Radiator 300 made 900 high, in front of the glazing of a door with its sill at 300, its bottom there too.</summary>
+        static void InFrontOfTheGlazing(JObject hvac)
+        {
+            JToken r = Element(hvac, 300);
+            r["point"][2] = 300; r["params"]["Размер"] = "22-900-1000"; r["box"]["max"][2] = 900;
+        }
+
+        /// <summary>hvac.json's link and elements moved by (dx, dy) together.</summary>
+        static void Moved(JObject hvac, int dx, int dy)
+        {
+            foreach (JToken p in hvac["elements"].Select(e => e["point"] ?? e["origin"]))
+            {
+                p[0] = (double)p[0] + dx; p[1] = (double)p[1] + dy;
+            }
         }
 
         /// <summary>Radiator 300 made 600 long, on the wall from x 200 to 800, left of the door (from x 900), its head turned away from it.</summary>

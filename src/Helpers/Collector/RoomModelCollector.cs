@@ -486,9 +486,9 @@ namespace TELTAFEN.Helpers.Collector
             var reg = new System.Text.RegularExpressions.Regex(@"\d+[-xXхХ]\d+[-xXхХ]\d+");
 
             // Match is not anchored, so a string with extra text around the size pattern is also
-            // accepted and later split as a whole.
+            // accepted, and the size that matched is returned.
             var result = paramValues.FirstOrDefault(s => reg.Match(s).Success);
-            return result ?? "0-0-0";
+            return result == null ? "0-0-0" : reg.Match(result).Value;
         }
 
         private static bool FillRoomModelsFromLivingRooms(Document doc, IList<Room> livingRooms, IList<Wall> externalWalls, IList<RoomModel> list)

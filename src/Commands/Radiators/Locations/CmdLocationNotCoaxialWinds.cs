@@ -159,18 +159,21 @@ namespace TELTAFEN.Commands.Radiators.Locations
                         dblAdditionalDefaultScale = rad.FacingOrientation *
                             UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters);
                         var p2 = radLocation.Add(dblAdditionalDefaultScale);
-                        var line = Line.CreateBound(p2, p1);
 
                         foreach (FamilyInstance win in ws.Windows)
                         {
                             var solids = GetSolid(win);
+                            // The line is moved into host coordinates with the radiator's document
+                            // transform, then into the window's document with the inverse of its own.
+                            var winLine = Line.CreateBound(RoomModelCollector.ToLinkCoordinates(win, RoomModelCollector.ToHostCoordinates(rad, p2)),
+                                RoomModelCollector.ToLinkCoordinates(win, RoomModelCollector.ToHostCoordinates(rad, p1)));
 
                             // Nested families can contribute several solids, so every solid is
                             // tested, and the first hit is enough to flag the radiator.
                             foreach (var solid in solids) //Могут быть вложеные семейства, возможно с разными Solids
                             {
                                 SolidCurveIntersection intersect =
-                                    solid.IntersectWithCurve(line, new SolidCurveIntersectionOptions());
+                                    solid.IntersectWithCurve(winLine, new SolidCurveIntersectionOptions());
                                 if (intersect.SegmentCount != 0)
                                 {
                                     var err = $"В части помещения {partNumberPN} id:{ws.Parent.Id.IntegerValue} " +

@@ -105,9 +105,9 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
                 if (skipWinSys.Contains( winsys.Type)) continue;
 
-                // Windows with a head height of 300 mm or less are skipped. Only the first window
+                // Windows with a sill height of 300 mm or less are skipped. Only the first window
                 // of the system is read.
-                if (UnitUtils.ConvertFromInternalUnits(winsys.Windows[0].get_Parameter(BuiltInParameter.INSTANCE_HEAD_HEIGHT_PARAM).AsDouble(),UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor) continue;
+                if (UnitUtils.ConvertFromInternalUnits(winsys.Windows[0].get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).AsDouble(),UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor) continue;
 
                 var floor = winsys.Parent;
                 var floorType = GetFloorTypeForRoom(floor, sectDic);
@@ -148,9 +148,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                                                      $" Стандартное значение {elev}мм";
                             log.AddToLogProject(logDataProject);
                             log.AddToLogReport(logDataReport);
-                            // The failure id is always the system's first radiator, whichever
-                            // radiator failed.
-                            if (AddFailureId(winsys.Radiators[0].Id))
+                            if (AddFailureId(rad.Id))
                             {
                             }
                         }
@@ -177,7 +175,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                                                      $" Стандартное значение {MinDistanceBetRadAndWind}мм";
                             log.AddToLogProject(logDataProject);
                             log.AddToLogReport(logDataReport);
-                            if (AddFailureId(winsys.Radiators[0].Id))
+                            if (AddFailureId(rad.Id))
                             {
                             }
                         }

@@ -135,6 +135,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                 var radiators = winSys.Radiators;
                 var windows = winSys.Windows;
                 var premisePartNumber = room.LookupParameter(PremisePartNumberPN).AsString();
+                var failedBefore = count;
 
 
 
@@ -171,11 +172,10 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
 
                             log.AddToLogProject(messageProject);
                             log.AddToLogReport(messageReport);
-                            // The failure is recorded against the system's first radiator,
-                            // whichever radiator actually failed.
-                            if (AddFailureId(winSys.Radiators[0].Id))
+                            // The failing radiator is recorded, and the system is counted once.
+                            AddFailureId(radiator.Id);
+                            if (count++ == failedBefore)
                                 NotValidCheckableCount++;
-                            count++;
                         }
                     }
                     catch { }
