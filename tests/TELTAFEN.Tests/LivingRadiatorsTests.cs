@@ -62,7 +62,7 @@ namespace TELTAFEN.Tests
 
             // A floor window's system has no sill to measure, and is left out.
             c = Run(new CmdRadsElevation(), Balcony(BesideTheDoor));
-            Assert.Equal((1, 1), (c.AllCheckableCount, c.NotValidCheckableCount));
+            Assert.Equal((0, 0), (c.AllCheckableCount, c.NotValidCheckableCount));
         }
 
         [Fact]
@@ -152,7 +152,8 @@ namespace TELTAFEN.Tests
 
         /// <summary>
         /// The models with a balcony door: window 101 reaches the floor (sill 0, or the given one, 2600 high),
-        /// a partition 104 bounds room 200 at x 3000, and hvac.json, linking them, gets the given change.
+        /// alone in its wall (window 102 is taken out), a partition 104 bounds room 200 at x 3000, and
+        /// hvac.json, linking them, gets the given change.
         /// </summary>
         static string Balcony(Action<JObject> change, int sill = 0)
         {
@@ -162,6 +163,7 @@ namespace TELTAFEN.Tests
                 w["point"][2] = sill; w["box"]["max"][2] = 2600; w["params"]["Высота"]["mm"] = 2600;
                 ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 104, 'class': 'Wall', 'category': 'OST_Walls', 'family': 'Перегородка', 'type': 'Перегородка 100', 'level': 1, 'curve': [[3000, 150, 0], [3000, 4000, 0]], 'width': 100, 'height': 3000 }"));
                 Element(m, 200)["boundary"][0][1]["element"] = 104;
+                Host.Without(102)(m);
             });
             return Linking(arch, change);
         }
