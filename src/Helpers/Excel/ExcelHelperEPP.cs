@@ -38,22 +38,7 @@ namespace TELTAFEN.Helpers.Excel
                     // List commands for the tab
                     var tabCommands = commands.Where(c => c.TabItemName == sheetTitle.TabItemName).ToList();
 
-                    // Find the worksheet by name
-                    var existingSheet = excelPackage.Workbook.Worksheets
-                                                    .Where(it => it.Name == sheetTitle.TabItemName)
-                                                    .FirstOrDefault();
-
-                    ExcelWorksheet worksheet;
-
-                    // If the sheet exists, delete it
-                    if (existingSheet != null)
-                    {
-                        // A sheet with this name from an earlier run in the same file is dropped
-                        // so it is replaced, not added a second time.
-                        excelPackage.Workbook.Worksheets.Delete(existingSheet);
-                        worksheet = excelPackage.Workbook.Worksheets.Add($"{sheetTitle.TabItemName}");
-                    }
-                    else { worksheet = excelPackage.Workbook.Worksheets.Add($"{sheetTitle.TabItemName}"); }
+                    ExcelWorksheet worksheet = ReplaceSheet(excelPackage, sheetTitle.TabItemName);
 
 
 
@@ -209,12 +194,8 @@ namespace TELTAFEN.Helpers.Excel
                 if (!(doc.Title.Length < 31)) { docTitle = doc.Title.Substring(0, 31); }
                 else { docTitle = doc.Title; }
 
-                // A sheet left in the same file by an earlier save is replaced, as in the checks report.
-                var existingSheet = excelPackage.Workbook.Worksheets["Валидация"];
-                if (existingSheet != null) excelPackage.Workbook.Worksheets.Delete(existingSheet);
-
                 //Создание заголовка в Excel документе
-                var worksheet = excelPackage.Workbook.Worksheets.Add($"Валидация");
+                var worksheet = ReplaceSheet(excelPackage, "Валидация");
 
                 int topLine = 1;
                 // The title is merged across columns 1 to 7, one more column than the checks
@@ -349,6 +330,17 @@ namespace TELTAFEN.Helpers.Excel
         /// This writes a grey merged row 3 points high below the given row and returns the row
         /// after it. For example, row 3 puts the divider on 4 and returns 5.
         /// </summary>
+        /// <summary>
+        /// Adds a sheet of the given name. A sheet with this name from an earlier run in the same
+        /// file is dropped first, so it is replaced, not added a second time.
+        /// </summary>
+        private static ExcelWorksheet ReplaceSheet(ExcelPackage excelPackage, string name)
+        {
+            var existingSheet = excelPackage.Workbook.Worksheets.Where(it => it.Name == name).FirstOrDefault();
+            if (existingSheet != null) excelPackage.Workbook.Worksheets.Delete(existingSheet);
+            return excelPackage.Workbook.Worksheets.Add(name);
+        }
+
         private static int AddDivider(int row, int col, ExcelWorksheet worksheet)
         {
             row++;
