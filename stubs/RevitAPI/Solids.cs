@@ -272,7 +272,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Takes in the side above it on the same plan edge, if that is what the given side is.</summary>
         internal bool CarryUp(PlanarFace above)
         {
-            if (_region != null || Math.Abs(_z1 - above._z0) > Solid.Eps || !_a.IsAlmostEqualTo(above._a, Solid.Eps) || !_b.IsAlmostEqualTo(above._b, Solid.Eps)) return false;
+            if (Math.Abs(_z1 - above._z0) > Solid.Eps || !_a.IsAlmostEqualTo(above._a, Solid.Eps) || !_b.IsAlmostEqualTo(above._b, Solid.Eps)) return false;
             _z1 = above._z1;
             return true;
         }

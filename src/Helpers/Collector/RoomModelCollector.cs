@@ -487,8 +487,8 @@ namespace TELTAFEN.Helpers.Collector
 
             // Match is not anchored, so a string with extra text around the size pattern is also
             // accepted, and the size that matched is returned.
-            var result = paramValues.FirstOrDefault(s => reg.Match(s).Success);
-            return result == null ? "0-0-0" : reg.Match(result).Value;
+            var result = paramValues.Select(s => reg.Match(s)).FirstOrDefault(m => m.Success);
+            return result?.Value ?? "0-0-0";
         }
 
         private static bool FillRoomModelsFromLivingRooms(Document doc, IList<Room> livingRooms, IList<Wall> externalWalls, IList<RoomModel> list)
