@@ -327,10 +327,6 @@ namespace TELTAFEN.Helpers.Excel
         }
 
         /// <summary>
-        /// This writes a grey merged row 3 points high below the given row and returns the row
-        /// after it. For example, row 3 puts the divider on 4 and returns 5.
-        /// </summary>
-        /// <summary>
         /// Adds a sheet of the given name. A sheet with this name from an earlier run in the same
         /// file is dropped first, so it is replaced, not added a second time.
         /// </summary>
@@ -341,6 +337,10 @@ namespace TELTAFEN.Helpers.Excel
             return excelPackage.Workbook.Worksheets.Add(name);
         }
 
+        /// <summary>
+        /// This writes a grey merged row 3 points high below the given row and returns the row
+        /// after it. For example, row 3 puts the divider on 4 and returns 5.
+        /// </summary>
         private static int AddDivider(int row, int col, ExcelWorksheet worksheet)
         {
             row++;
