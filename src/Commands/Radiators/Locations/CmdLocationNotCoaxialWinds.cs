@@ -155,18 +155,18 @@ namespace TELTAFEN.Commands.Radiators.Locations
                         // ft.
                         var dblAdditionalDefaultScale = -rad.FacingOrientation *
                             UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters);
-                        var p1 = radLocation.Add(dblAdditionalDefaultScale);
+                        // The ends are moved into host coordinates with the radiator's document
+                        // transform, then, for each window, into the window's document with the
+                        // inverse of its own.
+                        var p1 = RoomModelCollector.ToHostCoordinates(rad, radLocation.Add(dblAdditionalDefaultScale));
                         dblAdditionalDefaultScale = rad.FacingOrientation *
                             UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters);
-                        var p2 = radLocation.Add(dblAdditionalDefaultScale);
+                        var p2 = RoomModelCollector.ToHostCoordinates(rad, radLocation.Add(dblAdditionalDefaultScale));
 
                         foreach (FamilyInstance win in ws.Windows)
                         {
                             var solids = GetSolid(win);
-                            // The line is moved into host coordinates with the radiator's document
-                            // transform, then into the window's document with the inverse of its own.
-                            var winLine = Line.CreateBound(RoomModelCollector.ToLinkCoordinates(win, RoomModelCollector.ToHostCoordinates(rad, p2)),
-                                RoomModelCollector.ToLinkCoordinates(win, RoomModelCollector.ToHostCoordinates(rad, p1)));
+                            var winLine = Line.CreateBound(RoomModelCollector.ToLinkCoordinates(win, p2), RoomModelCollector.ToLinkCoordinates(win, p1));
 
                             // Nested families can contribute several solids, so every solid is
                             // tested, and the first hit is enough to flag the radiator.
