@@ -172,15 +172,16 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
 
                             log.AddToLogProject(messageProject);
                             log.AddToLogReport(messageReport);
-                            // The failing radiator is recorded, and the system is counted once.
                             AddFailureId(radiator.Id);
-                            if (count++ == failedBefore)
-                                NotValidCheckableCount++;
+                            count++;
                         }
                     }
                     catch { }
                 }
 
+                // The failing radiators are recorded, and their system is counted once.
+                if (count > failedBefore)
+                    NotValidCheckableCount++;
                 AllCheckableCount++;
             }
 
