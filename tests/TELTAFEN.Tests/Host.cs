@@ -16,8 +16,10 @@ namespace TELTAFEN.Tests
     /// <summary>Does Revit's part for a test: opens a model of Models/ and hands it to the add-in.</summary>
     internal static class Host
     {
-        public static Document Open(string name) =>
-            Document.Open(Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location), "Models", name));
+        /// <summary>The shared models' folder beside the test assembly.</summary>
+        private static readonly string Models = Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location), "Models");
+
+        public static Document Open(string name) => Document.Open(Path.Combine(Models, name));
 
         public static ExternalCommandData CommandData(Document doc) =>
             new ExternalCommandData(new UIApplication(new UIDocument(doc)));
@@ -28,11 +30,10 @@ namespace TELTAFEN.Tests
         /// </summary>
         public static string Variant(string name, Action<JObject> change)
         {
-            string dir = Path.Combine(Path.GetDirectoryName(typeof(Host).Assembly.Location), "Models");
-            JObject model = JObject.Parse(File.ReadAllText(Path.Combine(dir, name)));
+            JObject model = JObject.Parse(File.ReadAllText(Path.Combine(Models, name)));
             change(model);
             string variant = Path.GetFileNameWithoutExtension(name) + "." + Guid.NewGuid().ToString("N") + ".json";
-            File.WriteAllText(Path.Combine(dir, variant), model.ToString());
+            File.WriteAllText(Path.Combine(Models, variant), model.ToString());
             return variant;
         }
 
