@@ -627,7 +627,7 @@ namespace TELTAFEN.Helpers.Collector
         /// Centroid of the largest-volume solid of the instance, in the coordinates of its own
         /// document.
         /// </summary>
-        private static XYZ GetCentroidOfInstance(FamilyInstance instance)
+        internal static XYZ GetCentroidOfInstance(FamilyInstance instance)
         {
             var solids = instance.GetSolids();
             // If several solids share the largest volume, the first one is used.

@@ -174,7 +174,7 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
 
             // A basket's location point may not lie at its middle, so the centre of its largest
             // solid is used instead.
-            XYZ point = isBasket ? GetCentroidOfInstance(instance) : (instance.Location as LocationPoint).Point;
+            XYZ point = isBasket ? BasketModelCollector.GetCentroidOfInstance(instance) : (instance.Location as LocationPoint).Point;
             point = transform.OfPoint(point);
 
             XYZ toRigthLeft = instance.FacingOrientation * (UnitUtils.ConvertToInternalUnits(width, UnitTypeId.Millimeters) / 2);
@@ -189,18 +189,6 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
             convertedLocationPoints[1] = moveTransform.OfPoint(convertedLocationPoints[0]);
 
             return convertedLocationPoints;
-        }
-
-        private XYZ GetCentroidOfInstance(FamilyInstance instance)
-        {
-            // The point stays in the instance's own document; the caller moves it into host
-            // coordinates.
-            // The largest solid by volume is taken as the basket body, and smaller solids are
-            // ignored.
-            double maxSolidVolume = instance.GetSolids().Max(sol => sol.Volume);
-            XYZ point = instance.GetSolids().FirstOrDefault(s => s.Volume == maxSolidVolume).ComputeCentroid();
-
-            return point;
         }
     }
 }
