@@ -46,6 +46,9 @@ namespace TELTAFEN.Tests
         {
             Verdict(Run(new CmdExistRadiatorInStaircase()), true, 1, 0, "");
             Verdict(Run(new CmdExistRadiatorInStaircase(), Host.Variant("hvac.json", Host.Without(320, 323))), false, 1, 1, "В ЛК отсутствуют радиаторы\n");
+            // A staircase above the fourth floor doesn't count.
+            Verdict(Run(new CmdExistRadiatorInStaircase(), Host.Linking(Host.Variant("arch.json", m => Host.Element(m, 210)["params"]["BRU_Этаж_Число"] = 5))), false, 1, 1,
+                "В секции 1 с 1 по 4 этажи включительно отсутсвует радиатор на ЛК\n");
         }
 
         [Fact]

@@ -44,6 +44,18 @@ namespace TELTAFEN.Tests
         public static string Linking(string model, Action<JObject> change = null) =>
             Variant("hvac.json", m => { Element(m, 50)["path"] = model; change?.Invoke(m); });
 
+        /// <summary>hvac.json's elements and its link turned together a quarter about the origin, the whole project turned on its site.</summary>
+        public static void Turned(JObject hvac)
+        {
+            Element(hvac, 50)["rotation"] = 90;
+            foreach (JToken e in hvac["elements"])
+                foreach (JArray v in new[] { "point", "origin", "facing", "hand" }.Select(k => e[k]).OfType<JArray>())
+                {
+                    double x = (double)v[0];
+                    v[0] = -(double)v[1]; v[1] = x;
+                }
+        }
+
         /// <summary>Removes the elements of the given ids from a model's JSON.</summary>
         public static Action<JObject> Without(params int[] ids) =>
             model => { foreach (JToken e in model["elements"].Where(e => ids.Contains((int)e["id"])).ToList()) e.Remove(); };

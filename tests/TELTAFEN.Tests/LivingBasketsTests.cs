@@ -101,6 +101,7 @@ namespace TELTAFEN.Tests
         {
             Verdict(Run(new CmdBasketUnderWindow(), Flats), true, 2, 0, "");
             Verdict(Run(new CmdBasketUnderWindow(), Linking(Flats)), true, 2, 0, "");
+            Verdict(Run(new CmdBasketUnderWindow(), Linking(Flats, Turned)), true, 2, 0, "");
 
             var c = Run(new CmdBasketUnderWindow(), Linking(Host.Variant(Flats, m => Element(m, 132)["point"][0] = 5000)));
             Verdict(c, false, 2, 1, "В помещении 1.02.1 расположение корзины не соответсвует регламенту\n");

@@ -32,6 +32,10 @@ namespace TELTAFEN.Tests
             Assert.False(c.IsValid);
             Assert.Equal((2, 1), (c.AllCheckableCount, c.NotValidCheckableCount));
             Assert.Equal("В комнате 201 типоразмер радиатора не соответствует типоразмеру окна", c.GetLogProject().Trim());
+
+            // Rooms without a room number are reported all the same.
+            Verdict(Run(new CmdDimensionsRadiatorByWindow(), Linking(Variant("arch.json", WithoutPartNumber(201)))), false, 2, 1,
+                "В части помещения  типоразмер радиатора не соответствует типоразмеру окна\n");
         }
 
         [Fact]
@@ -40,6 +44,9 @@ namespace TELTAFEN.Tests
             var c = Run(new CmdDimensionsRadiatorByLengthWidthWindow());
             Assert.Equal((2, 1), (c.AllCheckableCount, c.NotValidCheckableCount));
             Assert.Equal("В комнате 201 длина радиатора равняется NaN% от длины окна", c.GetLogProject().Trim());
+
+            c = Run(new CmdDimensionsRadiatorByLengthWidthWindow(), Linking(Variant("arch.json", WithoutPartNumber(201))));
+            Assert.Equal("В части помещения  длина радиатора равняется NaN% от длины окна", c.GetLogReport().Trim());
         }
 
         [Fact]
@@ -63,6 +70,15 @@ namespace TELTAFEN.Tests
             // A floor window's system has no sill to measure, and is left out.
             c = Run(new CmdRadsElevation(), Balcony(BesideTheDoor));
             Assert.Equal((0, 0), (c.AllCheckableCount, c.NotValidCheckableCount));
+
+            // A room with an empty section is measured in a section of its own.
+            c = Run(new CmdRadsElevation(), Linking(Variant("arch.json", m => Element(m, 201)["params"]["ADSK_Номер секции"] = JValue.CreateNull())));
+            Assert.Equal((2, 1), (c.AllCheckableCount, c.NotValidCheckableCount));
+
+            // A radiator that can't be measured (no level) fails instead of passing.
+            c = Run(new CmdRadsElevation(), Variant("hvac.json", m => ((JObject)Element(m, 300)).Remove("level")));
+            Assert.Equal((2, 2), (c.AllCheckableCount, c.NotValidCheckableCount));
+            Assert.Contains("В части помещения 1.01.1.1 радиатор не проверен", c.GetLogReport());
         }
 
         [Fact]
@@ -97,6 +113,10 @@ namespace TELTAFEN.Tests
             var c = Run(new CmdLocationNotCoaxialWinds(), Balcony(LeftOfTheDoor));
             Verdict(c, false, 1, 1, "В части помещения 1.01.1.1 высота радиатора 500мм. Стандартное значение - 900мм\n");
             Assert.Equal(new[] { 300 }, FailureIds(c));
+
+            Verdict(Run(new CmdLocationNotCoaxialWinds(), Balcony(LeftOfTheDoor, archChange: WithoutPartNumber(200))), false, 1, 1, "В части помещения  высота радиатора 500мм. Стандартное значение - 900мм\n");
+            // A door without a geometry instance is probed through its element's own geometry.
+            Verdict(Run(new CmdLocationNotCoaxialWinds(), Balcony(BesideTheDoor, archChange: m => ((JObject)Element(m, 101)).Remove("box"))), true, 1, 0, "");
         }
 
         [Fact]
@@ -118,6 +138,11 @@ namespace TELTAFEN.Tests
             Verdict(c, false, 1, 1, "В части помещения 1.01.1.1 расстояние от стены до радиатора меньше стандартного значения - 100мм\n" +
                 "В части помещения 1.01.1.1 расстояние от проема до радиатора меньше стандартного значения 100мм\n");
             Assert.Equal(new[] { 300 }, FailureIds(c));
+
+            // A door as high as its wall: its reveals are as large as the wall's ends.
+            Verdict(Run(new CmdNotTypicalWindsAxes(), Balcony(BesideTheDoor, archChange: m => Element(m, 101)["box"]["max"][2] = 3000)), false, 1, 1,
+                "В части помещения 1.01.1.1 расстояние от стены до радиатора меньше стандартного значения - 100мм\n" +
+                "В части помещения 1.01.1.1 расстояние от проема до радиатора меньше стандартного значения 100мм\n");
         }
 
         [Fact]
@@ -150,12 +175,15 @@ namespace TELTAFEN.Tests
             ((JArray)m["elements"]).Add(r);
         });
 
+        /// <summary>Removes a room's apartment room number parameter from a model's JSON.</summary>
+        static Action<JObject> WithoutPartNumber(int room) => m => ((JObject)Element(m, room)["params"]).Remove("ADSK_Номер помещения квартиры");
+
         /// <summary>
         /// The models with a balcony door: window 101 reaches the floor (sill 0, or the given one, 2600 high),
-        /// alone in its wall (window 102 is taken out), a partition 104 bounds room 200 at x 3000, and
-        /// hvac.json, linking them, gets the given change.
+        /// alone in its wall (window 102 is taken out), a partition 104 bounds room 200 at x 3000, then the
+        /// given change of the architecture; and hvac.json, linking them, gets the given change.
         /// </summary>
-        static string Balcony(Action<JObject> change, int sill = 0)
+        static string Balcony(Action<JObject> change, int sill = 0, Action<JObject> archChange = null)
         {
             string arch = Host.Variant("arch.json", m =>
             {
@@ -164,6 +192,7 @@ namespace TELTAFEN.Tests
                 ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 104, 'class': 'Wall', 'category': 'OST_Walls', 'family': 'Перегородка', 'type': 'Перегородка 100', 'level': 1, 'curve': [[3000, 150, 0], [3000, 4000, 0]], 'width': 100, 'height': 3000 }"));
                 Element(m, 200)["boundary"][0][1]["element"] = 104;
                 Host.Without(102)(m);
+                archChange?.Invoke(m);
             });
             return Linking(arch, change);
         }

@@ -210,7 +210,7 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
                 Line.CreateBound(points[2], points[0]),
             };
             List<Curve> loop = GeometryHelper.OrderForLoop1(curves);
-            Solid solid = GeometryHelper.CreateLoftingSolidByCurveList2(loop, 3000);
+            Solid solid = GeometryHelper.CreateLoftingSolidByCurveList2(loop, UnitUtils.ConvertFromInternalUnits(height, UnitTypeId.Millimeters));
 
             return solid;
         }

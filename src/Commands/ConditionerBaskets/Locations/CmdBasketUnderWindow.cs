@@ -168,8 +168,8 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
         /// </summary>
         private XYZ[] GetRigthLeftPointsOfFamilyInstance(FamilyInstance instance, int width, bool isBasket = false)
         {
-            // The transform of the model that holds the instance moves its points into the
-            // coordinates of the host document.
+            // The transform of the model that holds the instance moves its points and its facing
+            // direction into the coordinates of the host document.
             Transform transform = StartCollector.Transforms.FirstOrDefault(tr => tr.Document.Title == instance.Document.Title).Transform;
 
             // A basket's location point may not lie at its middle, so the centre of its largest
@@ -177,7 +177,7 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
             XYZ point = isBasket ? BasketModelCollector.GetCentroidOfInstance(instance) : (instance.Location as LocationPoint).Point;
             point = transform.OfPoint(point);
 
-            XYZ toRigthLeft = instance.FacingOrientation * (UnitUtils.ConvertToInternalUnits(width, UnitTypeId.Millimeters) / 2);
+            XYZ toRigthLeft = transform.OfVector(instance.FacingOrientation) * (UnitUtils.ConvertToInternalUnits(width, UnitTypeId.Millimeters) / 2);
             XYZ rigthPoint = point + toRigthLeft;
 
             XYZ[] convertedLocationPoints = new XYZ[2];

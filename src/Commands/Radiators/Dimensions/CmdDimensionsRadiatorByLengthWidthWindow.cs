@@ -107,7 +107,7 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
                     if (sys.Type == WindowSystemType.NotValid) 
                     {
                         log.AddToLogProject($"В комнате {room.Room.Id.IntegerValue} оконная система не валидна");
-                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} оконная система не валидна");
+                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} оконная система не валидна");
                         if (AddFailureId(room.Room.Id)) NotValidCheckableCount++;
                         success = false;
                     }
@@ -125,7 +125,7 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
                     if (ratio >= 0.5 && ratio <= 1) { continue; }
 
                     log.AddToLogProject($"В комнате {room.Room.Id.IntegerValue} длина радиатора равняется {Math.Round(ratio * 100)}% от длины окна");
-                    log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} длина радиатора равняется {Math.Round(ratio * 100)}% от длины окна");
+                    log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} длина радиатора равняется {Math.Round(ratio * 100)}% от длины окна");
                     if (AddFailureId(room.Room.Id)) NotValidCheckableCount++;
                     success = false;
                 }

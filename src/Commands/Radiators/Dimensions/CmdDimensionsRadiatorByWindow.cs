@@ -74,7 +74,7 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
                     if (!winSystems.Contains(sys.Type))
                     {
                         log.AddToLogProject($"В комнате {room.Room.Id.IntegerValue} типоразмер радиатора не соответствует типоразмеру окна");
-                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} типоразмер радиатора не соответствует типоразмеру окна");
+                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} типоразмер радиатора не соответствует типоразмеру окна");
                         // NotValidCheckableCount is raised for each failing system, not each room,
                         // so it can exceed the number of distinct ids added.
                         AddFailureId(room.Room.Id);

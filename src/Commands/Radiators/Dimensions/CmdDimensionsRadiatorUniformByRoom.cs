@@ -72,20 +72,19 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
                 if (firstRadDims.Item1 == 0 || firstRadDims.Item2 == 0)
                 {
                     log.AddToLogProject($"У радиатора {radiators[0].Id.IntegerValue} не заполнены параметры высоты и/или глубины");
-                    log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} радиатор  имеет незаполненные параметры высоты и/или глубины");
+                    log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} радиатор  имеет незаполненные параметры высоты и/или глубины");
                     AddFailureId(radiators[0].Id);
                     isCurrSuccess = false;
                 }
 
-                // The loop also visits radiators[0], so a first radiator with empty parameters is
-                // logged twice.
-                foreach (var rad in radiators)
+                // radiators[0] was checked above, so the loop starts from the second one.
+                foreach (var rad in radiators.Skip(1))
                 {
                     var radDims = RoomModelCollector.GetDimensionsOfRadiatorAsTuple(rad);
                     if (radDims.Item1 == 0 || radDims.Item2 == 0)
                     {
                         log.AddToLogProject($"У радиатора {rad.Id.IntegerValue} не заполнены параметры высоты и/или глубины");
-                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} радиатор имеет незаполненные параметры высоты и/или глубины");
+                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} радиатор имеет незаполненные параметры высоты и/или глубины");
                         AddFailureId(rad.Id);
                         isCurrSuccess = false;
                     }
@@ -95,7 +94,7 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
                     if (firstRadDims.Item1 != radDims.Item1 || firstRadDims.Item2 != radDims.Item2)
                     {
                         log.AddToLogProject($"В комнате {room.Room.Id.IntegerValue} установлены разные по высоте и глубине радиаторы");
-                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} установлены разные по высоте и глубине радиаторы");
+                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} установлены разные по высоте и глубине радиаторы");
                         isCurrSuccess = false;
                     }
                 }

@@ -76,7 +76,7 @@ namespace TELTAFEN.Commands.Radiators.Existing
             {
                 log.AddToLogProject($"В части помещения {room.Room.Id.IntegerValue} не должно быть радиаторов");
                 log.AddToLogReport("В части помещения " + room.Room.LookupParameter("ADSK_Номер помещения квартиры")
-                    .AsString() + " не должно быть радиаторов");
+                    ?.AsString() + " не должно быть радиаторов");
                 AddFailureId(room.Room.Id);
                 isSuccess = false;
             }
@@ -106,17 +106,18 @@ namespace TELTAFEN.Commands.Radiators.Existing
                 // per room.
                 foreach (var baseWall in walls)
                 {
-                    // Walls are taken to be straight; a curved wall's location curve is not a
-                    // Line.
+                    // A curved wall's location curve is not a Line: it has no direction, and it
+                    // is grouped with no other wall.
                     var baseCurve = (baseWall.Location as LocationCurve).Curve;
-                    var baseDirection = (baseCurve as Line).Direction;
+                    var baseDirection = (baseCurve as Line)?.Direction;
 
                     // Walls are grouped when they are parallel, either in the same or the opposite
                     // direction, and an end lies within 1 internal unit (1 ft, about 305 mm) of
                     // the base wall's curve, which treats collinear wall segments as one façade.
                     var parallelWalls = walls.Where(w =>
                     {
-                        var direction = ((w.Location as LocationCurve).Curve as Line).Direction;
+                        var direction = ((w.Location as LocationCurve).Curve as Line)?.Direction;
+                        if (direction == null || baseDirection == null) return w.Id.IntegerValue == baseWall.Id.IntegerValue;
                         return direction.IsEqual(baseDirection, 5) || direction.IsInverse(baseDirection);
                     }).Where(w =>
                     {
@@ -142,7 +143,7 @@ namespace TELTAFEN.Commands.Radiators.Existing
                                     log.AddToLogProject(
                                         $"В комнате {roomModel.Room.Id.IntegerValue} отсутствует радиатор у наружной стены с окном");
                                     log.AddToLogReport("В части помещения " + roomModel.Room
-                                        .LookupParameter("ADSK_Номер помещения квартиры").AsString() +
+                                        .LookupParameter("ADSK_Номер помещения квартиры")?.AsString() +
                                         " отсутствует радиатор у наружной стены с окном");
                                     if (AddFailureId(roomModel.Room.Id))
                                         NotValidCheckableCount++;
@@ -173,7 +174,7 @@ namespace TELTAFEN.Commands.Radiators.Existing
                                     log.AddToLogProject(
                                         $"В комнате {roomModel.Room.Id.IntegerValue} отсутствует радиатор у наружной стены с окном");
                                     log.AddToLogReport("В части помещения " + roomModel.Room
-                                        .LookupParameter("ADSK_Номер помещения квартиры").AsString() +
+                                        .LookupParameter("ADSK_Номер помещения квартиры")?.AsString() +
                                         $" отсутствует радиатор у наружной стены с окном");
                                     if (AddFailureId(roomModel.Room.Id))
                                         NotValidCheckableCount++;

@@ -108,7 +108,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             {
                 // The room part number is read by parameter name, so a model without this shared
                 // parameter yields no text for the messages.
-                var partNumberPN = ws.Parent.LookupParameter(PremisePartNumberPN).AsString();
+                var partNumberPN = ws.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
 
                 if (ws.Radiators.Count == 0)
                 {
@@ -215,8 +215,9 @@ namespace TELTAFEN.Commands.Radiators.Locations
         }
 
         /// <summary>
-        /// Only the first geometry object is read, and it is taken to be a family instance; solids
-        /// with zero volume are dropped because they carry no body to intersect.
+        /// The solids of the first geometry object when it is a family instance, otherwise those of
+        /// the element's own geometry; solids with zero volume are dropped because they carry no
+        /// body to intersect.
         /// </summary>
         public static List<Solid> GetSolid(Element elem)
         {
@@ -229,7 +230,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             GeometryElement geomElem = elem.get_Geometry(geomOptions);
             GeometryInstance geomInst = geomElem
                 .FirstOrDefault() as GeometryInstance;
-            GeometryElement instGeom = geomInst.GetInstanceGeometry();
+            GeometryElement instGeom = geomInst?.GetInstanceGeometry() ?? geomElem;
             if (instGeom == null) return null;
             else
             {

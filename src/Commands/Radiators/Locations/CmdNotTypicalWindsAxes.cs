@@ -67,8 +67,8 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
             foreach (var ws in winSystemsOnFloor)
             {
-                // This throws if the parent element lacks the apartment room-number parameter.
-                var partNumber = ws.Parent.LookupParameter(PremisePartNumberPN).AsString();
+                // Empty if the parent element lacks the apartment room-number parameter.
+                var partNumber = ws.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
 
                 if (ws.Radiators.Count == 0)
                 {
@@ -240,9 +240,10 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
             List<Face> windowWallFaces = wallSolid.GetFacesFromSolidByMinNormal().Where(f => (f as PlanarFace).FaceNormal.IsInverse(handWindOrient) || (f as PlanarFace).FaceNormal.IsEqual(handWindOrient, 5)).ToList();
             // Dropping the faces with the largest area is meant to leave only the reveal faces of
-            // the wall opening and skip the long wall ends. If every candidate face has the same
-            // area, nothing is left and the check passes.
-            windowWallFaces = windowWallFaces.Where(f => f.Area != windowWallFaces.Max(face => face.Area)).ToList();
+            // the wall opening and skip the long wall ends. When every candidate face has the same
+            // area, as with only the reveals of a wall joined at its ends, all of them are kept.
+            if (windowWallFaces.Select(f => f.Area).Distinct().Count() > 1)
+                windowWallFaces = windowWallFaces.Where(f => f.Area != windowWallFaces.Max(face => face.Area)).ToList();
 
             List<Solid> solids = rad.GetSolids();
             Solid radiatorSolidFromRoomDoc = solids.FirstOrDefault(s => s.Volume == solids.Max(sol => sol.Volume));

@@ -115,7 +115,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
         private bool CheckBetweenWall(WindowSystem winsys, LogModel log)
         {
-            string premisePartNumber = winsys.Parent.LookupParameter(PremisePartNumberPN).AsString();
+            string premisePartNumber = winsys.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
             FamilyInstance rad = winsys.Radiators[0];
             // The transform is matched by document title; if no entry matches, the transform is
             // null and OfPoint below throws.
@@ -173,7 +173,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
         private bool CheckCoaxial(WindowSystem winsys, LogModel log)
         {
-            string premisePartNumber = winsys.Parent.LookupParameter(PremisePartNumberPN).AsString();
+            string premisePartNumber = winsys.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
             FamilyInstance rad = winsys.Radiators[0];
             Transform radTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == rad.Document.Title)?.Transform;
             Transform winTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == winsys.Windows.FirstOrDefault()?.Document.Title)?.Transform;

@@ -51,13 +51,13 @@ namespace TELTAFEN.Commands.Radiators.Locations
         private Dictionary<string, Dictionary<double, FloorType>> GetSectionDictionary(List<RoomModel> rooms)
         {
             Dictionary<string, Dictionary<double, FloorType>> sectionDictionary = new Dictionary<string, Dictionary<double, FloorType>>();
-            var sections = rooms.GroupBy(r => r.Room.LookupParameter("ADSK_Номер секции").AsString()).Select(s => s.Key)
+            var sections = rooms.GroupBy(r => r.Room.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty).Select(s => s.Key)
                 .ToList();
             foreach (string section in sections)
             {
                 Dictionary<double, FloorType> floorTypes = new Dictionary<double, FloorType>();
                 var floors = rooms
-                    .Where(r => r.Room.LookupParameter("ADSK_Номер секции").AsString() == section)
+                    .Where(r => (r.Room.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty) == section)
                     .Where(r => r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() != 0)
                     .OrderBy(r => r.Room.Level.Elevation)
                     .GroupBy(r => r.Room.LookupParameter("BRU_Этаж_Число").AsDouble()).Select(s => s.Key).ToList();
@@ -114,7 +114,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 var elev = GetElev(floorType);
                 var radiators = winsys.Radiators;
                 var windows = winsys.Windows;
-                string premPN = winsys.Parent.LookupParameter(PremisePartNumberPN).AsString();
+                string premPN = winsys.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
                 // This transform is looked up by the title of the window's document. It places the
                 // wall geometry, read below, in the host model.
                 var transform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == winsys.Windows.FirstOrDefault().Document.Title)?.Transform;
@@ -189,8 +189,15 @@ namespace TELTAFEN.Commands.Radiators.Locations
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        // A radiator that could not be measured fails its system rather than
+                        // passing unchecked.
+                        log.AddToLogProject($"В части помещения {premPN} id:{winsys.Parent.Id} радиатор id:{rad.Id} не проверен: {e.Message}");
+                        log.AddToLogReport($"В части помещения {premPN} радиатор не проверен");
+                        AddFailureId(rad.Id);
+                        NotValidCheckableCount++;
+                        break;
                     }
                     
                 }
@@ -219,8 +226,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             var sectNum = room?.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty;
             var floorNum = room?.LookupParameter("BRU_Этаж_Число").AsDouble() ?? 0;
             Dictionary<double, FloorType> flor = new Dictionary<double, FloorType>();
-            sectDic.TryGetValue(sectNum, out flor);
-            if (flor.TryGetValue(floorNum, out floorType)) return floorType;
+            if (sectDic.TryGetValue(sectNum, out flor) && flor.TryGetValue(floorNum, out floorType)) return floorType;
             else return FloorType.None;
         }
 

@@ -72,7 +72,7 @@ namespace TELTAFEN.Commands.Radiators.ThermalHead
                         if (!IsThermalHeadLookToWindow(radiator, system.Windows[0]))
                         {
                             log.AddToLogProject($"В комнате {roomModel.Room.Id.IntegerValue} нарушена комплектность радиатора или ручка радиатора не смотрит в сторону балконной двери");
-                            log.AddToLogReport($"В части помещения {roomModel.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} нарушена комплектность радиатора или ручка радиатора не смотрит в сторону балконной двери");
+                            log.AddToLogReport($"В части помещения {roomModel.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} нарушена комплектность радиатора или ручка радиатора не смотрит в сторону балконной двери");
                             AddFailureId(roomModel.Room.Id);
                             NotValidCheckableCount++;
                             success = false;

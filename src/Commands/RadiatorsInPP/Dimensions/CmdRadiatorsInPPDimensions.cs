@@ -75,7 +75,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Dimensions
 
                     if (radiatorsForPPByStandart.Contains(radiatorForPP)) continue;
                     log.AddToLogProject($"Радиатор {rad.Id.IntegerValue} имеет нестандартную маркировку");
-                    log.AddToLogReport($"В части помещения {r.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} радиатор имеет нестандартную маркировку");
+                    log.AddToLogReport($"В части помещения {r.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} радиатор имеет нестандартную маркировку");
                     // The invalid count grows only when AddFailureId returns true, so the count
                     // rises only when that call reports the id as newly added.
                     if (AddFailureId(rad.Id)) NotValidCheckableCount++;

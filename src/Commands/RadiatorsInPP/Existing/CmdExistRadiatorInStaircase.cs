@@ -77,10 +77,12 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Existing
 
             foreach (var gi in groupBySectionIdRooms)
             {
-                var radiators = gi.SelectMany(r => r.WindowSystems.SelectMany(ws => ws.Radiators));
+                // Only the radiators of floors 1 to 4 count.
+                var radiators = gi.Where(r => r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() >= 1 && r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() <= 4)
+                    .SelectMany(r => r.WindowSystems.SelectMany(ws => ws.Radiators));
 
-                // A section without any radiator fails as a whole and counts once toward the
-                // invalid total.
+                // A section without any radiator on those floors fails as a whole and counts once
+                // toward the invalid total.
                 if (radiators.Count() == 0)
                 {
                     log.AddToLogProject($"В секции {gi.Key} с 1 по 4 этажи включительно отсутсвует радиатор на ЛК");

@@ -63,7 +63,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
             Dictionary<string, Dictionary<double, FloorType>> dictionary = new();
             // Sections are keyed by the raw parameter string. Rooms in the same section must use
             // identical text.
-            var secionGroup = rooms.GroupBy(r => r.Room.LookupParameter("ADSK_Номер секции").AsString()).Select(s => s.Key).ToList();
+            var secionGroup = rooms.GroupBy(r => r.Room.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty).Select(s => s.Key).ToList();
 
             foreach (var section in secionGroup)
             {
@@ -72,7 +72,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                 // FloorType.None. Ordering by level elevation before grouping puts the lowest
                 // floor first.
                 var floors = rooms
-                    .Where(r => r.Room.LookupParameter("ADSK_Номер секции").AsString() == section)
+                    .Where(r => (r.Room.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty) == section)
                     .Where(r => r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() > 0)
                     .OrderBy(r => r.Room.Level.Elevation)
                     .GroupBy(r => r.Room.LookupParameter("BRU_Этаж_Число").AsDouble())
@@ -134,7 +134,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                 double mustRadHeight = GetElev(floorType, type);
                 var radiators = winSys.Radiators;
                 var windows = winSys.Windows;
-                var premisePartNumber = room.LookupParameter(PremisePartNumberPN).AsString();
+                var premisePartNumber = room.LookupParameter(PremisePartNumberPN)?.AsString();
                 var failedBefore = count;
 
 
@@ -176,7 +176,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                             count++;
                         }
                     }
-                    catch { }
+                    catch { noParamRads = true; }
                 }
 
                 // The failing radiators are recorded, and their system is counted once.
@@ -223,15 +223,13 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
         {
 
             FloorType floorType;
-            // A section that is not found leaves flDic null after TryGetValue, so the next lookup
-            // throws rather than returning None.
+            // A room without a section value is looked up under the empty string, as its section
+            // was keyed; a section that is not found gives None.
             string section = room?.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty;
             double floor = room?.LookupParameter("BRU_Этаж_Число").AsDouble() ?? 0;
 
             Dictionary<double, FloorType> flDic = new();
-            sectDic.TryGetValue(section, out flDic);
-
-            if (flDic.TryGetValue(floor, out floorType))
+            if (sectDic.TryGetValue(section, out flDic) && flDic.TryGetValue(floor, out floorType))
                 return floorType;
 
             return FloorType.None;

@@ -82,7 +82,7 @@ namespace TELTAFEN.Commands.RadiatorsInRetail.Dimensions
                     if (dimText == "0-0-0")
                     {
                         log.AddToLogProject($"Радиатор {rad.Id.IntegerValue} имеет нестандартную маркировку");
-                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} радиатор имеет нестандартную маркировку");
+                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} радиатор имеет нестандартную маркировку");
                         // Each radiator id is counted only once, even if it is reported from more
                         // than one room.
                         if (AddFailureId(rad.Id))
@@ -100,7 +100,7 @@ namespace TELTAFEN.Commands.RadiatorsInRetail.Dimensions
                             continue;
 
                         log.AddToLogProject($"Радиатор {rad.Id.IntegerValue} имеет нестандартный размер");
-                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} радиатор имеет нестандартный размер");
+                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} радиатор имеет нестандартный размер");
                         if (AddFailureId(rad.Id))
                             NotValidCheckableCount++;
 

@@ -72,7 +72,7 @@ namespace TELTAFEN.Commands.RadiatorsInRetail.ThermalHead
                     if (GetThermalHead(r) == null)
                     {
                         log.AddToLogProject($"В помещении {room.Room.Id.IntegerValue} нарушена комплектность радиатора (отсутсвует терморегулирующая головка)");
-                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры").AsString()} нарушена комплектность радиатора (отсутсвует терморегулирующая головка)");
+                        log.AddToLogReport($"В части помещения {room.Room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString()} нарушена комплектность радиатора (отсутсвует терморегулирующая головка)");
                         AddFailureId(r.Id);
                         NotValidCheckableCount++;
                         success = false;
