@@ -24,6 +24,7 @@ namespace TELTAFEN
 
             try
             {
+                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyResolver.CurrentDomainOnAssemblyResolve;
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolver.CurrentDomainOnAssemblyResolve);
 
                 StartCollector.CollectAll(commandData.Application.ActiveUIDocument.Document);
@@ -48,8 +49,9 @@ namespace TELTAFEN
 
                 return Result.Succeeded;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                message = e.Message;
                 SOLMEREN.KLogger.Helpers.KLogger.SendLog(eventName, doc, false);
                 return Result.Failed;
             }

@@ -80,8 +80,9 @@ namespace TELTAFEN
 
                 if (!_silentMode) UserDialog(stopWatch);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                message = e.Message;
                 return Result.Failed;
             }
 

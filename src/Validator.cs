@@ -22,6 +22,7 @@ namespace TELTAFEN
             try
             {
 
+                AppDomain.CurrentDomain.AssemblyResolve -= AssemblyResolver.CurrentDomainOnAssemblyResolve;
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolver.CurrentDomainOnAssemblyResolve);
 
                 StartCollector.CollectAll(commandData.Application.ActiveUIDocument.Document);
@@ -47,8 +48,9 @@ namespace TELTAFEN
 
                 return Result.Succeeded;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                message = e.Message;
                 SOLMEREN.KLogger.Helpers.KLogger.SendLog(eventName, doc, false);
 
                 return Result.Failed;

@@ -42,11 +42,14 @@ namespace TELTAFEN.DTO
             return false;
         }
 
+        public override int GetHashCode() => (length, height, depth).GetHashCode();
+
         /// <summary>
-        /// Equal only when length, height and depth all match.
+        /// Equal only when length, height and depth all match; null equals only null.
         /// </summary>
         public static bool operator ==(BasketDTO left, BasketDTO right)
         {
+            if (left is null || right is null) return left is null && right is null;
             return left.length == right.length &&
                 left.height == right.height &&
                 left.depth == right.depth;
@@ -98,8 +101,11 @@ namespace TELTAFEN.DTO
             return false;
         }
 
+        public override int GetHashCode() => (windowWidth, basket).GetHashCode();
+
         public static bool operator ==(BasketSystemStandartDTO left, BasketSystemStandartDTO right)
         {
+            if (left is null || right is null) return left is null && right is null;
             return left.windowWidth == right.windowWidth && left.basket == right.basket;
         }
 

@@ -23,10 +23,11 @@ namespace TELTAFEN.DTO
 
         /// <summary>
         /// Equal when the room type and dimensions strings match exactly, ordinal and
-        /// case-sensitive. Two null strings count as equal.
+        /// case-sensitive. Two null strings count as equal; a null instance equals only null.
         /// </summary>
         public static bool operator ==(RadiatorsForPPDTO left, RadiatorsForPPDTO right)
         {
+            if (left is null || right is null) return left is null && right is null;
             return left.roomType == right.roomType && left.dimensions == right.dimensions;
         }
 

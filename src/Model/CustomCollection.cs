@@ -228,10 +228,8 @@ namespace TELTAFEN.Model
 
         public List<T> GetElementsFromSection(string section)
         {
-            // This matches by substring, so "Секция 1" also picks up the cells of "Секция 10" and
-            // "Секция 11".
             var items = collection
-                .Where(d => d.Key.Item1.Contains(section))
+                .Where(d => d.Key.Item1 == section)
                 .Select(d => d.Value)
                 .Select(l => l.ToList().Cast<T>().ToList())
                 .ToList();
@@ -252,7 +250,7 @@ namespace TELTAFEN.Model
             var items = collection
                 .Where(d => d.Key.Item1 == section)
                 .Select(d => d.Value)
-                .Select(l => l.ToList().Cast<Floor>().ToList())
+                .Select(l => l.ToList().OfType<Floor>().ToList())
                 .ToList();
             var elements = new List<Floor>();
             // When T is not Floor the result is always empty.
@@ -313,9 +311,7 @@ namespace TELTAFEN.Model
                 {
                     foreach (var item in collection[(section, level)])
                     {
-                        // This assumes every stored element has the "ADSK_Группирование" instance
-                        // parameter.
-                        if (item.LookupParameter("ADSK_Группирование").AsString() != "Покрытие")
+                        if (GetGrouping(item) != "Покрытие")
                             floors.Add(item as Floor);
                     }
                 }
@@ -326,6 +322,13 @@ namespace TELTAFEN.Model
             return floors;
         }
 
+        /// <summary>
+        /// The "ADSK_Группирование" value of the element, or of a floor's type when the floor has no
+        /// instance parameter; null when neither has it.
+        /// </summary>
+        private static string GetGrouping(Element element) =>
+            (element.LookupParameter("ADSK_Группирование") ?? (element as Floor)?.FloorType.LookupParameter("ADSK_Группирование"))?.AsString();
+
         public List<Floor> GetSlabsTechnicalFloor()
         {
             var floors = new List<Floor>();
@@ -335,7 +338,7 @@ namespace TELTAFEN.Model
                 // This takes the first roof slab in the section's collection order, while the
                 // method below takes the last one. The two differ only when a section has more
                 // than one roof slab.
-                Floor floor = GetFloorsFromSection(section).Where(l => !l.Name.Contains("ж -") && !l.Name.Contains("ж 01")).FirstOrDefault(f => f.LookupParameter("ADSK_Группирование").AsString() == "Покрытие");
+                Floor floor = GetFloorsFromSection(section).Where(l => !l.Name.Contains("ж -") && !l.Name.Contains("ж 01")).FirstOrDefault(f => GetGrouping(f) == "Покрытие");
                 if (floor != null)
                     floors.Add(floor);
             }
@@ -350,7 +353,7 @@ namespace TELTAFEN.Model
             // parking sections for "Паркинг".
             foreach (var sectionInName in sections.Where(s => s.Contains(sectionName)).ToList())
             {
-                var tempFloors = GetFloorsFromSection(sectionInName).Where(l => !l.Name.Contains("ж -") && !l.Name.Contains("ж 01")).Where(f => f.LookupParameter("ADSK_Группирование").AsString() == "Покрытие").ToList();
+                var tempFloors = GetFloorsFromSection(sectionInName).Where(l => !l.Name.Contains("ж -") && !l.Name.Contains("ж 01")).Where(f => GetGrouping(f) == "Покрытие").ToList();
                 if (tempFloors.Count != 0)
                     floors.AddRange(tempFloors);
             }
@@ -363,7 +366,7 @@ namespace TELTAFEN.Model
             var floors = new List<Floor>();
             foreach (var section in sections.Where(s => !s.Contains("Паркинг")).ToList())
             {
-                Floor floor = GetFloorsFromSection(section).Where(l => !l.Name.Contains("ж -") && !l.Name.Contains("ж 01")).LastOrDefault(f => f.LookupParameter("ADSK_Группирование").AsString() == "Покрытие");
+                Floor floor = GetFloorsFromSection(section).Where(l => !l.Name.Contains("ж -") && !l.Name.Contains("ж 01")).LastOrDefault(f => GetGrouping(f) == "Покрытие");
                 if (floor != null)
                     floors.Add(floor);
             }
@@ -376,7 +379,7 @@ namespace TELTAFEN.Model
             if (typeof(T) != typeof(Floor)) return floors;
             foreach (var section in sections.Where(s => s.Contains("Паркинг")).ToList())
             {
-                var floor = GetFloorsFromSection(section).Where(f => f.LookupParameter("ADSK_Группирование").AsString() == "Покрытие").ToList();
+                var floor = GetFloorsFromSection(section).Where(f => GetGrouping(f) == "Покрытие").ToList();
                 if (floor != null)
                     floors.AddRange(floor);
             }

@@ -80,7 +80,7 @@ namespace TELTAFEN.Model
             return false;
         }
 
-	    public override int GetHashCode() => _flatType.GetHashCode();
+	    public override int GetHashCode() => _number?.GetHashCode() ?? 0;
 
 	    public override string ToString()
         {

@@ -53,13 +53,13 @@ namespace TELTAFEN.Model
 
         /// <summary>
         /// Windows are grouped by host wall id. A window joins the system whose base wall matches
-        /// its host, or else starts a new system parented to this room. A window without a host
-        /// matches a system without a base wall.
+        /// its host, or else starts a new system parented to this room. A window whose host is not
+        /// a wall matches a system without a base wall.
         /// </summary>
         public void AddWindow(FamilyInstance window)
         {
             WindowSystem system = _windowSystems
-                .FirstOrDefault(s => s.BaseWall?.Id.IntegerValue == window.Host?.Id.IntegerValue);
+                .FirstOrDefault(s => s.BaseWall?.Id.IntegerValue == (window.Host as Wall)?.Id.IntegerValue);
             if (system == null)
             {
                 system = new WindowSystem(window, _room);

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using TELTAFEN.DTO;
+using TELTAFEN.Model;
 using TELTAFEN.Commands.ConditionerBaskets.Dimensions;
 using TELTAFEN.Commands.ConditionerBaskets.Existing;
 using TELTAFEN.Commands.ConditionerBaskets.Locations;
@@ -27,6 +30,16 @@ namespace TELTAFEN.Tests
                 BasketModelCollector.Flats.Select(f => f.ToString()));
             Assert.Equal(new[] { "130 Inside 201 101 1200 True", "131 Outside  111 1200 True", "132 Outside  112 1200 True", "133 Inside 221 121 1200 True" },
                 BasketModelCollector.Collection.Select(b => $"{b.Instance.Id.IntegerValue} {b.LocationType} {b.Room?.Id.IntegerValue} {string.Join(",", b.Windows.Select(w => w.Id.IntegerValue))} {b.WindowWidth} {b.IsStandart}"));
+        }
+
+        [Fact]
+        public void TheSizeAndFlatKeys_AreEqualByValue_InSetsAndAgainstNull()
+        {
+            var basket = new BasketDTO(1000, 500, 600);
+            Assert.False(basket == null);
+            Assert.False(new BasketSystemStandartDTO(1200, null) == new BasketSystemStandartDTO(1200, basket));
+            Assert.Single(new HashSet<BasketDTO> { basket, new BasketDTO(1000, 500, 600) });
+            Assert.Single(new HashSet<FlatBasketModel> { new FlatBasketModel("1С", "1.01.1"), new FlatBasketModel("2С", "1.01.1") });
         }
 
         [Fact]

@@ -133,7 +133,8 @@ namespace TELTAFEN.Tests
             Assert.True(ExcelHelperEPP.ExportValidationResult(new[] { Checked(new ValidationComponentRadiators(Radiators())) }, _doc, file));
 
             var walls = Checked(new ValidationComponentExternalWalls(Elements(StartCollector.CollectExternalWalls(new[] { _doc }))));
-            Assert.True(ExcelHelperEPP.ExportValidationResult(new[] { walls }, _doc, file));
+            // As a window opened without a document saves it.
+            Assert.True(ExcelHelperEPP.ExportValidationResult(new[] { walls }, null, file));
 
             var rows = Rows(file);
             Assert.Equal(new[] { "Внешние стены" }, ComponentNames(rows));
@@ -142,14 +143,14 @@ namespace TELTAFEN.Tests
         }
 
         [Fact]
-        public void SaveResults_CancelledInTheDialog_ExportsNothing()
+        public void SaveResults_CancelledInTheDialog_ExportsNothing_WithOrWithoutADocument()
         {
             var model = new ValidationModel(new[] { Checked(new ValidationComponentRadiators(Radiators())) }, _doc);
             var output = new StringWriter();
             var console = System.Console.Out;
             Forms.Application.Idle += CloseDialogs;
             System.Console.SetOut(output);
-            try { model.SaveResults(); }
+            try { model.SaveResults(); new ValidationModel(model.Components).SaveResults(); }
             finally { System.Console.SetOut(console); Forms.Application.Idle -= CloseDialogs; }
 
             Assert.DoesNotContain("Отчет сохранен", output.ToString());

@@ -8,12 +8,12 @@ namespace TELTAFEN.DTO.JSONDTO
         public string Number;
 
         /// <summary>
-        /// Number is read from the ADSK_Номер помещения квартиры instance parameter.
+        /// Number is read from the ADSK_Номер помещения квартиры instance parameter, null without it.
         /// </summary>
         public RoomDTO(Room room)
         {
             ID = room.Id.IntegerValue;
-            Number = room.LookupParameter("ADSK_Номер помещения квартиры").AsString();
+            Number = room.LookupParameter("ADSK_Номер помещения квартиры")?.AsString();
         }
     }
 }

@@ -35,7 +35,8 @@ namespace TELTAFEN.DTO.JSONDTO
                 if (values[i+1].HasValue)
                     values[i+1] = values[i+1].Value;
             }
-            double max = values.Where(v => v.HasValue).Max(v => v.Value);
+            // With none of the parameters found the value is 0.
+            double max = values.Max() ?? 0;
             // The cast truncates, e.g. 4.92 ft is 1499.616 mm and becomes 1499.
             int value = (int)UnitUtils.ConvertFromInternalUnits(max, UnitTypeId.Millimeters);
             return value;

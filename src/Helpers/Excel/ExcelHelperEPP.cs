@@ -189,10 +189,10 @@ namespace TELTAFEN.Helpers.Excel
             // generate EPP excel with validation
             using (OfficeOpenXml.ExcelPackage excelPackage = new OfficeOpenXml.ExcelPackage(fileInfo))
             {
-                string docTitle;
+                // A window opened without a document saves without its title.
+                string docTitle = doc?.Title ?? "";
 
-                if (!(doc.Title.Length < 31)) { docTitle = doc.Title.Substring(0, 31); }
-                else { docTitle = doc.Title; }
+                if (!(docTitle.Length < 31)) { docTitle = docTitle.Substring(0, 31); }
 
                 //Создание заголовка в Excel документе
                 var worksheet = ReplaceSheet(excelPackage, "Валидация");

@@ -52,14 +52,14 @@ namespace TELTAFEN.Windows.ValidationWindow.Model
 
         /// <summary>
         /// Returns null when the dialog is cancelled, answered No or aborted; otherwise the full
-        /// path of the chosen file. Needs Doc, because the default name comes from its title, e.g.
-        /// House gives House_Валидация.
+        /// path of the chosen file. The default name comes from Doc's title, e.g. House gives
+        /// House_Валидация, or is _Валидация without a Doc.
         /// </summary>
         private FileInfo ChoosePath()
         {
             DialogResult[] noSaveResults = { DialogResult.Cancel, DialogResult.No, DialogResult.Abort };
 
-            var docName = Doc.Title;
+            var docName = Doc?.Title;
             var saveDialog = new SaveFileDialog();
             saveDialog.Filter = @"Файлы эксель(*.xlsx)|*.xlsx";
             saveDialog.FileName = docName + "_Валидация";
