@@ -20,7 +20,7 @@ namespace TELTAFEN.Extensions {
             return curve.CreateTransformed(transform);
         }
         /// <summary>
-        /// Compares endpoints in order and exactly, so reversed curves are reported as not equal.
+        /// Compares endpoints in order, to IsEqual's rounding, so reversed curves are reported as not equal.
         /// </summary>
         public static bool IsEqual(this Curve fLine, Curve sLine) {
             if (fLine == null || sLine == null)
@@ -29,8 +29,8 @@ namespace TELTAFEN.Extensions {
             var sPoint = fLine.GetEndPoint(1);
             var sfPoint = sLine.GetEndPoint(0);
             var ssPoint = sLine.GetEndPoint(1);
-            bool isStartEqual = fPoint.Equals(sfPoint);
-            bool isEndEqual = sPoint.Equals(ssPoint);
+            bool isStartEqual = fPoint.IsEqual(sfPoint, 5);
+            bool isEndEqual = sPoint.IsEqual(ssPoint, 5);
             if (isStartEqual && isEndEqual)
                 return true;
             return false;

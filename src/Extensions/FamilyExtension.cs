@@ -10,7 +10,7 @@ namespace TELTAFEN.Extensions
         /// <summary>
         /// Returns the solids with positive volume, taken from the instance geometry when it holds
         /// any solid, otherwise from the element's own geometry. Returns null when neither has
-        /// solids or when anything throws, for example when there is no geometry instance.
+        /// solids or when anything throws.
         /// </summary>
         public static List<Solid> GetSolids(this FamilyInstance elem)
         {
@@ -25,12 +25,12 @@ namespace TELTAFEN.Extensions
 
                 var geoElem = elem.get_Geometry(geoOption);
                 var symbol = geoElem.FirstOrDefault(g => g is GeometryInstance) as GeometryInstance ;
-                var symbolGeometry = symbol.GetInstanceGeometry();
+                var symbolGeometry = symbol?.GetInstanceGeometry();
 
                 var solidsLst = new List<Solid>();
                 // If the instance geometry has solids that all have zero volume, the result is an
                 // empty list rather than null.
-                if (symbolGeometry.Any(i => i is Solid))
+                if (symbolGeometry != null && symbolGeometry.Any(i => i is Solid))
                 {
                     solidsLst = symbolGeometry.Where(it => it is Solid).Where(it => (it as Solid).Volume > 0).Cast<Solid>().ToList();
                 }

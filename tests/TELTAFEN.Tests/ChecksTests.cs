@@ -77,6 +77,8 @@ namespace TELTAFEN.Tests
             c = Run(new CmdRadsCommonElevation(), Host.Linking(window));
             Verdict(c, false, 1, 1, "В части помещения ЛК1 высота от плиты до низа радиатора 150мм. Стандартное значение 270мм\n");
             Assert.Equal(new[] { 323 }, FailureIds(c));
+            // The same with the whole project turned: the window's room is found in the turned link.
+            Verdict(Run(new CmdRadsCommonElevation(), Host.Linking(window, Host.Turned)), false, 1, 1, "В части помещения ЛК1 высота от плиты до низа радиатора 150мм. Стандартное значение 270мм\n");
         }
 
         // Retail

@@ -28,9 +28,16 @@ namespace TELTAFEN.Tests
             Run(new CmdExistingConditionerBaskets(), Linking(Flats));
             Assert.Equal(new[] { "1С_1.01.1_Секция 1_First", "2С_1.02.1_Секция 1_Typical", "1С_1.03.1_Секция 1_Last" },
                 BasketModelCollector.Flats.Select(f => f.ToString()));
-            Assert.Equal(new[] { "130 Inside 201 101 1200 True", "131 Outside  111 1200 True", "132 Outside  112 1200 True", "133 Inside 221 121 1200 True" },
-                BasketModelCollector.Collection.Select(b => $"{b.Instance.Id.IntegerValue} {b.LocationType} {b.Room?.Id.IntegerValue} {string.Join(",", b.Windows.Select(w => w.Id.IntegerValue))} {b.WindowWidth} {b.IsStandart}"));
+            string[] baskets = { "130 Inside 201 101 1200 True", "131 Outside  111 1200 True", "132 Outside  112 1200 True", "133 Inside 221 121 1200 True" };
+            Assert.Equal(baskets, BasketModelCollector.Collection.Select(Description));
+
+            // The same when the flats' model itself links another with windows, far away.
+            Run(new CmdExistingConditionerBaskets(), Host.Variant(Flats, m => ((JArray)m["elements"]).Add(JObject.Parse("{ 'id': 50, 'class': 'RevitLinkInstance', 'path': 'sections.json', 'origin': [ 0, 50000, 0 ] }"))));
+            Assert.Equal(baskets, BasketModelCollector.Collection.Select(Description));
         }
+
+        private static string Description(BasketModel b) =>
+            $"{b.Instance.Id.IntegerValue} {b.LocationType} {b.Room?.Id.IntegerValue} {string.Join(",", b.Windows.Select(w => w.Id.IntegerValue))} {b.WindowWidth} {b.IsStandart}";
 
         [Fact]
         public void TheSizeAndFlatKeys_AreEqualByValue_InSetsAndAgainstNull()

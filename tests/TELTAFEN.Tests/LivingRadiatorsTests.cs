@@ -165,6 +165,17 @@ namespace TELTAFEN.Tests
             // A radiator in front of the balcony door has no external wall behind it, and is left out.
             Host.CollectModels(Host.Collect(Balcony(m => { })), false);
             Assert.Equal("200, WindowWithoutRad", RoomModelCollector.Collection[0].ToString());
+
+            // Room 201's wall split at x 4000, window 102 on its second part with radiator 301, and a
+            // window 103 alone on the first: it joins their system, and is held by it only.
+            Host.CollectModels(Host.Collect(Linking(Variant("arch.json", m =>
+            {
+                JObject wall = (JObject)Element(m, 100).DeepClone(), window = (JObject)Element(m, 102).DeepClone();
+                wall["id"] = 106; wall["curve"][0][0] = 4000; Element(m, 100)["curve"][1][0] = 4000; Element(m, 102)["host"] = 106;
+                window["id"] = 103; window["point"][0] = 3500; window["box"]["min"][0] = -300; window["box"]["max"][0] = 300;
+                ((JArray)m["elements"]).Add(wall); ((JArray)m["elements"]).Add(window);
+            }))), false);
+            Assert.Equal(new[] { 102, 103 }, RoomModelCollector.Collection[1].WindowSystems.SelectMany(s => s.WindowsIds).OrderBy(i => i));
         }
 
         /// <summary>A second radiator of the given size in room 200, beside radiator 300 at the same wall, its bottom at the given height.</summary>

@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using TELTAFEN.Commands.ConditionerBasketsInRetail.Dimensions;
 using TELTAFEN.Commands.ConditionerBasketsInRetail.Existing;
 using TELTAFEN.Commands.ConditionerBasketsInRetail.Locations;
@@ -25,6 +26,14 @@ namespace TELTAFEN.Tests
             Assert.Equal(new[] { 110, 112 }, baskets.Select(b => b.Curtains.Single().Id.IntegerValue));
             Assert.All(baskets, b => Assert.Equal(Enums.BasketLocationType.Outside, b.LocationType));
             Assert.Equal(new[] { true, false }, baskets.Select(b => b.IsStandart));
+
+            // A flat number without a dot is taken as it is.
+            Run(new CmdExistingRetailConditionerBaskets(), Host.Linking(Host.Variant("arch.json", m => Host.Element(m, 221)["params"]["ADSK_Номер квартиры"] = "К2")));
+            Assert.Equal(new[] { "К.01.1", "К2" }, RetailBasketModelCollector.Collection.OrderBy(b => b.Instance.Id.IntegerValue).Select(b => b.FlatModel.Number));
+
+            // A failed collection keeps no earlier result.
+            Host.CollectModels(Host.Collect(Host.Linking(Host.Variant("arch.json", m => ((JObject)Host.Element(m, 221)["params"]).Remove("ADSK_Номер квартиры")))), false);
+            Assert.Null(RetailBasketModelCollector.Collection);
         }
 
         [Fact]

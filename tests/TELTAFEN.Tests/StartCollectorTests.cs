@@ -1,5 +1,6 @@
 using System.Linq;
 using Autodesk.Revit.DB;
+using Newtonsoft.Json.Linq;
 using TELTAFEN.Helpers.Collector;
 using Xunit;
 
@@ -21,6 +22,10 @@ namespace TELTAFEN.Tests
             Assert.Equal(new[] { 101, 102 }, StartCollector.CollectWindows(StartCollector.Documents).Select(w => w.Id.IntegerValue));
             Assert.Equal(new[] { 200, 201 }, StartCollector.CollectLivingRooms(StartCollector.Documents).Select(r => r.Id.IntegerValue));
             Assert.Equal(new[] { 300, 301, 320, 321, 322, 323 }, StartCollector.CollectRadiators(StartCollector.Documents).Select(r => r.Id.IntegerValue).OrderBy(i => i));
+
+            // A room without the flat type parameter is no living room.
+            Document noType = Host.Open(Host.Variant("arch.json", m => ((JObject)Host.Element(m, 201)["params"]).Remove("ADSK_Тип квартиры")));
+            Assert.Equal(new[] { 200 }, StartCollector.CollectLivingRooms(noType).Select(r => r.Id.IntegerValue));
         }
     }
 }

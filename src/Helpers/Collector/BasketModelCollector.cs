@@ -73,11 +73,13 @@ namespace TELTAFEN.Helpers.Collector
                 _collection = CreateBasketModelCollection(docs, _standarts, baskets, windows, externalWalls, externalCurtains, livingRooms, _flats);
                 return Collection;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Any failure, including an unparsable flat number in GetFlats, returns the
-                // previous Collection, which is null on a first run. _standarts may already hold
-                // the new values at that point.
+                // Any failure, including an unparsable flat number in GetFlats, is shown and
+                // leaves no collection, so a previous call's result is not taken for this one.
+                // _standarts may already hold the new values at that point.
+                _collection = null;
+                Autodesk.Revit.UI.TaskDialog.Show("Ошибка", $"Ошибка при заполнении модели по корзинам\n{e.Message}");
                 return Collection;
             }
         }
@@ -471,17 +473,14 @@ namespace TELTAFEN.Helpers.Collector
         /// </summary>
         private static List<FamilyInstance> GetWindowsAroundPoint(XYZ point, IEnumerable<FamilyInstance> windows)
         {
-            // All windows are assumed to come from the document of the first window, and the point
-            // is moved into that document's coordinates. An empty window list throws here.
-            Transform transformOfDocument = StartCollector.Transforms
-                .FirstOrDefault(t => t.Document.Title == windows.First().Document.Title)?.Transform.Inverse;
-            XYZ newPoint = transformOfDocument.OfPoint(point);
             // Distances are compared squared to avoid a square root. A radius of 1500 mm gives a
             // squared radius in square feet of internal units.
             double quadRadius = MathMax.Pow(UnitUtils.ConvertToInternalUnits(1500, UnitTypeId.Millimeters), 2);
 
             List<FamilyInstance> result = windows.Where(w =>
             {
+                // The point is moved into each window's own document.
+                XYZ newPoint = RoomModelCollector.ToLinkCoordinates(w, point);
                 XYZ wPoint = (w.Location as LocationPoint).Point;
 
                 double distance = MathMax.Pow(newPoint.X - wPoint.X, 2) + MathMax.Pow(newPoint.Y - wPoint.Y, 2) + MathMax.Pow(newPoint.Z - wPoint.Z, 2);
@@ -500,12 +499,13 @@ namespace TELTAFEN.Helpers.Collector
             foreach (var wall in walls)
             {
                 // The flags request rectangular openings but exclude shadows, embedded walls and
-                // shared embedded inserts. Non-window inserts are then dropped by category.
+                // shared embedded inserts. Openings, which are not family instances, and non-window
+                // inserts are then dropped.
                 IList<ElementId> insertIds = wall.FindInserts(true, false, false, false);
                 Document doc = wall.Document;
 
                 IEnumerable<FamilyInstance> windowsOfWall = insertIds
-                    .Select(i => doc.GetElement(i) as FamilyInstance)
+                    .Select(i => doc.GetElement(i)).OfType<FamilyInstance>()
                     .Where(i => i.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Windows);
 
                 result.AddRange(windowsOfWall);

@@ -140,14 +140,13 @@ namespace TELTAFEN.Helpers.Collector {
         private static FamilyInstance GetWindowNearRadiator(IEnumerable<FamilyInstance> windows, FamilyInstance radiator) {
             if(windows.Count() == 0) return null;
             // The radiator point is moved to the host coordinates with its own document transform,
-            // then into the window document with that document's inverse.
-            var dtM1 = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == radiator.Document.Title)?.Transform;
-            // All windows are taken to be in the document of the first window; documents are
+            // then into each window's document with that document's inverse; documents are
             // matched by Title only.
-            var dtM2 = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == windows.First().Document.Title)?.Transform.Inverse;
-            var pointRadiator = dtM2.OfPoint(dtM1.OfPoint((radiator.Location as LocationPoint).Point));
-            // Returns the first window closer than 1500 mm, not the nearest one.
-            var windowFromRad = windows.FirstOrDefault(w => (w.Location as LocationPoint).Point.DistanceTo(pointRadiator) < UnitUtils.ConvertToInternalUnits(1500, UnitTypeId.Millimeters));
+            var dtM1 = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == radiator.Document.Title)?.Transform;
+            var pointRadiator = dtM1.OfPoint((radiator.Location as LocationPoint).Point);
+            double Distance(FamilyInstance w) => (w.Location as LocationPoint).Point.DistanceTo(RoomModelCollector.ToLinkCoordinates(w, pointRadiator));
+            // Returns the nearest window closer than 1500 mm.
+            var windowFromRad = windows.OrderBy(Distance).FirstOrDefault(w => Distance(w) < UnitUtils.ConvertToInternalUnits(1500, UnitTypeId.Millimeters));
             return windowFromRad;
         }
 
@@ -203,9 +202,9 @@ namespace TELTAFEN.Helpers.Collector {
             if(instance.Host != null && instance.Host as Room != null) return instance.Host as Room;
             var tranformM = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == instance.Document.Title)?.Transform;
             // Windows use their location point; other instances use the centroid of their largest
-            // solid. Either point is moved into host coordinates.
+            // solid. Either point, and the shift below, is moved into host coordinates.
             XYZ point = isWindow ? tranformM.OfPoint((instance.Location as LocationPoint).Point) : tranformM.OfPoint(instance.GetMaxSolid().ComputeCentroid());
-            var moveVector = isWindow? -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(500, UnitTypeId.Millimeters) : -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Millimeters);
+            var moveVector = tranformM.OfVector(isWindow? -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(500, UnitTypeId.Millimeters) : -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Millimeters));
             // The room is tried at the point, then shifted against the facing direction (500 mm
             // for windows, 100 mm otherwise), then along it; each try checks every document in
             // turn and the first room found wins.

@@ -9,11 +9,11 @@ namespace TELTAFEN.Helpers.Collector {
     class RadiatorCollector : IElementCollector {
         public List<FamilyInstance> Collect(Document doc, View activeView = null) {
             var collector = activeView == null ? new FilteredElementCollector(doc) : new FilteredElementCollector(doc, activeView.Id);
-            // Both parameters must hold one of the two accepted values; an instance missing either
-            // parameter is left out.
+            // Both the type's BRU_Тип and its family name must hold one of the two accepted values;
+            // an instance missing either is left out.
             var result = (collector.OfCategory(BuiltInCategory.OST_MechanicalEquipment).
                 WhereElementIsNotElementType().OfType<FamilyInstance>().
-                Where(i => new Parameter[] { i.Symbol.LookupParameter("BRU_Тип"), i.Symbol.get_Parameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE) }.
+                Where(i => new Parameter[] { i.Symbol.LookupParameter("BRU_Тип"), i.Symbol.get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM) }.
                 All(p => p?.AsString() =="Радиатор" || p?.AsString() == "Отопительный прибор"))).ToList();
             return result;
         }
@@ -26,7 +26,7 @@ namespace TELTAFEN.Helpers.Collector {
             foreach(var doc in docs) {
                 var cRadiators = (new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_MechanicalEquipment).
                 WhereElementIsNotElementType().OfType<FamilyInstance>().
-                Where(i => new Parameter[] { i.Symbol.LookupParameter("BRU_Тип"), i.Symbol.get_Parameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE) }.
+                Where(i => new Parameter[] { i.Symbol.LookupParameter("BRU_Тип"), i.Symbol.get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM) }.
                 All(p => p?.AsString() == "Радиатор" || p?.AsString() == "Отопительный прибор"))).ToList();
                 result.AddRange(cRadiators);
             }
@@ -44,7 +44,7 @@ namespace TELTAFEN.Helpers.Collector {
                 if(parentView == null) continue;
                 var radiators = new FilteredElementCollector(doc, parentView.Id).OfCategory(BuiltInCategory.OST_MechanicalEquipment).
                 WhereElementIsNotElementType().OfType<FamilyInstance>().
-                Where(i => new Parameter[] { i.Symbol.LookupParameter("BRU_Тип"), i.Symbol.get_Parameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE) }.
+                Where(i => new Parameter[] { i.Symbol.LookupParameter("BRU_Тип"), i.Symbol.get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM) }.
                 All(p => p?.AsString() == "Радиатор" || p?.AsString() == "Отопительный прибор")).ToList();
                 collection.AddRange(radiators);
             }

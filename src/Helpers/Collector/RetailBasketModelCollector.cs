@@ -49,10 +49,12 @@ namespace TELTAFEN.Helpers.Collector
 
                 return Collection;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // On any exception the result of the previous call is returned, or null if no call
-                // has completed yet.
+                // On any exception the error is shown and no collection is kept, so a previous
+                // call's result is not taken for this one.
+                _collection = null;
+                Autodesk.Revit.UI.TaskDialog.Show("Ошибка", $"Ошибка при заполнении модели по корзинам коммерческих помещений\n{e.Message}");
                 return Collection;
             }
         }
@@ -79,7 +81,8 @@ namespace TELTAFEN.Helpers.Collector
             if (collection.Count == 0) return collection;
 
             // выбираем номера выделенных комнат
-            var numbers = collection.Select(f => int.Parse(f.Number.Split('.')[1]));
+            // A number without a second part gives 0.
+            var numbers = collection.Select(f => int.TryParse(f.Number?.Split('.').ElementAtOrDefault(1), out int n) ? n : 0);
             var min = numbers.Min();
 
             return collection;

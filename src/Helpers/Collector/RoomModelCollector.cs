@@ -130,9 +130,8 @@ namespace TELTAFEN.Helpers.Collector
                                 to.AddWindow(windowWithoutRad.Windows[0]);
                                 to.SetType(WindowSystemType.NonTypicalSystem);
                                 groupBy.Remove(windowWithoutRad);
-                                // The window system is removed from the room only in the coaxial
-                                // branch. In the non-typical branches it stays in the room, with
-                                // its window now also held by the receiving system.
+                                // The window system is removed from the room, its window now held
+                                // by the receiving system; so in the non-typical branches below.
                                 roomModel.WindowSystems.Remove(windowWithoutRad);
                             }
                             else
@@ -158,6 +157,7 @@ namespace TELTAFEN.Helpers.Collector
                                     // system.
                                     notTypicalSystems[0].AddWindow(windowWithoutRad.Windows[0]);
                                     groupBy.Remove(windowWithoutRad);
+                                    roomModel.WindowSystems.Remove(windowWithoutRad);
                                 }
                                 else
                                 {
@@ -171,6 +171,7 @@ namespace TELTAFEN.Helpers.Collector
 
                                     to.AddWindow(windowWithoutRad.Windows[0]);
                                     groupBy.Remove(windowWithoutRad);
+                                    roomModel.WindowSystems.Remove(windowWithoutRad);
                                 }
                             }
                         }

@@ -287,7 +287,7 @@ namespace TELTAFEN.Helpers.Collector
                             .WhereElementIsNotElementType().OfType<Room>()
                         where room.LookupParameter("BRU_Категория помещения")?.AsString() == "Жилье" &&
                             room.LookupParameter("BRU_НазначениеПомещения")?.AsString() != "МОП"
-                        select room).Where(r => r.LookupParameter("ADSK_Номер квартиры").AsString() != null && r.LookupParameter("ADSK_Тип квартиры").AsString() != null)
+                        select room).Where(r => r.LookupParameter("ADSK_Номер квартиры")?.AsString() != null && r.LookupParameter("ADSK_Тип квартиры")?.AsString() != null)
                     where !ignoreRooms.Contains(r.get_Parameter(BuiltInParameter.ROOM_NAME).AsString())
                     select r).ToList();
             // Each call replaces LivingRooms with this document's rooms only, so after the

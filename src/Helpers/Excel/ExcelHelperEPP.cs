@@ -139,8 +139,9 @@ namespace TELTAFEN.Helpers.Excel
                                     string description = result.Description;
                                     worksheet.Cells[topLine, 1].Value = nmbr;
                                     // Drops the number, the dot and the following space, e.g. "12.
-                                    // Стены" loses 2 + 2 characters and leaves "Стены".
-                                    worksheet.Cells[topLine, 2].Value = $"{command.Name.Remove(0, nmbr.ToString().Length + 2)}";
+                                    // Стены" loses 2 + 2 characters and leaves "Стены"; a name
+                                    // without a number is written whole.
+                                    worksheet.Cells[topLine, 2].Value = $"{command.Name.Remove(0, res ? nmbr.ToString().Length + 2 : 0)}";
                                     worksheet.Cells[topLine, 3].Value = command.IsValid ? "Соответствует" : $"Не соответствует";
                                     worksheet.Cells[topLine, 4].Value = command.Description.ToString();
                                     worksheet.Cells[topLine, 5].Value = result.LogReport.ToString();
@@ -165,10 +166,10 @@ namespace TELTAFEN.Helpers.Excel
                     }
 
                     // выравниваем все записанные клетки, чтобы смотрелось красиво и аккуратно
-                    worksheet.Cells[4, 1, 100, 100].Style.HorizontalAlignment = ExcelHorizontalAlignment.Left;
-                    worksheet.Cells[4, 1, 100, 100].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
-                    worksheet.Cells[4, 1, 100, 100].Style.WrapText = true;
-                    worksheet.Cells[4, 1, 100, 100].Style.Font.Color.SetColor(1, 102, 102, 102);
+                    worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.HorizontalAlignment = ExcelHorizontalAlignment.Left;
+                    worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
+                    worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.WrapText = true;
+                    worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.Font.Color.SetColor(1, 102, 102, 102);
 
                 }
 
@@ -314,10 +315,10 @@ namespace TELTAFEN.Helpers.Excel
                 }
 
                 // выравниваем все записанные клетки, чтобы смотрелось красиво и аккуратно
-                worksheet.Cells[4, 1, 100, 100].Style.HorizontalAlignment = ExcelHorizontalAlignment.Left;
-                worksheet.Cells[4, 1, 100, 100].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
-                worksheet.Cells[4, 1, 100, 100].Style.WrapText = true;
-                worksheet.Cells[4, 1, 100, 100].Style.Font.Color.SetColor(1, 102, 102, 102);
+                worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.HorizontalAlignment = ExcelHorizontalAlignment.Left;
+                worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.VerticalAlignment = ExcelVerticalAlignment.Center;
+                worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.WrapText = true;
+                worksheet.Cells[4, 1, Math.Max(topLine, 100), 100].Style.Font.Color.SetColor(1, 102, 102, 102);
 
                 excelPackage.Save();
             }

@@ -110,6 +110,8 @@ namespace TELTAFEN.Helpers.Geometry
             // way it runs.
             Curve curve = lineList[0];
             orderedList.Add(curve);
+            // The curves of the list already placed, as they are or reversed.
+            List<Curve> placed = new List<Curve> { curve };
             for (int i = 0; i < lineList.Count ; i++)
             {      
 
@@ -117,9 +119,9 @@ namespace TELTAFEN.Helpers.Geometry
                 for (int j = 0; j < lineList.Count; j++)
                 {
                     Curve realJ = lineList[j];
-                    // This skips the current curve so it isn't matched to itself. A reversed copy
-                    // is a new object and won't be equal to its source.
-                    if (curveCt.Equals(realJ)) continue;
+                    // This skips the current curve so it isn't matched to itself, and every curve
+                    // already placed, so the source of a reversed copy isn't placed again.
+                    if (curveCt.Equals(realJ) || placed.Contains(realJ)) continue;
                     // The method returns as soon as every curve is placed, so a closed loop ends
                     // here. The outer loop only limits how many times the chain can be followed.
                     if (orderedList.Count == lineList.Count) return orderedList;
@@ -130,6 +132,7 @@ namespace TELTAFEN.Helpers.Geometry
                     {
                         curve = realJ;
                         orderedList.Add(curve);
+                        placed.Add(realJ);
                         break;
                     }
                     if (getContEnd == true)
@@ -139,6 +142,7 @@ namespace TELTAFEN.Helpers.Geometry
                         Curve revers = Line.CreateBound(realJ.GetEndPoint(1), realJ.GetEndPoint(0));
                         curve = revers;
                         orderedList.Add(curve);
+                        placed.Add(realJ);
                         break;
                     }
                 }
