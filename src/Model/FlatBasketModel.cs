@@ -4,7 +4,7 @@ using TELTAFEN.Enums;
 namespace TELTAFEN.Model
 {
     /// <summary>
-	/// Data Model of a flat basket.
+	/// Data Model of a flat that holds baskets.
 	/// </summary>
 	internal class FlatBasketModel
     {
@@ -72,9 +72,9 @@ namespace TELTAFEN.Model
 
         public override bool Equals(object obj)
         {
-            if (obj is FlatBasketModel basket)
+            if (obj is FlatBasketModel flat)
             {
-                return this == basket;
+                return this == flat;
             }
 
             return false;
@@ -88,8 +88,8 @@ namespace TELTAFEN.Model
         }
 
 	    /// <summary>
-	    /// Baskets are equal when their Number strings match. Two nulls are equal, and so are null
-	    /// and a basket whose Number is null.
+	    /// Flats are equal when their Number strings match. Two nulls are equal, and so are null
+	    /// and a flat whose Number is null.
 	    /// </summary>
 	    public static bool operator ==(FlatBasketModel left, FlatBasketModel right)
 	    {

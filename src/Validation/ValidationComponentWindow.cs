@@ -74,7 +74,7 @@ namespace TELTAFEN.Validation
         /// <param name="window">Окно</param>
         /// <param name="parameters">Имена проверяемых параметров</param>
         /// <returns></returns>
-        private (bool found, double text, int id) IsContainsAnyOfParameters(FamilyInstance window, string[] parameters)
+        private (bool found, double value, int id) IsContainsAnyOfParameters(FamilyInstance window, string[] parameters)
         {
             // Slots alternate between instance and type for each name. A missing parameter reads
             // as 0.
@@ -88,10 +88,10 @@ namespace TELTAFEN.Validation
                 values[i * 2 + 1] = window.Symbol.LookupParameter(parameters[i])?.AsDouble() ?? 0;
             }
 
-            // The largest value across all slots is taken. For values {0, 0, 1.2, 0.9}, key is 1.2
+            // The largest value across all slots is taken. For values {0, 0, 1.2, 0.9}, it is 1.2
             // and found is true. A window counts as missing only when no value is positive.
-            double key = values.Max();
-            return (key > 0, key, window.Id.IntegerValue);
+            double value = values.Max();
+            return (value > 0, value, window.Id.IntegerValue);
         }
     }
 }

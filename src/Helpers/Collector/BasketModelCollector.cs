@@ -111,23 +111,23 @@ namespace TELTAFEN.Helpers.Collector
 
             // The floor is taken from the second dot-separated part of the flat number, so
             // "3.12.4" gives floor 12. A number without a dot throws.
-            IEnumerable<int> numbers = result.Select(f => int.Parse(f.Number.Split('.')[1]));
+            IEnumerable<int> floors = result.Select(f => int.Parse(f.Number.Split('.')[1]));
             // The first floor is the lowest floor across all sections, while the last floor is
             // found per section. In sections starting higher, the lowest flats count as Typical.
-            int firstFloor = numbers.Min();
+            int firstFloor = floors.Min();
             foreach (string section in result.Select(f => f.Section).Distinct())
             {
                 IEnumerable<FlatBasketModel> flatsInSection = result.Where(f => f.Section == section);
-                IEnumerable<int> flatNumbersInSection = flatsInSection.Select(f => int.Parse(f.Number.Split('.')[1]));
+                IEnumerable<int> floorsInSection = flatsInSection.Select(f => int.Parse(f.Number.Split('.')[1]));
 
-                int thisTowerLastFloor = flatNumbersInSection.Max();
+                int sectionLastFloor = floorsInSection.Max();
                 foreach (var flat in flatsInSection)
                 {
-                    int flatNumber = int.Parse(flat.Number.Split('.')[1]);
+                    int floor = int.Parse(flat.Number.Split('.')[1]);
                     // First takes precedence: in a single-floor section, the flats get First, not
                     // Last.
-                    if (flatNumber == firstFloor) flat.SetFloorType(FloorType.First);
-                    else if (flatNumber == thisTowerLastFloor) flat.SetFloorType(FloorType.Last);
+                    if (floor == firstFloor) flat.SetFloorType(FloorType.First);
+                    else if (floor == sectionLastFloor) flat.SetFloorType(FloorType.Last);
                     else flat.SetFloorType(FloorType.Typical);
                 }
             }

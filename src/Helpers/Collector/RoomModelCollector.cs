@@ -231,19 +231,18 @@ namespace TELTAFEN.Helpers.Collector
                                     continue;
                                 }
 
-                                // These names are crossed over: wallWindow is the radiator
-                                // system's wall and wallRad is the window system's wall. Only the
-                                // radiator side is checked for null before both curves are read.
-                                var wallWindow = rs.BaseWall;
-                                var wallRad = ws.BaseWall;
+                                // Only the radiator system's wall is checked for null before
+                                // both curves are read.
+                                var wallRad = rs.BaseWall;
+                                var wallWindow = ws.BaseWall;
 
-                                if (wallWindow == null)
+                                if (wallRad == null)
                                 {
                                     continue;
                                 }
 
-                                var curveRad = (wallWindow.Location as LocationCurve).Curve;
-                                var curveW = (wallRad.Location as LocationCurve).Curve;
+                                var curveRad = (wallRad.Location as LocationCurve).Curve;
+                                var curveW = (wallWindow.Location as LocationCurve).Curve;
                                 if (curveRad.IsContinued(curveW) && curveRad.IsParallel(curveW))
                                 {
                                     ws.AddRadiator(radiator);
@@ -679,19 +678,19 @@ namespace TELTAFEN.Helpers.Collector
         /// </summary>
         private static Room GetRoomFromWall(Wall wall)
         {
-            var inverseTransform = StartCollector.Transforms.FirstOrDefault(t=>t.Document.Title == wall.Document.Title)?.Transform;
+            var transform = StartCollector.Transforms.FirstOrDefault(t=>t.Document.Title == wall.Document.Title)?.Transform;
             var center = (((wall.Location) as LocationCurve).Curve.Evaluate(0.5, false))
                 .Add(new XYZ(0,0,3));
             var p1 = center + wall.Orientation*3;
             var p2 = center + wall.Orientation * -3;
-            foreach (var doc in StartCollector.Transforms)
+            foreach (var docTransform in StartCollector.Transforms)
             {
-                var foundRoom = doc.Document.GetRoomAtPoint(
-                    doc.Transform.Inverse.OfPoint(
-                        inverseTransform.OfPoint(p1))) 
-                                ?? doc.Document.GetRoomAtPoint(
-                                    doc.Transform.Inverse.OfPoint(
-                                        inverseTransform.OfPoint(p2)));
+                var foundRoom = docTransform.Document.GetRoomAtPoint(
+                    docTransform.Transform.Inverse.OfPoint(
+                        transform.OfPoint(p1))) 
+                                ?? docTransform.Document.GetRoomAtPoint(
+                                    docTransform.Transform.Inverse.OfPoint(
+                                        transform.OfPoint(p2)));
                 if(foundRoom!=null)
                     return foundRoom;
             }

@@ -97,8 +97,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectExternalWalls(doc, view);
-                walls.AddRange(curtains);
+                var docWalls = CollectExternalWalls(doc, view);
+                walls.AddRange(docWalls);
             }
 
             return walls;
@@ -227,8 +227,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectPPRooms(doc, view);
-                rooms.AddRange(curtains);
+                var docRooms = CollectPPRooms(doc, view);
+                rooms.AddRange(docRooms);
             }
 
             return rooms;
@@ -268,8 +268,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectRetailRooms(doc, view);
-                rooms.AddRange(curtains);
+                var docRooms = CollectRetailRooms(doc, view);
+                rooms.AddRange(docRooms);
             }
 
             return rooms;
@@ -317,8 +317,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectLivingRooms(doc, view);
-                rooms.AddRange(curtains);
+                var docRooms = CollectLivingRooms(doc, view);
+                rooms.AddRange(docRooms);
             }
 
             return rooms;
@@ -381,8 +381,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectWindows(doc, view);
-                windows.AddRange(curtains);
+                var docWindows = CollectWindows(doc, view);
+                windows.AddRange(docWindows);
             }
 
             return windows;
@@ -428,8 +428,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectRadiators(doc, view);
-                radiators.AddRange(curtains);
+                var docRadiators = CollectRadiators(doc, view);
+                radiators.AddRange(docRadiators);
             }
             _radiators = radiators;
             return radiators;
@@ -474,8 +474,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectThermalHeads(doc, view);
-                heads.AddRange(curtains);
+                var docHeads = CollectThermalHeads(doc, view);
+                heads.AddRange(docHeads);
             }
 
             return heads;
@@ -521,8 +521,8 @@ namespace TELTAFEN.Helpers.Collector
                     .OfType<View>().FirstOrDefault(v => v.Name == activeView.Name);
                 if (view == null) continue;
 
-                var curtains = CollectBaskets(doc, view);
-                baskets.AddRange(curtains);
+                var docBaskets = CollectBaskets(doc, view);
+                baskets.AddRange(docBaskets);
             }
 
             return baskets;

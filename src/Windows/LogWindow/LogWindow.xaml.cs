@@ -10,11 +10,11 @@ namespace TELTAFEN.Windows.LogWindow
         /// <summary>
         /// textLog fills the log box; res becomes the window title.
         /// </summary>
-        public LogWindow(string textLog, string res)
+        public LogWindow(string textLog, string title)
         {
             InitializeComponent();
             Log.Text = textLog;
-            Title = res;
+            Title = title;
         }
     }
 }

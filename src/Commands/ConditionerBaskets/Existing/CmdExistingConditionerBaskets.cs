@@ -100,13 +100,12 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Existing
                 string flatType = group.Key.FlatType;
                 int count = group.Count();
 
-                // The name reads the other way round: true here means the count is wrong. For
-                // example, type "1С" with 2 baskets, or any other type with 1, is true.
-                bool validFlag = CONDITIONER1.Contains(flatType)
+                // For example, type "1С" with 2 baskets, or any other type with 1, has a wrong count.
+                bool isCountWrong = CONDITIONER1.Contains(flatType)
                     && count != 1
                     || !CONDITIONER1.Contains(flatType) && count != 2;
 
-                if (validFlag)
+                if (isCountWrong)
                 {
                     log.AddToLogProject($"Количество кондиционеров в квартире {flatNumber} не соответсвует необходимому. Тип помещения: {flatType}, количество кондиционеров: {count}");
                     log.AddToLogReport($"Количество кондиционеров в квартире {flatNumber} не соответсвует необходимому. Тип помещения: {flatType}, количество кондиционеров: {count}");

@@ -44,13 +44,13 @@ namespace TELTAFEN.Commands.Other.Arch
             return isValid;
         }
 
-        private bool CheckWindowsInArch(List<FamilyInstance> windows, List<Solid> arckSolids, LogModel log)
+        private bool CheckWindowsInArch(List<FamilyInstance> windows, List<Solid> archSolids, LogModel log)
         {
             bool isValid = false;
             int checkCount = 0;
             int validCount = 0;
 
-            foreach (var solid in arckSolids)
+            foreach (var solid in archSolids)
             {
                 foreach (var window in windows)
                 {
@@ -95,7 +95,7 @@ namespace TELTAFEN.Commands.Other.Arch
 
             // This test comes after the loops because with no zones the loops do nothing and
             // checkCount stays zero.
-            if (arckSolids == null || (arckSolids?.Count() == 0))
+            if (archSolids == null || (archSolids?.Count() == 0))
             {
                 AllCheckableCount = 0;
                 NotValidCheckableCount = 0;
@@ -117,7 +117,7 @@ namespace TELTAFEN.Commands.Other.Arch
                 log.AddToLogReport(checkLogText);
             }
 
-            else if (checkCount < arckSolids.Count)
+            else if (checkCount < archSolids.Count)
             {
                 AllCheckableCount = 1;
                 NotValidCheckableCount = 1;
@@ -143,16 +143,16 @@ namespace TELTAFEN.Commands.Other.Arch
             
             // Only the first floor whose grouping parameter equals "Арка" is taken; with none, an
             // empty zone list is returned and the check reports that no arch was found.
-            var ramp = plates.Where(it => it?.LookupParameter("ADSK_Группирование")?.AsString() == "Арка").FirstOrDefault();
-            if (ramp == null)
+            var archFloor = plates.Where(it => it?.LookupParameter("ADSK_Группирование")?.AsString() == "Арка").FirstOrDefault();
+            if (archFloor == null)
                 return new List<Solid>();
-            var solids = ramp.GetSolid();
+            var solids = archFloor.GetSolid();
             // Only the first solid of the slab is used, and from it the faces picked by the normal
             // threshold 0.8.
-            var secondFaces = solids.FirstOrDefault().GetFacesFromSolidByMinNormal(0.8, false);
-            var transform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == ramp.Document.Title)?.Transform;
+            var upperFaces = solids.FirstOrDefault().GetFacesFromSolidByMinNormal(0.8, false);
+            var transform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == archFloor.Document.Title)?.Transform;
 
-            foreach (var face in secondFaces)
+            foreach (var face in upperFaces)
             {
                 var edges = face.GetCurveListFromFace();
                 edges = TransformCurveList(edges, transform);
@@ -221,14 +221,14 @@ namespace TELTAFEN.Commands.Other.Arch
             var transform2 = Transform.CreateTranslation(moveVector2);
 
             var solidRight = SolidUtils.CreateTransformed(unionSolid, transform);
-            var solidLigth = SolidUtils.CreateTransformed(unionSolid, transform2);
+            var solidLeft = SolidUtils.CreateTransformed(unionSolid, transform2);
 
             // Right minus left keeps the strip the right copy covers alone, and left minus right
             // keeps the other one; with a 500 mm shift each strip is 1000 mm deep.
-            var union = BooleanOperationsUtils.ExecuteBooleanOperation(solidRight, solidLigth, BooleanOperationsType.Difference);
-            var union2 = BooleanOperationsUtils.ExecuteBooleanOperation(solidLigth, solidRight, BooleanOperationsType.Difference);
+            var rightStrip = BooleanOperationsUtils.ExecuteBooleanOperation(solidRight, solidLeft, BooleanOperationsType.Difference);
+            var leftStrip = BooleanOperationsUtils.ExecuteBooleanOperation(solidLeft, solidRight, BooleanOperationsType.Difference);
 
-            var resultSolids = new List<Solid>() { union, union2 };
+            var resultSolids = new List<Solid>() { rightStrip, leftStrip };
 
             return resultSolids;
         }

@@ -160,12 +160,10 @@ namespace TELTAFEN.Commands.Radiators.Locations
             if (angle == 0 || angle == 180) return true;
             else 
             {
-                string logReportMessage = $"В части помещения {premisePartNumber} id:{winsys.Parent.Id} ось радиатора id:{rad.Id} не совпадает с осью простенка между двумя оконными проемами";
-                string logProjectMessage = $"В части помещения {premisePartNumber} ось радиатора не совпадает с осью простенка между двумя оконными проемами";
-                // The message carrying ids goes to the project log and the shorter one to the
-                // report log.
-                log.AddToLogProject(logReportMessage);
-                log.AddToLogReport(logProjectMessage);
+                string logProjectMessage = $"В части помещения {premisePartNumber} id:{winsys.Parent.Id} ось радиатора id:{rad.Id} не совпадает с осью простенка между двумя оконными проемами";
+                string logReportMessage = $"В части помещения {premisePartNumber} ось радиатора не совпадает с осью простенка между двумя оконными проемами";
+                log.AddToLogProject(logProjectMessage);
+                log.AddToLogReport(logReportMessage);
                 return false;
             }
 
@@ -197,10 +195,10 @@ namespace TELTAFEN.Commands.Radiators.Locations
             if ((angle <= 10) || (angle >= 170)) return true;
             else 
             {
-                string logReportMessage = $"В части помещения {premisePartNumber} id:{winsys.Parent.Id} ось радиатора id:{rad.Id} не совпадает с осью оконного проема";
-                string logProjectMessage = $"В части помещения {premisePartNumber} ось радиатора не совпадает с осью оконного проема";
-                log.AddToLogProject(logReportMessage);
-                log.AddToLogReport(logProjectMessage);
+                string logProjectMessage = $"В части помещения {premisePartNumber} id:{winsys.Parent.Id} ось радиатора id:{rad.Id} не совпадает с осью оконного проема";
+                string logReportMessage = $"В части помещения {premisePartNumber} ось радиатора не совпадает с осью оконного проема";
+                log.AddToLogProject(logProjectMessage);
+                log.AddToLogReport(logReportMessage);
                 return false; 
             };
         }

@@ -57,12 +57,12 @@ namespace TELTAFEN.Commands.Radiators.ThermalHead
             {
                 // A system qualifies only if it has at least one radiator and exactly one window.
                 // That window's largest listed height parameter must exceed 2500 mm.
-                var windowsSystemsWithRadiatorsWithoutOneHighWindow = roomModel.WindowSystems
+                var systemsWithRadiatorsAndOneHighWindow = roomModel.WindowSystems
                     .Where(s => s.Radiators.Count > 0 && s.Windows.Count == 1 &&
                         RoomModelCollector.GetMaxOfParametersWindowInMM(s.Windows[0], WindowsHeightParamNames) > 2500)
                     .ToList();
                 
-                foreach (var system in windowsSystemsWithRadiatorsWithoutOneHighWindow)
+                foreach (var system in systemsWithRadiatorsAndOneHighWindow)
                 {
                     // Every radiator in the room is checked against this system's window, not just
                     // this system's radiators. With two qualifying systems, a failing radiator is
@@ -110,11 +110,11 @@ namespace TELTAFEN.Commands.Radiators.ThermalHead
             var headPoint2d = new XYZ(headPoint.X, headPoint.Y, 0);
 
             //Ветор к термоголовке
-            var radWindVec = headPoint2d - radPoint2d;
+            var radHeadVec = headPoint2d - radPoint2d;
             //Ветор к центру окна
             var radWinVec = winPoint2d - radPoint2d;
             //Угол между векторами
-            double angle = radWindVec.AngleTo(radWinVec);
+            double angle = radHeadVec.AngleTo(radWinVec);
 
             return angle < Math.PI / 2;
         }
@@ -134,12 +134,12 @@ namespace TELTAFEN.Commands.Radiators.ThermalHead
                 .Select(i => radiator.Document.GetElement(i))
                 .Where(e => e.Location is LocationPoint)
                 .Where(e => {
-                    bool a = e.Name.ToLower().Contains("термо");
-                    if(a) return true;
+                    bool inName = e.Name.ToLower().Contains("термо");
+                    if(inName) return true;
 
                     var symbol = (e as FamilyInstance).Symbol;
-                    bool b = symbol.get_Parameter(BuiltInParameter.ALL_MODEL_FAMILY_NAME).AsString()?.ToLower().Contains("термо") ?? false;
-                    if(b) return true;
+                    bool inFamilyName = symbol.get_Parameter(BuiltInParameter.ALL_MODEL_FAMILY_NAME).AsString()?.ToLower().Contains("термо") ?? false;
+                    if(inFamilyName) return true;
 
                     return symbol.LookupParameter("ADSK_Наименование")?.AsString()?.ToLower().Contains("термо") ?? false;
                     })

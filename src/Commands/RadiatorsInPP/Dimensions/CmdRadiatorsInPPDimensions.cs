@@ -69,9 +69,9 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Dimensions
                     var dimensions = RoomModelCollector.GetDimensionsOfRadiatorAsTuple(rad);
                     // The three dimensions are joined with hyphens into one key, e.g.
                     // 500-1000-100, which must equal the stored standard exactly.
-                    var height = $"{dimensions.Item1}-{dimensions.Item2}-{dimensions.Item3}";
+                    var size = $"{dimensions.Item1}-{dimensions.Item2}-{dimensions.Item3}";
 
-                    DTO.RadiatorsForPPDTO radiatorForPP = new DTO.RadiatorsForPPDTO(typeRoom, height);
+                    DTO.RadiatorsForPPDTO radiatorForPP = new DTO.RadiatorsForPPDTO(typeRoom, size);
 
                     if (radiatorsForPPByStandart.Contains(radiatorForPP)) continue;
                     log.AddToLogProject($"Радиатор {rad.Id.IntegerValue} имеет нестандартную маркировку");

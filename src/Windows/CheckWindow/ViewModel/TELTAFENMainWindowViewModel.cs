@@ -40,8 +40,8 @@ namespace TELTAFEN.Windows.CheckWindow.ViewModel
         public void ShowLog(object sender, RoutedEventArgs e)
         {
             // The button's Name holds the command's type name, not its display name.
-            var desc = (sender as Button).Name;
-            var logWindow = _model.GetLogWindow(desc);
+            var commandTypeName = (sender as Button).Name;
+            var logWindow = _model.GetLogWindow(commandTypeName);
             logWindow?.Show();
         }
     }
