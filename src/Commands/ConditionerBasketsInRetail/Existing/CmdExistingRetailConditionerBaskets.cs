@@ -92,16 +92,16 @@ namespace TELTAFEN.Commands.ConditionerBasketsInRetail.Existing
             // The transform is chosen by the title of the basket's document, so baskets and
             // curtain walls from linked models are brought into one coordinate system.
             Transform offset = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == basket.Document.Title)?.Transform;
-            Autodesk.Revit.DB.XYZ firsPoint = DropPointByZ(offset.OfPoint(GetCentroidOfInstance(basket)));
-            Autodesk.Revit.DB.XYZ firsPointWithOffset = firsPoint + basket.FacingOrientation * 6;
-            Autodesk.Revit.DB.XYZ secondPointWithOffset = firsPoint - basket.FacingOrientation * 6;
-            Line basketLine = Line.CreateBound(firsPointWithOffset, secondPointWithOffset);
+            Autodesk.Revit.DB.XYZ firstPoint = DropPointByZ(offset.OfPoint(GetCentroidOfInstance(basket)));
+            Autodesk.Revit.DB.XYZ firstPointWithOffset = firstPoint + basket.FacingOrientation * 6;
+            Autodesk.Revit.DB.XYZ secondPointWithOffset = firstPoint - basket.FacingOrientation * 6;
+            Line basketLine = Line.CreateBound(firstPointWithOffset, secondPointWithOffset);
             bool isNearOppositeCurtain = false;
             foreach (var curtain in curtains) {
-                Transform transofrmCurtain = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == curtain.Document.Title)?.Transform;
+                Transform curtainTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == curtain.Document.Title)?.Transform;
                 // The wall's location curve is flattened to a straight line at Z = 0, so an arc is
                 // replaced by its chord.
-                Curve transformedCurveCurtain = DropPointsByZ((curtain.Location as LocationCurve).Curve.CreateTransformed(transofrmCurtain));
+                Curve transformedCurveCurtain = DropPointsByZ((curtain.Location as LocationCurve).Curve.CreateTransformed(curtainTransform));
                 if (transformedCurveCurtain.Intersect(basketLine)==SetComparisonResult.Overlap) {
                     isNearOppositeCurtain = true;
                     break;

@@ -58,11 +58,11 @@ namespace TELTAFEN.Commands.ConditionerBasketsInRetail.Locations
                 // The premise number is empty when the room or the parameter is missing; it
                 // appears only in the log text.
                 string premisePartNumber = bask?.Room?.LookupParameter(PremisePartNumberPN)?.AsString()??"";
-                var quelleElevParam = bask.Instance.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
+                var offsetParam = bask.Instance.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
                 // If the offset parameter is missing, an offset of 0 is used, which gives -58 mm
                 // and a failure.
-                double quellElev = quelleElevParam?.AsDouble() ?? 0;
-                double curElev = UnitUtils.ConvertFromInternalUnits(quellElev, UnitTypeId.Millimeters) + BasketBias - FloorThickness;
+                double offset = offsetParam?.AsDouble() ?? 0;
+                double curElev = UnitUtils.ConvertFromInternalUnits(offset, UnitTypeId.Millimeters) + BasketBias - FloorThickness;
                 // The value is rounded to whole millimetres so that tiny unit-conversion errors do
                 // not cause a mismatch.
                 curElev = Math.Round(curElev);
@@ -71,10 +71,10 @@ namespace TELTAFEN.Commands.ConditionerBasketsInRetail.Locations
                     // lookup above.
                     string logProject = $"В ритейле {premisePartNumber} id:{bask.Room.Id.IntegerValue} высота расположения корзины радиатора id:{bask.Instance.Id} равна {curElev} мм." +
                     $" Стандартное значение {ProperElev} мм";
-                    string logRerport = $"В ритейле {premisePartNumber} высота расположения корзины радиатора равна {curElev} мм." +
+                    string logReport = $"В ритейле {premisePartNumber} высота расположения корзины радиатора равна {curElev} мм." +
                     $" Стандартное значение {ProperElev} мм";
                     log.AddToLogProject(logProject);
-                    log.AddToLogReport(logRerport);
+                    log.AddToLogReport(logReport);
                     // A basket is counted only when AddFailureId returns true.
                     if (AddFailureId(bask.Instance.Id))
                         NotValidCheckableCount++;

@@ -66,11 +66,11 @@ namespace TELTAFEN.Commands.Other.Arch
                     // The test line runs 1 m to each side of the window point along its facing
                     // direction, 2 m in all, so it crosses a zone whether the window faces into or
                     // out of it.
-                    var startEnd = window.FacingOrientation * UnitUtils.ConvertToInternalUnits(1, DisplayUnitType.DUT_METERS);
-                    var teEnd = startPoint.Add(startEnd);
-                    startEnd = -window.FacingOrientation * UnitUtils.ConvertToInternalUnits(1, DisplayUnitType.DUT_METERS);
-                    var dirEnd = startPoint.Add(startEnd);
-                    var line = Line.CreateBound(dirEnd, teEnd);
+                    var offset = window.FacingOrientation * UnitUtils.ConvertToInternalUnits(1, DisplayUnitType.DUT_METERS);
+                    var frontEnd = startPoint.Add(offset);
+                    offset = -window.FacingOrientation * UnitUtils.ConvertToInternalUnits(1, DisplayUnitType.DUT_METERS);
+                    var backEnd = startPoint.Add(offset);
+                    var line = Line.CreateBound(backEnd, frontEnd);
                     line = (Line)line.CreateTransformed(transform);
                     try
                     {
@@ -215,13 +215,13 @@ namespace TELTAFEN.Commands.Other.Arch
 
             //Получаем нормаль грани, смещаем объекты в обе стороны и рассчитываем соответствующие разности
             var moveVector = vectorNormal * moveByFt;
-            var moveVector2 = vectorNormal * -moveByFt;
+            var moveVectorBack = vectorNormal * -moveByFt;
 
             var transform = Transform.CreateTranslation(moveVector);
-            var transform2 = Transform.CreateTranslation(moveVector2);
+            var transformBack = Transform.CreateTranslation(moveVectorBack);
 
             var solidRight = SolidUtils.CreateTransformed(unionSolid, transform);
-            var solidLeft = SolidUtils.CreateTransformed(unionSolid, transform2);
+            var solidLeft = SolidUtils.CreateTransformed(unionSolid, transformBack);
 
             // Right minus left keeps the strip the right copy covers alone, and left minus right
             // keeps the other one; with a 500 mm shift each strip is 1000 mm deep.
@@ -261,9 +261,9 @@ namespace TELTAFEN.Commands.Other.Arch
         public static List<Element> CollectAllFloors(Document Doc)
         {
             var result = new List<Element>();
-            var filterCategory1 = new ElementCategoryFilter(BuiltInCategory.OST_Floors);
-            var filterCategory2 = new ElementCategoryFilter(BuiltInCategory.OST_StructuralFoundation);
-            var filterCategory = new LogicalOrFilter(filterCategory1, filterCategory2);
+            var floorsFilter = new ElementCategoryFilter(BuiltInCategory.OST_Floors);
+            var foundationsFilter = new ElementCategoryFilter(BuiltInCategory.OST_StructuralFoundation);
+            var filterCategory = new LogicalOrFilter(floorsFilter, foundationsFilter);
             var collector = new FilteredElementCollector(Doc);
             var links = collector.OfClass(typeof(RevitLinkInstance)).WhereElementIsNotElementType().Cast<RevitLinkInstance>()
                 .Where(e => e.GetLinkDocument() != null);

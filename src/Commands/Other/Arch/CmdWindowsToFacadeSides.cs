@@ -66,13 +66,13 @@ namespace TELTAFEN.Commands.Other.Arch
             // Every facade side of every section is one checkable item, so a section with three
             // kept sides adds 3.
             AllCheckableCount = solidsSect.Values.SelectMany(l => l.ToList()).ToList().Count;
-            var numberOfCorrectCheckableElement2 = 0;
+            var numberOfCorrectCheckableElements = 0;
             foreach (var solidDict in solidsSect)
             {
                 var sectionNumber = solidDict.Key;
                 var solids = solidDict.Value;
                 var count = solids.Count;
-                var count2 = 0;
+                var sidesWithWindows = 0;
 
 
                 foreach (var solid in solids)
@@ -87,12 +87,12 @@ namespace TELTAFEN.Commands.Other.Arch
 
                         var width = UnitUtils.ConvertToInternalUnits(2000, DisplayUnitType.DUT_MILLIMETERS);
                         var vector = window.FacingOrientation * width;
-                        var point2 = point.Add(vector);
+                        var frontEnd = point.Add(vector);
 
                         vector = -window.FacingOrientation * width;
-                        var point3 = point.Add(vector);
+                        var backEnd = point.Add(vector);
 
-                        Curve line = Line.CreateBound(point3, point2);
+                        Curve line = Line.CreateBound(backEnd, frontEnd);
                         // The line is moved into host coordinates, the same space the facade
                         // solids were built in, so host and linked windows compare against one
                         // prism.
@@ -103,14 +103,14 @@ namespace TELTAFEN.Commands.Other.Arch
                             // to each side of the insertion point along FacingOrientation, crosses
                             // the side's solid; a wall-hosted window thus hits the slab prism
                             // whatever its facing sign.
-                            var instersection = solid.IntersectWithCurve(line, new SolidCurveIntersectionOptions());
-                            if (instersection.SegmentCount != 0)
+                            var intersection = solid.IntersectWithCurve(line, new SolidCurveIntersectionOptions());
+                            if (intersection.SegmentCount != 0)
                             {
-                                count2++;
-                                numberOfCorrectCheckableElement2++;
-                                // One window is enough for a side; breaking here keeps count2 at
-                                // most one per solid, so count == count2 means every side of the
-                                // section passed.
+                                sidesWithWindows++;
+                                numberOfCorrectCheckableElements++;
+                                // One window is enough for a side; breaking here keeps
+                                // sidesWithWindows at most one per solid, so count ==
+                                // sidesWithWindows means every side of the section passed.
                                 break;
                             }
                         }
@@ -121,7 +121,7 @@ namespace TELTAFEN.Commands.Other.Arch
                     }
                 }
 
-                if (count != count2)
+                if (count != sidesWithWindows)
                 {
                     var str = $"На фасадной стороне {sectionNumber} не найдены окна";
                     var projectMsg = str ?? "";
@@ -131,7 +131,7 @@ namespace TELTAFEN.Commands.Other.Arch
                 }
             }
 
-            NotValidCheckableCount = AllCheckableCount - numberOfCorrectCheckableElement2;
+            NotValidCheckableCount = AllCheckableCount - numberOfCorrectCheckableElements;
             // No sides at all is reported as a failure rather than a vacuous pass.
             if (AllCheckableCount == 0)
             {
@@ -142,7 +142,7 @@ namespace TELTAFEN.Commands.Other.Arch
                 log.AddToLogReport(reportMsg);
                 noErrors = false;
             }
-            else if (AllCheckableCount == numberOfCorrectCheckableElement2)
+            else if (AllCheckableCount == numberOfCorrectCheckableElements)
                 noErrors = true;
 
             return noErrors;
@@ -157,10 +157,10 @@ namespace TELTAFEN.Commands.Other.Arch
                 var solids = new List<Solid>();
                 var sectNumber = sect.Key;
                 var plate = sect.Value;
-                var solid1 = GeometryHelper.GetSolid(plate).Where(pl => pl.Volume > 0).FirstOrDefault();
+                var plateSolid = GeometryHelper.GetSolid(plate).Where(pl => pl.Volume > 0).FirstOrDefault();
                 // Takes the downward-facing face (normal z below -0.99), i.e. the slab bottom,
                 // whose outline gives the facade sides.
-                var face = GeometryHelper.GetFacesFromSolidByMaxNormal(solid1, -0.99, false).FirstOrDefault();
+                var face = GeometryHelper.GetFacesFromSolidByMaxNormal(plateSolid, -0.99, false).FirstOrDefault();
                 var curves = GeometryHelper.GetCurveListFromFace(face);
                 var transform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == plate.Document.Title)?.Transform;
                 foreach (var curve in curves)
@@ -174,17 +174,17 @@ namespace TELTAFEN.Commands.Other.Arch
                     // The perpendicular is reversed and added to both ends, giving a rectangle one
                     // perpendicular length deep on the side opposite the perpendicular.
                     var vector = perpendicular * -1;
-                    var starPoint = curve.GetEndPoint(0);
+                    var startPoint = curve.GetEndPoint(0);
                     var endPoint = curve.GetEndPoint(1);
                     var secondEndPoint = endPoint.Add(vector);
-                    var secondStarPoint = starPoint.Add(vector);
-                    Curve newCurve1 =  Line.CreateBound(starPoint, endPoint);
+                    var secondStartPoint = startPoint.Add(vector);
+                    Curve newCurve1 =  Line.CreateBound(startPoint, endPoint);
                     newCurve1 = newCurve1.CreateTransformed(transform);
                     Curve newCurve2 =  Line.CreateBound(endPoint, secondEndPoint);
                     newCurve2 = newCurve2.CreateTransformed(transform);
-                    Curve newCurve3 =  Line.CreateBound(secondEndPoint, secondStarPoint);
+                    Curve newCurve3 =  Line.CreateBound(secondEndPoint, secondStartPoint);
                     newCurve3 = newCurve3.CreateTransformed(transform);
-                    Curve newCurve4 =  Line.CreateBound(secondStarPoint, starPoint);
+                    Curve newCurve4 =  Line.CreateBound(secondStartPoint, startPoint);
                     newCurve4 = newCurve4.CreateTransformed(transform);
 
                     var newCurves = new List<Curve>()
@@ -206,7 +206,7 @@ namespace TELTAFEN.Commands.Other.Arch
                         // Ids are compared as integers only; a host and a linked slab can share an
                         // id, and then the other slab is skipped too.
                         if (elem.Id.IntegerValue == plate.Id.IntegerValue) continue;
-                        nearOtherPlate = NearOtherPlate2(newSolid, elem);
+                        nearOtherPlate = NearOtherPlate(newSolid, elem);
                         if (nearOtherPlate) break;
                     }
 
@@ -219,13 +219,13 @@ namespace TELTAFEN.Commands.Other.Arch
 
             return result;
         }
-        private bool NearOtherPlate2(Solid newSolid, Element plate)
+        private bool NearOtherPlate(Solid newSolid, Element plate)
         {
-            var solid1 = GeometryHelper.GetSolid(plate).Where(pl => pl.Volume > 0).FirstOrDefault();
+            var plateSolid = GeometryHelper.GetSolid(plate).Where(pl => pl.Volume > 0).FirstOrDefault();
             // The side's solid is in host coordinates, so the other slab is moved there too.
-            solid1 = SolidUtils.CreateTransformed(solid1, StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == plate.Document.Title)?.Transform);
+            plateSolid = SolidUtils.CreateTransformed(plateSolid, StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == plate.Document.Title)?.Transform);
             var result =
-                BooleanOperationsUtils.ExecuteBooleanOperation(newSolid, solid1, BooleanOperationsType.Intersect);
+                BooleanOperationsUtils.ExecuteBooleanOperation(newSolid, plateSolid, BooleanOperationsType.Intersect);
             if (result.Volume > 0) return true;
             return false;
         }

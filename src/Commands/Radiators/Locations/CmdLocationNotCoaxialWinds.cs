@@ -108,13 +108,13 @@ namespace TELTAFEN.Commands.Radiators.Locations
             {
                 // The room part number is read by parameter name, so a model without this shared
                 // parameter yields no text for the messages.
-                var partNumberPN = ws.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
+                var partNumber = ws.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
 
                 if (ws.Radiators.Count == 0)
                 {
-                    var err = $"В части помещения {partNumberPN} id:{ws.Parent.Id.IntegerValue}" +
+                    var err = $"В части помещения {partNumber} id:{ws.Parent.Id.IntegerValue}" +
                         $" отсутствует радиатор у окна в пол";
-                    var reportErr = $"В части помещения {partNumberPN} отсутствует радиатор у окна в пол";
+                    var reportErr = $"В части помещения {partNumber} отсутствует радиатор у окна в пол";
                     AllCheckableCount++;
                     log.AddToLogProject(err);
                     log.AddToLogReport(reportErr);
@@ -131,11 +131,11 @@ namespace TELTAFEN.Commands.Radiators.Locations
                         // just like 600.
                         if (radHeight != RadiatorHeight)
                         {
-                            var err = $"В части помещения {partNumberPN} id:{ws.Parent.Id.IntegerValue} " +
+                            var err = $"В части помещения {partNumber} id:{ws.Parent.Id.IntegerValue} " +
                                 $"высота радиатора id:{rad.Id.IntegerValue} {radHeight}мм." +
                                 $" Стандартное значение - {RadiatorHeight}мм";
                             var reportErr =
-                                $"В части помещения {partNumberPN} высота радиатора {radHeight}мм." +
+                                $"В части помещения {partNumber} высота радиатора {radHeight}мм." +
                                 $" Стандартное значение - {RadiatorHeight}мм";
                             log.AddToLogProject(err);
                             log.AddToLogReport(reportErr);
@@ -153,15 +153,15 @@ namespace TELTAFEN.Commands.Radiators.Locations
                         var radLocation = ((rad.Location) as LocationPoint).Point;
                         // Negative facing direction scaled to 1000 mm in internal feet, about 3.28
                         // ft.
-                        var dblAdditionalDefaultScale = -rad.FacingOrientation *
+                        var offset = -rad.FacingOrientation *
                             UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters);
                         // The ends are moved into host coordinates with the radiator's document
                         // transform, then, for each window, into the window's document with the
                         // inverse of its own.
-                        var p1 = RoomModelCollector.ToHostCoordinates(rad, radLocation.Add(dblAdditionalDefaultScale));
-                        dblAdditionalDefaultScale = rad.FacingOrientation *
+                        var p1 = RoomModelCollector.ToHostCoordinates(rad, radLocation.Add(offset));
+                        offset = rad.FacingOrientation *
                             UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters);
-                        var p2 = RoomModelCollector.ToHostCoordinates(rad, radLocation.Add(dblAdditionalDefaultScale));
+                        var p2 = RoomModelCollector.ToHostCoordinates(rad, radLocation.Add(offset));
 
                         foreach (FamilyInstance win in ws.Windows)
                         {
@@ -176,9 +176,9 @@ namespace TELTAFEN.Commands.Radiators.Locations
                                     solid.IntersectWithCurve(winLine, new SolidCurveIntersectionOptions());
                                 if (intersect.SegmentCount != 0)
                                 {
-                                    var err = $"В части помещения {partNumberPN} id:{ws.Parent.Id.IntegerValue} " +
+                                    var err = $"В части помещения {partNumber} id:{ws.Parent.Id.IntegerValue} " +
                                         $"радиатор id:{rad.Id.IntegerValue} расположен не на фасадной стене";
-                                    var reportErr = $"В части помещения {partNumberPN} радиатор расположен не на фасадной стене";
+                                    var reportErr = $"В части помещения {partNumber} радиатор расположен не на фасадной стене";
                                     log.AddToLogProject(err);
                                     log.AddToLogReport(reportErr);
                                     AddFailureId(rad.Id);

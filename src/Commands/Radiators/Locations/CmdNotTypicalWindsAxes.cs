@@ -46,7 +46,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
         {
             // A window system is checked when at least one of its windows has a sill elevation of
             // no more than 300 mm.
-            var winSystems = rooms.SelectMany(room => room.WindowSystems).Where(ws => ws.Windows.Any(w => hv(w))).ToList();
+            var winSystems = rooms.SelectMany(room => room.WindowSystems).Where(ws => ws.Windows.Any(IsWindowOnFloor)).ToList();
             return winSystems;
         }
 
@@ -91,7 +91,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 winPoint = new XYZ(winPoint.X, winPoint.Y, 0);
                 foreach (var rad in ws.Radiators)
                 {
-                    bool distBetweenRadAndWallResult = CheckDistBetweenRadAndWall2(ws, rad, windHandOrient, log);
+                    bool distBetweenRadAndWallResult = CheckDistBetweenRadAndRoomWalls(ws, rad, windHandOrient, log);
                     if (distBetweenRadAndWallResult == false)
                     {
                         var logProjMessage = $"В части помещения {partNumber} id:{ws.Parent.Id} " +
@@ -136,7 +136,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             return NotValidCheckableCount > 0 ? false : res = true;
         }
 
-        private bool CheckDistBetweenRadAndWall2(WindowSystem winsys, FamilyInstance rad, XYZ handOrient, LogModel log)
+        private bool CheckDistBetweenRadAndRoomWalls(WindowSystem winsys, FamilyInstance rad, XYZ handOrient, LogModel log)
         {
 
             Room room = winsys.Parent as Room;
@@ -167,20 +167,20 @@ namespace TELTAFEN.Commands.Radiators.Locations
             // Transforms are matched by document title, so a linked model whose title is shared
             // with another document gets the first match, and an unmatched title yields a null
             // transform.
-            var radOfSameDoc = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == rad.Document.Title)?.Transform;
-            var roomOfSameDoc = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == room.Document.Title)?.Transform;
-            var transfInv = roomOfSameDoc.Inverse;
+            var radTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == rad.Document.Title)?.Transform;
+            var roomTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == room.Document.Title)?.Transform;
+            var inverseRoomTransform = roomTransform.Inverse;
 
-            List<Face> windowWallFaces = null;
+            List<Face> radiatorSideFaces = null;
             List<Solid> solids = null;
 
             // The radiator body is taken to be its solid with the largest surface area; if several
             // solids tie, the first of them is used.
-            Solid radiatorSolidFromRoomDoc = rad.GetSolids().FirstOrDefault(sol => sol.SurfaceArea == rad.GetSolids().Max(s => s.SurfaceArea));
+            Solid radiatorSolid = rad.GetSolids().FirstOrDefault(sol => sol.SurfaceArea == rad.GetSolids().Max(s => s.SurfaceArea));
 
             // Only planar radiator faces parallel to the window's hand direction are kept, meaning
             // the two ends that face the side walls.
-            windowWallFaces = radiatorSolidFromRoomDoc.GetFacesFromSolidByMinNormal(-0.01).Where(f =>
+            radiatorSideFaces = radiatorSolid.GetFacesFromSolidByMinNormal(-0.01).Where(f =>
             {
                 if ((f as PlanarFace) != null)
                     return (f as PlanarFace).FaceNormal.IsInverse(handOrient) || (f as PlanarFace).FaceNormal.IsEqual(handOrient, 5);
@@ -191,21 +191,21 @@ namespace TELTAFEN.Commands.Radiators.Locations
             // holds no solid contributes null, which the catch below then swallows.
             solids = elems.Select(w => w.get_Geometry(new Options()).Where(g => g is Solid).Cast<Solid>().FirstOrDefault()).ToList();
 
-            foreach (Face face in windowWallFaces)
+            foreach (Face face in radiatorSideFaces)
             {
-                var windowFacePoint = (face as PlanarFace).Origin;
-                var windowFaceNormal = (face as PlanarFace).FaceNormal;
+                var radFacePoint = (face as PlanarFace).Origin;
+                var radFaceNormal = (face as PlanarFace).FaceNormal;
 
                 // Probing 99 mm rather than 100 mm lets a radiator sitting exactly 100 mm from the
                 // wall pass, because the probe then stops just short of the wall solid.
-                var shiftVec = windowFaceNormal * UnitUtils.ConvertToInternalUnits(MinDistToRads - 1, UnitTypeId.Millimeters);
-                var pointShiftedFromWindow = windowFacePoint.Add(shiftVec);
-                var line = Line.CreateBound(windowFacePoint, pointShiftedFromWindow);
+                var shiftVec = radFaceNormal * UnitUtils.ConvertToInternalUnits(MinDistToRads - 1, UnitTypeId.Millimeters);
+                var pointShiftedFromFace = radFacePoint.Add(shiftVec);
+                var line = Line.CreateBound(radFacePoint, pointShiftedFromFace);
                 // The probe is built in the radiator's own document, moved into host coordinates
                 // with the radiator's link transform, then taken back into the room's document
                 // with the inverse of the room's transform, so it lands where the wall solids are.
-                line = (Line)line.CreateTransformed(radOfSameDoc);
-                line = (Line)line.CreateTransformed(transfInv);
+                line = (Line)line.CreateTransformed(radTransform);
+                line = (Line)line.CreateTransformed(inverseRoomTransform);
 
                 var pts = new List<XYZ>() { line.GetEndPoint(0), line.GetEndPoint(1) };
 
@@ -234,9 +234,8 @@ namespace TELTAFEN.Commands.Radiators.Locations
         {
             var wallSolid = wall.get_Geometry(new Options()).Where(g => g is Solid).Cast<Solid>().FirstOrDefault();
 
-            var radOfSameDoc = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == rad.Document.Title)?.Transform;
-            var roomOfSameDoc = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == wall.Document.Title)?.Transform;
-            var transfInv = roomOfSameDoc.Inverse;
+            var radTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == rad.Document.Title)?.Transform;
+            var wallTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == wall.Document.Title)?.Transform;
 
             List<Face> windowWallFaces = wallSolid.GetFacesFromSolidByMinNormal().Where(f => (f as PlanarFace).FaceNormal.IsInverse(handWindOrient) || (f as PlanarFace).FaceNormal.IsEqual(handWindOrient, 5)).ToList();
             // Dropping the faces with the largest area is meant to leave only the reveal faces of
@@ -246,9 +245,9 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 windowWallFaces = windowWallFaces.Where(f => f.Area != windowWallFaces.Max(face => face.Area)).ToList();
 
             List<Solid> solids = rad.GetSolids();
-            Solid radiatorSolidFromRoomDoc = solids.FirstOrDefault(s => s.Volume == solids.Max(sol => sol.Volume));
+            Solid radiatorSolid = solids.FirstOrDefault(s => s.Volume == solids.Max(sol => sol.Volume));
 
-            var radSideFacesWithParalelFacesOnWallAndWinSys = radiatorSolidFromRoomDoc.GetFacesFromSolidByMinNormal(-0.01).Where(f =>
+            var radSideFacesWithParalelFacesOnWallAndWinSys = radiatorSolid.GetFacesFromSolidByMinNormal(-0.01).Where(f =>
             {
                 if ((f as PlanarFace) != null)
                     return (f as PlanarFace).FaceNormal.IsInverse(handWindOrient) || (f as PlanarFace).FaceNormal.IsEqual(handWindOrient, 5);
@@ -274,7 +273,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 // extent along the wall. It is then flattened to Z = 0 so it can be compared in
                 // plan with the probe line.
                 connLine = Line.CreateBound(from, to);
-                connLine = connLine.CreateTransformed(radOfSameDoc);
+                connLine = connLine.CreateTransformed(radTransform);
                 connLine = connLine.LiftToZero();
 
             }
@@ -296,13 +295,13 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 var pointShiftedFromWindow = faceOrigin.Add(shiftVec);
 
                 shiftVec = faceWindOrient * UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters);
-                var pot1 = pointShiftedFromWindow.Add(shiftVec);
+                var probeStart = pointShiftedFromWindow.Add(shiftVec);
 
                 shiftVec = -faceWindOrient * UnitUtils.ConvertToInternalUnits(1000, UnitTypeId.Millimeters);
-                var pot2 = pointShiftedFromWindow.Add(shiftVec);
+                var probeEnd = pointShiftedFromWindow.Add(shiftVec);
 
-                Curve line = Line.CreateBound(pot1, pot2);
-                line = line.CreateTransformed(roomOfSameDoc);
+                Curve line = Line.CreateBound(probeStart, probeEnd);
+                line = line.CreateTransformed(wallTransform);
                 line = line.LiftToZero();
 
                 // The loop variable is never used, so the same intersection test simply runs once
@@ -324,18 +323,18 @@ namespace TELTAFEN.Commands.Radiators.Locations
         private bool CheckDistBetweenRadAndWall(Solid wallSolid, FamilyInstance rad, XYZ faceWindOrient, LogModel log)
         {
             var solids = rad.GetSolids();
-            Solid radiatorSolidFromRoomDoc = solids.FirstOrDefault(sol => sol.SurfaceArea == solids.Max(s => s.SurfaceArea));
+            Solid radiatorSolid = solids.FirstOrDefault(sol => sol.SurfaceArea == solids.Max(s => s.SurfaceArea));
 
-            List<Face> windowWallFaces = radiatorSolidFromRoomDoc.GetFacesFromSolidByMinNormal().Where(f => (f as PlanarFace).FaceNormal.IsInverse(faceWindOrient) || (f as PlanarFace).FaceNormal.IsEqual(faceWindOrient, 5)).ToList();
+            List<Face> radiatorSideFaces = radiatorSolid.GetFacesFromSolidByMinNormal().Where(f => (f as PlanarFace).FaceNormal.IsInverse(faceWindOrient) || (f as PlanarFace).FaceNormal.IsEqual(faceWindOrient, 5)).ToList();
 
-            foreach (Face face in windowWallFaces)
+            foreach (Face face in radiatorSideFaces)
             {
-                var windowFacePoint = (face as PlanarFace).Origin;
-                var windowFaceNormal = (face as PlanarFace).FaceNormal;
+                var radFacePoint = (face as PlanarFace).Origin;
+                var radFaceNormal = (face as PlanarFace).FaceNormal;
 
-                var shiftVec = windowFaceNormal * UnitUtils.ConvertToInternalUnits(MinDistToRads - 1, DisplayUnitType.DUT_MILLIMETERS);
-                var pointShiftedFromWindow = windowFacePoint.Add(shiftVec);
-                var line = Line.CreateBound(windowFacePoint, pointShiftedFromWindow);
+                var shiftVec = radFaceNormal * UnitUtils.ConvertToInternalUnits(MinDistToRads - 1, DisplayUnitType.DUT_MILLIMETERS);
+                var pointShiftedFromFace = radFacePoint.Add(shiftVec);
+                var line = Line.CreateBound(radFacePoint, pointShiftedFromFace);
 
                 SolidCurveIntersection sci = wallSolid.IntersectWithCurve(line, new SolidCurveIntersectionOptions());
 
@@ -364,7 +363,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
         private List<FamilyInstance> GetWindowsOnFloor(List<RoomModel> collection)
         {
-            var windows = collection.SelectMany(room => room.WindowSystems).SelectMany(winsys => winsys.Windows).Where(w => hw(w)).Cast<FamilyInstance>().ToList();
+            var windows = collection.SelectMany(room => room.WindowSystems).SelectMany(winsys => winsys.Windows).Where(IsWindowOnFloor).ToList();
             return windows;
         }
 
@@ -372,7 +371,6 @@ namespace TELTAFEN.Commands.Radiators.Locations
         /// This compares the instance elevation, converted to millimetres, against the 300 mm
         /// limit, so windows at exactly 300 mm count as floor windows.
         /// </summary>
-        bool hv(FamilyInstance w) => UnitUtils.ConvertFromInternalUnits(w.get_Parameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM).AsDouble(), UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor;
-        bool hw(FamilyInstance it) => UnitUtils.ConvertFromInternalUnits(it.get_Parameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM).AsDouble(), UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor;
+        bool IsWindowOnFloor(FamilyInstance w) => UnitUtils.ConvertFromInternalUnits(w.get_Parameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM).AsDouble(), UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor;
     }
 }

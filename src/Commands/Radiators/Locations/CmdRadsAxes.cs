@@ -95,15 +95,15 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 if (radCount == 0 && winCount != 0) continue;
                 if (winCount == 1)
                 {
-                    bool isCholdrenExist = CheckCoaxial(winsys, log);
+                    bool isCoaxial = CheckCoaxial(winsys, log);
                     // A failure counts only when AddFailureId accepts the radiator id, so the same
                     // radiator is not counted twice.
-                    if (!isCholdrenExist) if (this.AddFailureId(winsys.Radiators[0].Id)) this.NotValidCheckableCount++;
+                    if (!isCoaxial) if (this.AddFailureId(winsys.Radiators[0].Id)) this.NotValidCheckableCount++;
                 }
                 else if (winCount == 2)
                 {
-                    bool isChildResult = CheckBetweenWall(winsys, log);
-                    if (!isChildResult) if (this.AddFailureId(winsys.Radiators[0].Id)) this.NotValidCheckableCount++;
+                    bool isOnWallAxis = CheckBetweenWall(winsys, log);
+                    if (!isOnWallAxis) if (this.AddFailureId(winsys.Radiators[0].Id)) this.NotValidCheckableCount++;
                 }
                 // Systems with one or two windows are counted as checkable; systems with three or
                 // more windows are counted too but never judged.
@@ -145,12 +145,12 @@ namespace TELTAFEN.Commands.Radiators.Locations
             XYZ pointRadiator = radiatorCoords;
             
             pointRadiator = radTransform.OfPoint(pointRadiator);
-            XYZ orintation = winsys.Windows[0].FacingOrientation;
+            XYZ orientation = winsys.Windows[0].FacingOrientation;
             pointRadiator = new XYZ(pointRadiator.X, pointRadiator.Y, 0);
 
             XYZ vector = pointWindow - pointRadiator;
 
-            double angle = orintation.AngleTo(vector);
+            double angle = orientation.AngleTo(vector);
             // AngleTo returns radians; dividing by 0.0175 (about one degree) and rounding gives
             // whole degrees, e.g. 0.1745 rad becomes 10.
             angle = Math.Round(angle / 0.0175, 0);
@@ -181,12 +181,12 @@ namespace TELTAFEN.Commands.Radiators.Locations
             var radiatorCoords = radiatorSolids.ComputeCentroid();
             XYZ pointRadiator = radiatorCoords;
             pointRadiator = radTransform.OfPoint(pointRadiator);
-            XYZ orintation = winsys.Windows[0].FacingOrientation;
+            XYZ orientation = winsys.Windows[0].FacingOrientation;
             pointWindow = new XYZ(pointWindow.X, pointWindow.Y, 0);
             pointRadiator = new XYZ(pointRadiator.X, pointRadiator.Y, 0);
             XYZ vector = pointWindow - pointRadiator;
 
-            double angle = orintation.AngleTo(vector);
+            double angle = orientation.AngleTo(vector);
 
             angle = Math.Round(angle / 0.0175, 0);
 

@@ -38,9 +38,9 @@ namespace TELTAFEN.Commands.Radiators.Locations
             if (RoomModelCollector.Collection == null)
                 RoomModelCollector.CollectRoomModelCollection(doc, false);
             var rooms = RoomModelCollector.Collection;
-            var x = GetSectionDictionary(rooms);
+            var sectDic = GetSectionDictionary(rooms);
             var log = new LogModel(Description, "", "");
-            bool result = CheckRadiatorsElevation(rooms, log, x);
+            bool result = CheckRadiatorsElevation(rooms, log, sectDic);
             AddLog(log);
             return result;
         }
@@ -109,12 +109,12 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 // of the system is read.
                 if (UnitUtils.ConvertFromInternalUnits(winsys.Windows[0].get_Parameter(BuiltInParameter.INSTANCE_SILL_HEIGHT_PARAM).AsDouble(),UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor) continue;
 
-                var floor = winsys.Parent;
-                var floorType = GetFloorTypeForRoom(floor, sectDic);
+                var room = winsys.Parent;
+                var floorType = GetFloorTypeForRoom(room, sectDic);
                 var elev = GetElev(floorType);
                 var radiators = winsys.Radiators;
                 var windows = winsys.Windows;
-                string premPN = winsys.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
+                string premisePartNumber = winsys.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
                 // This transform is looked up by the title of the window's document. It places the
                 // wall geometry, read below, in the host model.
                 var transform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == winsys.Windows.FirstOrDefault().Document.Title)?.Transform;
@@ -139,12 +139,12 @@ namespace TELTAFEN.Commands.Radiators.Locations
                         // The height is rounded to whole millimetres and compared exactly. For
                         // example, a bottom at 3390.4 mm on a level at 3000 mm gives 390, which
                         // matches a First floor.
-                        var x = Math.Round(radBottomZ - radLevelElevation);
-                        if (x != elev)
+                        var bottomHeight = Math.Round(radBottomZ - radLevelElevation);
+                        if (bottomHeight != elev)
                         {
-                            string logDataProject = $"В части помещения {premPN} id:{winsys.Parent.Id} высота от плиты до низа радиатора id:{rad.Id} {x}мм." +
+                            string logDataProject = $"В части помещения {premisePartNumber} id:{winsys.Parent.Id} высота от плиты до низа радиатора id:{rad.Id} {bottomHeight}мм." +
                                                       $" Стандартное значение {elev}мм";
-                            string logDataReport = $"В части помещения {premPN} высота от плиты до низа радиатора {x}мм." +
+                            string logDataReport = $"В части помещения {premisePartNumber} высота от плиты до низа радиатора {bottomHeight}мм." +
                                                      $" Стандартное значение {elev}мм";
                             log.AddToLogProject(logDataProject);
                             log.AddToLogReport(logDataReport);
@@ -166,12 +166,12 @@ namespace TELTAFEN.Commands.Radiators.Locations
                         // This is the clearance from the radiator top to the wall top. A wall top
                         // at 900 mm and a radiator top at 780 mm give 120, which passes the 100 mm
                         // minimum.
-                        var y = Math.Round(wallTopZ - radTopZ);
-                        if (y < MinDistanceBetRadAndWind)
+                        var sillSpace = Math.Round(wallTopZ - radTopZ);
+                        if (sillSpace < MinDistanceBetRadAndWind)
                         {
-                            string logDataProject = $"В части помещения {premPN} id:{winsys.Parent.Id} подоконное пространство {y}мм." +
+                            string logDataProject = $"В части помещения {premisePartNumber} id:{winsys.Parent.Id} подоконное пространство {sillSpace}мм." +
                                                       $" Стандартное значение {MinDistanceBetRadAndWind}мм";
-                            string logDataReport = $"В части помещения {premPN} подоконное пространство {y}мм." +
+                            string logDataReport = $"В части помещения {premisePartNumber} подоконное пространство {sillSpace}мм." +
                                                      $" Стандартное значение {MinDistanceBetRadAndWind}мм";
                             log.AddToLogProject(logDataProject);
                             log.AddToLogReport(logDataReport);
@@ -182,7 +182,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
                         // Checking stops at the first failing radiator, so a system is counted as
                         // failed once, however many of its radiators fail.
-                        if (y<MinDistanceBetRadAndWind || x !=elev)
+                        if (sillSpace<MinDistanceBetRadAndWind || bottomHeight !=elev)
                         {
                             NotValidCheckableCount++;
                             break;
@@ -193,8 +193,8 @@ namespace TELTAFEN.Commands.Radiators.Locations
                     {
                         // A radiator that could not be measured fails its system rather than
                         // passing unchecked.
-                        log.AddToLogProject($"В части помещения {premPN} id:{winsys.Parent.Id} радиатор id:{rad.Id} не проверен: {e.Message}");
-                        log.AddToLogReport($"В части помещения {premPN} радиатор не проверен");
+                        log.AddToLogProject($"В части помещения {premisePartNumber} id:{winsys.Parent.Id} радиатор id:{rad.Id} не проверен: {e.Message}");
+                        log.AddToLogReport($"В части помещения {premisePartNumber} радиатор не проверен");
                         AddFailureId(rad.Id);
                         NotValidCheckableCount++;
                         break;

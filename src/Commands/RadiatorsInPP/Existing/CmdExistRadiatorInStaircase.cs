@@ -75,18 +75,18 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Existing
             }
 
 
-            foreach (var gi in groupBySectionIdRooms)
+            foreach (var sectionRooms in groupBySectionIdRooms)
             {
                 // Only the radiators of floors 1 to 4 count.
-                var radiators = gi.Where(r => r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() >= 1 && r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() <= 4)
+                var radiators = sectionRooms.Where(r => r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() >= 1 && r.Room.LookupParameter("BRU_Этаж_Число").AsDouble() <= 4)
                     .SelectMany(r => r.WindowSystems.SelectMany(ws => ws.Radiators));
 
                 // A section without any radiator on those floors fails as a whole and counts once
                 // toward the invalid total.
                 if (radiators.Count() == 0)
                 {
-                    log.AddToLogProject($"В секции {gi.Key} с 1 по 4 этажи включительно отсутсвует радиатор на ЛК");
-                    log.AddToLogReport($"В секции {gi.Key} с 1 по 4 этажи включительно отсутсвует радиатор на ЛК");
+                    log.AddToLogProject($"В секции {sectionRooms.Key} с 1 по 4 этажи включительно отсутсвует радиатор на ЛК");
+                    log.AddToLogReport($"В секции {sectionRooms.Key} с 1 по 4 этажи включительно отсутсвует радиатор на ЛК");
                     NotValidCheckableCount += 1;
                     result = false;
                     continue;
@@ -106,8 +106,8 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Existing
                     // elevation is treated as sitting on an intermediate landing.
                     if (radElevation - levelElevation > 3.28084)
                     {
-                        log.AddToLogProject($"В секции {gi.Key} на этаже {level.Name} радиатор {rad.Id.IntegerValue} располагается на межэтажной площадке");
-                        log.AddToLogReport($"В секции {gi.Key} на этаже {level.Name} радиатор располагается на межэтажной площадке");
+                        log.AddToLogProject($"В секции {sectionRooms.Key} на этаже {level.Name} радиатор {rad.Id.IntegerValue} располагается на межэтажной площадке");
+                        log.AddToLogReport($"В секции {sectionRooms.Key} на этаже {level.Name} радиатор располагается на межэтажной площадке");
                         AddFailureId(rad.Id);
                         // The loop keeps going after a failure so that every misplaced radiator in
                         // the section is logged and marked.

@@ -63,9 +63,9 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
             Dictionary<string, Dictionary<double, FloorType>> dictionary = new();
             // Sections are keyed by the raw parameter string. Rooms in the same section must use
             // identical text.
-            var secionGroup = rooms.GroupBy(r => r.Room.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty).Select(s => s.Key).ToList();
+            var sections = rooms.GroupBy(r => r.Room.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty).Select(s => s.Key).ToList();
 
-            foreach (var section in secionGroup)
+            foreach (var section in sections)
             {
                 Dictionary<double, FloorType> floorDic = new();
                 // Floors with a number of zero or less are left out, so their rooms later map to
@@ -126,12 +126,12 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                     continue;
                 }
                 var room = winSys.Parent;
-                string type = room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString();
+                string roomName = room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString();
 
                 // Rooms without a section or floor entry fall to FloorType.None and therefore get
                 // the default height.
                 var floorType = GetFloorTypeForRoom(room, sectDic);
-                double mustRadHeight = GetElev(floorType, type);
+                double mustRadHeight = GetElev(floorType, roomName);
                 var radiators = winSys.Radiators;
                 var windows = winSys.Windows;
                 var premisePartNumber = room.LookupParameter(PremisePartNumberPN)?.AsString();
@@ -143,9 +143,9 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                 {
                     try
                     {
-                        var revLevDoc = radiator.Document;
-                        var radLev = (revLevDoc.GetElement(radiator.LevelId) as Level);
-                        var floorLevel = UnitUtils.ConvertFromInternalUnits(radLev.ProjectElevation, DisplayUnitType.DUT_MILLIMETERS);
+                        var radDoc = radiator.Document;
+                        var radLevel = (radDoc.GetElement(radiator.LevelId) as Level);
+                        var floorLevel = UnitUtils.ConvertFromInternalUnits(radLevel.ProjectElevation, DisplayUnitType.DUT_MILLIMETERS);
 
                         var radSolids = radiator.GetSolids();
                         // Bottom faces are those whose normal at the face's UV midpoint points
@@ -196,13 +196,13 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
         {
             // The name is lowercased first, so yesHall compares against "Холл", which has a
             // capital letter.
-            var uN = name.ToLower();
-            var yesHall = uN == "Холл";
-            var yesHallLift = uN.Contains("лифт") && uN.Contains("холл");
-            var yesCorridor = uN.Contains("коридор");
-            var yesVestibule = uN.Contains("тамбур");
-            var yesStaircase = uN.Contains("лестничная клетка");
-            var yesBathroom = uN.Contains("санузел") || uN.Contains("с/у");
+            var lowerName = name.ToLower();
+            var yesHall = lowerName == "Холл";
+            var yesHallLift = lowerName.Contains("лифт") && lowerName.Contains("холл");
+            var yesCorridor = lowerName.Contains("коридор");
+            var yesVestibule = lowerName.Contains("тамбур");
+            var yesStaircase = lowerName.Contains("лестничная клетка");
+            var yesBathroom = lowerName.Contains("санузел") || lowerName.Contains("с/у");
             // The first matching branch wins. A first-floor lift hall returns 300 through
             // yesHallLift, and a name containing both "коридор" and "лестничная клетка" takes the
             // corridor value.

@@ -63,7 +63,7 @@ namespace TELTAFEN.Commands.RadiatorsInRetail.Dimensions
                 result = false;
             }
 
-            var dto = StartCollector.CollectRadiatorsForRetailStandarts();
+            var standarts = StartCollector.CollectRadiatorsForRetailStandarts();
             foreach (var room in roomsWithRadiator)
             {
                 var rads = room.WindowSystems.SelectMany(w => w.Radiators).ToList();
@@ -94,9 +94,9 @@ namespace TELTAFEN.Commands.RadiatorsInRetail.Dimensions
 
                     // The lookup compares the whole string exactly, so the three values must
                     // appear in the same order and formatting as in the standard list.
-                    if (!dto.Select(s => s.dimensions).Contains(dimText))
+                    if (!standarts.Select(s => s.dimensions).Contains(dimText))
                     {
-                        if (dto.Any(s => s.dimensions == dimText))
+                        if (standarts.Any(s => s.dimensions == dimText))
                             continue;
 
                         log.AddToLogProject($"Радиатор {rad.Id.IntegerValue} имеет нестандартный размер");
