@@ -8,15 +8,15 @@ namespace TELTAFEN.Extensions {
         /// </summary>
         public static Curve LiftToZero(this Curve curve) {
             var startPoint = curve.GetEndPoint(0);
-            Autodesk.Revit.DB.XYZ offsetedStartPoint = new Autodesk.Revit.DB.XYZ(startPoint.X, startPoint.Y, 0);
+            XYZ offsetedStartPoint = new XYZ(startPoint.X, startPoint.Y, 0);
             var endPoint = curve.GetEndPoint(1);
-            Autodesk.Revit.DB.XYZ offsetedEndPoint = new Autodesk.Revit.DB.XYZ(endPoint.X, endPoint.Y, 0);
+            XYZ offsetedEndPoint = new XYZ(endPoint.X, endPoint.Y, 0);
             Curve newCurve = Line.CreateBound(offsetedStartPoint, offsetedEndPoint);
             return newCurve;
         }
         public static Curve LiftOneMeter(this Curve curve) {
             // The shift is 3 internal units (feet), about 0.91 m.
-            var transform = Transform.CreateTranslation(new Autodesk.Revit.DB.XYZ(0, 0, 3));
+            var transform = Transform.CreateTranslation(new XYZ(0, 0, 3));
             return curve.CreateTransformed(transform);
         }
         /// <summary>
@@ -77,10 +77,10 @@ namespace TELTAFEN.Extensions {
             // Both curves must be Lines; a non-Line gives a null and throws here.
             return fLine.Direction.IsEqual(sLine.Direction, 5) || fLine.Direction.IsInverse(sLine.Direction);
         }
-        public static Autodesk.Revit.DB.XYZ GetPerpendicular(this Curve curve) {
+        public static XYZ GetPerpendicular(this Curve curve) {
             var curveDirection = (curve as Line).Direction.Normalize();
             var basePoint = curve.Evaluate(0.5, true);
-            var zOrt = new Autodesk.Revit.DB.XYZ(0, 0, 1);
+            var zOrt = new XYZ(0, 0, 1);
             // The cross product with +Z turns the direction 90 degrees in plan, so for direction
             // (1,0,0) the result is (0,-1,0).
             var perp = curveDirection.CrossProduct(zOrt);

@@ -43,7 +43,7 @@ namespace TELTAFEN.Extensions
                     // The logical tree can hold plain objects such as strings; only dependency
                     // objects are passed on.
                     var depObj = obj as DependencyObject;
-                    if (depObj != null) yield return (DependencyObject)obj;
+                    if (depObj != null) yield return depObj;
                 }
             }
             else

@@ -24,8 +24,8 @@ namespace TELTAFEN.Extensions
                 };
 
                 var geoElem = elem.get_Geometry(geoOption);
-                var symbol = geoElem.FirstOrDefault(g => g is GeometryInstance) as GeometryInstance ;
-                var symbolGeometry = symbol?.GetInstanceGeometry();
+                var geometryInstance = geoElem.FirstOrDefault(g => g is GeometryInstance) as GeometryInstance ;
+                var symbolGeometry = geometryInstance?.GetInstanceGeometry();
 
                 var solidsLst = new List<Solid>();
                 // If the instance geometry has solids that all have zero volume, the result is an
@@ -66,8 +66,8 @@ namespace TELTAFEN.Extensions
                 };
 
                 var geoElem = elem.get_Geometry(geoOption);
-                var symbol = geoElem.FirstOrDefault(g => g is GeometryInstance) as GeometryInstance;
-                var symbolGeometry = symbol?.GetInstanceGeometry();
+                var geometryInstance = geoElem.FirstOrDefault(g => g is GeometryInstance) as GeometryInstance;
+                var symbolGeometry = geometryInstance?.GetInstanceGeometry();
 
                 var solidsLst = new List<Solid>();
 

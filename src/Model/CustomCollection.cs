@@ -145,8 +145,7 @@ namespace TELTAFEN.Model
                     continue;
                 // Получаем имя уровня
                 var level = doc.GetElement(item.LevelId).Name;
-                var item2 = new TypeTransferObject<T>(section, level, item);
-                listWithSections.Add(item2);
+                listWithSections.Add(new TypeTransferObject<T>(section, level, item));
             }
 
             // Разделяем составные секции на несколько отдельных с одинаковым элементом
@@ -187,9 +186,9 @@ namespace TELTAFEN.Model
                 // Exactly two numbers are taken as an inclusive range. For example, "Секция 2-4"
                 // gives sections 2, 3 and 4. If the first number is greater than the second, the
                 // loop adds nothing and the element is lost.
-                var A = int.Parse(matches[0].Value);
-                var B = int.Parse(matches[1].Value);
-                for (int i = A; i <= B; i++)
+                var first = int.Parse(matches[0].Value);
+                var last = int.Parse(matches[1].Value);
+                for (int i = first; i <= last; i++)
                 {
                     list.Add(new TypeTransferObject<T>($"{nameSection} {i}", item.Level, item.Item));
                 }
@@ -231,7 +230,7 @@ namespace TELTAFEN.Model
             var items = collection
                 .Where(d => d.Key.Item1 == section)
                 .Select(d => d.Value)
-                .Select(l => l.ToList().Cast<T>().ToList())
+                .Select(l => l.ToList())
                 .ToList();
             var elements = new List<T>();
             foreach (var item in items)

@@ -13,11 +13,11 @@ namespace TELTAFEN.Helpers.Collector
         /// </summary>
         public List<FamilyInstance> Collect(Document doc, View activeView = null)
         {
-            var instances1 = activeView == null ? new FilteredElementCollector(doc) : new FilteredElementCollector(doc, activeView.Id);
+            var collector = activeView == null ? new FilteredElementCollector(doc) : new FilteredElementCollector(doc, activeView.Id);
 
             // Only generic-model instances whose family name is exactly "Корзина под кондиционер"
             // match.
-            List<FamilyInstance> instances = instances1
+            List<FamilyInstance> instances = collector
                 .OfCategory(BuiltInCategory.OST_GenericModel)
                 .WhereElementIsNotElementType()
                 .OfType<FamilyInstance>()

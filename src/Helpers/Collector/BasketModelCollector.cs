@@ -8,7 +8,6 @@ using Autodesk.Revit.DB.Architecture;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MathMax = System.Math;
 using FloorType = TELTAFEN.Enums.FloorType;
 
 namespace TELTAFEN.Helpers.Collector
@@ -156,8 +155,8 @@ namespace TELTAFEN.Helpers.Collector
                 try
                 {
                     Room locationRoom = GetLocationRoom(docs, basket);
-                    List<FamilyInstance> wOfBasket = GetWindowsForBasket(basket, locationRoom, windows);
-                    List<Wall> cOfBasket = GetCurtainsForBasket(locationRoom);
+                    List<FamilyInstance> basketWindows = GetWindowsForBasket(basket, locationRoom, windows);
+                    List<Wall> basketCurtains = GetCurtainsForBasket(locationRoom);
                     int[] basketSizes = GetBasketSizes(basket);
                     // A basket whose centroid lies in no room of any document is treated as
                     // standing outside the building.
@@ -166,28 +165,28 @@ namespace TELTAFEN.Helpers.Collector
                         : BasketLocationType.Inside;
 
                     FlatBasketModel flat = GetFlatBasketModel(docs, basket, flats, locationRoom);
-                    int winW = GetWindowWidth(wOfBasket);
-                    int winH = GetWindowHeight(wOfBasket);
+                    int windowWidth = GetWindowWidth(basketWindows);
+                    int windowHeight = GetWindowHeight(basketWindows);
 
                     // Inside baskets are checked against a fixed size and the window count.
                     // Outside baskets are checked against the standards table, keyed by window
                     // width.
                     bool isStandart = locationType == BasketLocationType.Inside
-                        ? InsideBasketIsStandart(basketSizes, wOfBasket.Count)
-                        : OutsideBasketIsStandart(basketSizes, winW, standartSizes);
+                        ? InsideBasketIsStandart(basketSizes, basketWindows.Count)
+                        : OutsideBasketIsStandart(basketSizes, windowWidth, standartSizes);
 
                     BasketModel basketModel = new BasketModel(basketSizes[0],
                                                               basketSizes[1],
                                                               basketSizes[2],
-                                                              winW,
-                                                              winH,
+                                                              windowWidth,
+                                                              windowHeight,
                                                               isStandart,
                                                               locationType,
                                                               flat,
                                                               locationRoom,
                                                               basket,
-                                                              wOfBasket,
-                                                              cOfBasket);
+                                                              basketWindows,
+                                                              basketCurtains);
 
                     result.Add(basketModel);
                 }
@@ -281,7 +280,7 @@ namespace TELTAFEN.Helpers.Collector
                 // Falls back to points shifted down by 3 when the raised search finds nothing or
                 // finds a room on a different level than the basket. The result of this last
                 // search is kept even if it is null.
-                if (result is null || result is not null && result.Level.Id.IntegerValue != basket.LevelId.IntegerValue)
+                if (result is null || result.Level.Id.IntegerValue != basket.LevelId.IntegerValue)
                 {
                     XYZ[] pointsAroundBasketDropped = pointsAroundBasket.Select(p => DropPoint(p)).ToArray();
                     result = pointsAroundBasketDropped
@@ -358,10 +357,10 @@ namespace TELTAFEN.Helpers.Collector
                     continue;
                 }
 
-                ElementId cId = elem.Category.Id;
+                ElementId categoryId = elem.Category.Id;
                 // Boundaries formed by linked models are searched for curtain walls in their own
                 // documents; a curtain wall of the room's own document is taken as it is.
-                if (cId.IntegerValue == (int)BuiltInCategory.OST_RvtLinks)
+                if (categoryId.IntegerValue == (int)BuiltInCategory.OST_RvtLinks)
                 {
                     Document linkDoc = (elem as RevitLinkInstance).GetLinkDocument();
                     // LinkElementId addresses the element inside the linked document, not in the
@@ -372,14 +371,13 @@ namespace TELTAFEN.Helpers.Collector
                         continue;
                     }
 
-                    ElementId wallCategoryId = linkedElement.Category.Id;
                     if (linkedElement is Wall linkedWall)
                     {
                         if (linkedWall.WallType.Kind == WallKind.Curtain)
                             result.Add(linkedWall);
                     }
                 }
-                else if (cId.IntegerValue == (int)BuiltInCategory.OST_Walls)
+                else if (categoryId.IntegerValue == (int)BuiltInCategory.OST_Walls)
                 {
                     if (elem is Wall wall && wall.WallType.Kind == WallKind.Curtain)
                         result.Add(wall);
@@ -439,8 +437,8 @@ namespace TELTAFEN.Helpers.Collector
 
                 // A segment bounded by a link instance must be resolved through the link document
                 // to reach the actual wall.
-                ElementId cId = elem.Category.Id; // Revit Links
-                if (cId.IntegerValue == (int)BuiltInCategory.OST_RvtLinks)
+                ElementId categoryId = elem.Category.Id; // Revit Links
+                if (categoryId.IntegerValue == (int)BuiltInCategory.OST_RvtLinks)
                 {
                     Document linkDoc = (elem as RevitLinkInstance).GetLinkDocument();
                     Element linkedElement = linkDoc.GetElement(s.LinkElementId);
@@ -449,7 +447,6 @@ namespace TELTAFEN.Helpers.Collector
                         continue;
                     }
 
-                    ElementId wallCategoryId = linkedElement.Category.Id;
                     if (linkedElement is Wall linkedWall)
                     {
                         if (linkedWall.WallType.Kind != WallKind.Curtain)
@@ -475,7 +472,7 @@ namespace TELTAFEN.Helpers.Collector
         {
             // Distances are compared squared to avoid a square root. A radius of 1500 mm gives a
             // squared radius in square feet of internal units.
-            double quadRadius = MathMax.Pow(UnitUtils.ConvertToInternalUnits(1500, UnitTypeId.Millimeters), 2);
+            double quadRadius = Math.Pow(UnitUtils.ConvertToInternalUnits(1500, UnitTypeId.Millimeters), 2);
 
             List<FamilyInstance> result = windows.Where(w =>
             {
@@ -483,7 +480,7 @@ namespace TELTAFEN.Helpers.Collector
                 XYZ newPoint = RoomModelCollector.ToLinkCoordinates(w, point);
                 XYZ wPoint = (w.Location as LocationPoint).Point;
 
-                double distance = MathMax.Pow(newPoint.X - wPoint.X, 2) + MathMax.Pow(newPoint.Y - wPoint.Y, 2) + MathMax.Pow(newPoint.Z - wPoint.Z, 2);
+                double distance = Math.Pow(newPoint.X - wPoint.X, 2) + Math.Pow(newPoint.Y - wPoint.Y, 2) + Math.Pow(newPoint.Z - wPoint.Z, 2);
                 return distance <= quadRadius;
             }).ToList();
 
@@ -641,19 +638,19 @@ namespace TELTAFEN.Helpers.Collector
         public static int GetMaxOfParametersWindow(FamilyInstance window, string[] parameters)
         {
             // Each parameter is read twice: slot 2i from the instance and slot 2i+1 from its type.
-            double?[] ds = new double?[parameters.Length * 2];
+            double?[] values = new double?[parameters.Length * 2];
 
             for (int i = 0; i < parameters.Length; i++)
             {
-                ds[i * 2] = window.LookupParameter(parameters[i])?.AsDouble();
-                ds[i * 2 + 1] = window.Symbol.LookupParameter(parameters[i])?.AsDouble();
+                values[i * 2] = window.LookupParameter(parameters[i])?.AsDouble();
+                values[i * 2 + 1] = window.Symbol.LookupParameter(parameters[i])?.AsDouble();
             }
 
             // Values are converted to millimetres and rounded to whole numbers, and missing
             // parameters become 0, so the maximum below is never taken over an empty set.
-            for (int i = 0; i < ds.Length; i++) ds[i] = Convert.ToInt32(UnitUtils.ConvertFromInternalUnits(ds[i] ?? 0, UnitTypeId.Millimeters));
+            for (int i = 0; i < values.Length; i++) values[i] = Convert.ToInt32(UnitUtils.ConvertFromInternalUnits(values[i] ?? 0, UnitTypeId.Millimeters));
 
-            int res = (int)ds.Where(v => v.HasValue).Max(v => v.Value);
+            int res = (int)values.Where(v => v.HasValue).Max(v => v.Value);
             return res;
         }
     }

@@ -142,8 +142,8 @@ namespace TELTAFEN.Helpers.Collector {
             // The radiator point is moved to the host coordinates with its own document transform,
             // then into each window's document with that document's inverse; documents are
             // matched by Title only.
-            var dtM1 = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == radiator.Document.Title)?.Transform;
-            var pointRadiator = dtM1.OfPoint((radiator.Location as LocationPoint).Point);
+            var radiatorTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == radiator.Document.Title)?.Transform;
+            var pointRadiator = radiatorTransform.OfPoint((radiator.Location as LocationPoint).Point);
             double Distance(FamilyInstance w) => (w.Location as LocationPoint).Point.DistanceTo(RoomModelCollector.ToLinkCoordinates(w, pointRadiator));
             // Returns the nearest window closer than 1500 mm.
             var windowFromRad = windows.OrderBy(Distance).FirstOrDefault(w => Distance(w) < UnitUtils.ConvertToInternalUnits(1500, UnitTypeId.Millimeters));
@@ -200,18 +200,17 @@ namespace TELTAFEN.Helpers.Collector {
             if(instance.Location == null) return null;
             // A host that is a room is taken directly, with no point search.
             if(instance.Host != null && instance.Host as Room != null) return instance.Host as Room;
-            var tranformM = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == instance.Document.Title)?.Transform;
+            var transform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == instance.Document.Title)?.Transform;
             // Windows use their location point; other instances use the centroid of their largest
             // solid. Either point, and the shift below, is moved into host coordinates.
-            XYZ point = isWindow ? tranformM.OfPoint((instance.Location as LocationPoint).Point) : tranformM.OfPoint(instance.GetMaxSolid().ComputeCentroid());
-            var moveVector = tranformM.OfVector(isWindow? -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(500, UnitTypeId.Millimeters) : -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Millimeters));
+            XYZ point = isWindow ? transform.OfPoint((instance.Location as LocationPoint).Point) : transform.OfPoint(instance.GetMaxSolid().ComputeCentroid());
+            var moveVector = transform.OfVector(isWindow? -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(500, UnitTypeId.Millimeters) : -instance.FacingOrientation * UnitUtils.ConvertToInternalUnits(100, UnitTypeId.Millimeters));
             // The room is tried at the point, then shifted against the facing direction (500 mm
             // for windows, 100 mm otherwise), then along it; each try checks every document in
             // turn and the first room found wins.
             var roomFound = StartCollector.Transforms.Select(d => d.Document.GetRoomAtPoint(d.Transform.Inverse.OfPoint(point))).FirstOrDefault(d => d != null) ??
                             StartCollector.Transforms.Select(d => d.Document.GetRoomAtPoint(d.Transform.Inverse.OfPoint(point.Add(moveVector)))).FirstOrDefault(d => d != null) ??
                                 StartCollector.Transforms.Select(d => d.Document.GetRoomAtPoint(d.Transform.Inverse.OfPoint(point.Add(-moveVector)))).FirstOrDefault(d => d != null);
-            if(roomFound == null) return null;
             return roomFound;
         }
     }

@@ -80,11 +80,6 @@ namespace TELTAFEN.Helpers.Collector
 
             if (collection.Count == 0) return collection;
 
-            // выбираем номера выделенных комнат
-            // A number without a second part gives 0.
-            var numbers = collection.Select(f => int.TryParse(f.Number?.Split('.').ElementAtOrDefault(1), out int n) ? n : 0);
-            var min = numbers.Min();
-
             return collection;
         }
 
@@ -179,7 +174,7 @@ namespace TELTAFEN.Helpers.Collector
                     .FirstOrDefault(r => r != null);
                 // Falls back to points lowered by 3 internal units when nothing is found above or
                 // when the room found above sits on a different level than the basket.
-                if (room == null || room != null && room.Level.Id.IntegerValue != basket.LevelId.IntegerValue)
+                if (room == null || room.Level.Id.IntegerValue != basket.LevelId.IntegerValue)
                 {
                     var loweredPoints = points.Select(p => DropPoint(p)).ToArray();
                     room = loweredPoints.SelectMany(p => transforms.Select(t => t.Document.GetRoomAtPoint(t.Transform.Inverse.OfPoint(p))))
@@ -264,10 +259,10 @@ namespace TELTAFEN.Helpers.Collector
             return centroid;
         }
 
-        private static List<Wall> GetCurtainsForBasket(Room room, IEnumerable<Wall> curtaindWithDoors)
+        private static List<Wall> GetCurtainsForBasket(Room room, IEnumerable<Wall> curtainsWithDoors)
         {
             if (room == null) return new List<Wall>();
-            var instances = GetCurtainsFromRoom(room, curtaindWithDoors);
+            var instances = GetCurtainsFromRoom(room, curtainsWithDoors);
             return instances;
         }
 
@@ -332,10 +327,10 @@ namespace TELTAFEN.Helpers.Collector
             foreach (var boundary in roomBoundary)
             {
                 // An ElementId of -1 means the segment is not bound by any element.
-                var inst = boundary.ElementId.IntegerValue == -1 ? null : boundary.ElementId;
-                if (inst == null) continue;
+                var id = boundary.ElementId.IntegerValue == -1 ? null : boundary.ElementId;
+                if (id == null) continue;
 
-                var boundaryElement = doc.GetElement(inst);
+                var boundaryElement = doc.GetElement(id);
 
                 // если комната граничит не с другим Element - пропускаем
                 if (boundaryElement == null) continue;

@@ -83,12 +83,12 @@ namespace TELTAFEN.Helpers.Collector
 
         private static void PerformModels(IList<RoomModel> list)
         {
-            var count = 0;
+            var roomId = 0;
             try
             {
                 foreach (var roomModel in list)
                 {
-                    count = roomModel.RoomId;
+                    roomId = roomModel.RoomId;
                     // Systems are grouped by the string form of their first window's facing
                     // direction, so only systems whose windows face exactly the same way meet in
                     // one group. Systems with no windows are left out of this pass.
@@ -265,7 +265,7 @@ namespace TELTAFEN.Helpers.Collector
             {
                 // A failure stops processing for all remaining rooms. The message carries the id
                 // of the room being processed at the time.
-                TaskDialog.Show("Ошибка", $"Ошибка при преобразовании\n{e.Message}_{count}");
+                TaskDialog.Show("Ошибка", $"Ошибка при преобразовании\n{e.Message}_{roomId}");
             }
         }
 
@@ -804,7 +804,6 @@ namespace TELTAFEN.Helpers.Collector
         /// </summary>
         private static Wall GetBaseWallFromRadiator(IList<Wall> externalWalls, FamilyInstance radiator)
         {
-            var doc = radiator.Document;
             var transformRadiator = StartCollector.Transforms.FirstOrDefault(t=>t.Document.Title == radiator.Document.Title)?.Transform;
             var transformWall = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == externalWalls.First().Document.Title)?.Transform;
             transformWall = transformWall.Inverse;
@@ -812,13 +811,9 @@ namespace TELTAFEN.Helpers.Collector
             var centerRadiator = transformWall.OfPoint(transformRadiator.OfPoint(((radiator.Location) as LocationPoint).Point));
 
             var offset = UnitUtils.ConvertToInternalUnits(500, UnitTypeId.Millimeters);
-            var lineRad = centerRadiator.Add(radiator.FacingOrientation * offset);
-            var lineRad2 = centerRadiator.Add(radiator.FacingOrientation * -offset);
-            var lineMid = Line.CreateBound(centerRadiator, lineRad);
-            var lineMid2 = Line.CreateBound(centerRadiator, lineRad2);
             // The test line runs 500 mm to each side of the radiator centre along its facing
             // direction, 1000 mm in all. The first wall whose solid it crosses is returned.
-            var lineTwo = Line.CreateBound(centerRadiator.Add(radiator.FacingOrientation * offset), centerRadiator.Add(radiator.FacingOrientation * -offset));
+            var probeLine = Line.CreateBound(centerRadiator.Add(radiator.FacingOrientation * offset), centerRadiator.Add(radiator.FacingOrientation * -offset));
             Wall found = null;
             foreach (var wall in externalWalls)
             {
@@ -826,7 +821,7 @@ namespace TELTAFEN.Helpers.Collector
                 {
                     if(wallSolid == null)
                         continue;
-                    var intersection = wallSolid.IntersectWithCurve(lineTwo, new SolidCurveIntersectionOptions());
+                    var intersection = wallSolid.IntersectWithCurve(probeLine, new SolidCurveIntersectionOptions());
                     if (intersection.SegmentCount > 0)
                     {
                         found = wall;

@@ -493,8 +493,8 @@ namespace TELTAFEN.Helpers.Collector
                 where i.Symbol.get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM).AsString() == "Корзина под кондиционер"
                 select i).Where(b =>
                 {
-                    List<Solid> list2 = b.GetSolids();
-                    return list2?.Count != 0;
+                    List<Solid> solids = b.GetSolids();
+                    return solids?.Count != 0;
                 })
                 .ToList();
             return list;
@@ -532,14 +532,14 @@ namespace TELTAFEN.Helpers.Collector
         {
             // The parsed list is never null-checked, so an empty or "null" resource would make the
             // loop below throw.
-            var windows = JsonConvert.DeserializeObject<List<WindowSystemTypesDTO>>(Resource.WindowMatrix);
+            var rows = JsonConvert.DeserializeObject<List<WindowSystemTypesDTO>>(Resource.WindowMatrix);
 
             List<WindowSystemTypesDTO> result = new List<WindowSystemTypesDTO>();
-            foreach (WindowSystemTypesDTO type in windows)
+            foreach (WindowSystemTypesDTO type in rows)
             {
                 // Matching uses ==, so this relies on WindowSystemTypesDTO equality; with only
                 // reference equality every entry matches just itself and goes through unchanged.
-                List<WindowSystemTypesDTO> matches = windows.Where(t => t == type).ToList();
+                List<WindowSystemTypesDTO> matches = rows.Where(t => t == type).ToList();
                 // Rows that occur once are kept as read, system type included.
                 if (matches.Count == 1)
                 {
@@ -555,15 +555,15 @@ namespace TELTAFEN.Helpers.Collector
                     // The merged row copies the four sizes and takes OneOrTwoRads as its type, so
                     // the pair appears once in the result. Groups of three or more matches are
                     // dropped.
-                    WindowSystemTypesDTO type2 = new WindowSystemTypesDTO()
+                    WindowSystemTypesDTO merged = new WindowSystemTypesDTO()
                     {
                         windowLength = type.windowLength,
                         windowHeight = type.windowHeight,
                         radiatorLength = type.radiatorLength,
                         radiatorHeight = type.radiatorHeight
                     };
-                    type2.systemType = Enums.WindowSystemType.OneOrTwoRads;
-                    result.Add(type2);
+                    merged.systemType = Enums.WindowSystemType.OneOrTwoRads;
+                    result.Add(merged);
                 }
             }
 

@@ -25,7 +25,7 @@ namespace TELTAFEN.Helpers.Geometry
             List<Face> filteredFaces = new List<Face>();
             foreach (Face f in faces)
             {
-                faceList.Add(f as Face);
+                faceList.Add(f);
             }
             if(equality == false)
             { 
@@ -56,7 +56,7 @@ namespace TELTAFEN.Helpers.Geometry
             List<Face> filteredFaces = new List<Face>();
             foreach (Face f in faces)
             {
-                faceList.Add(f as Face);
+                faceList.Add(f);
             }
             if(equality == false)
             { 
@@ -115,34 +115,33 @@ namespace TELTAFEN.Helpers.Geometry
             for (int i = 0; i < lineList.Count ; i++)
             {      
 
-                Curve curveCt = curve;
+                Curve current = curve;
                 for (int j = 0; j < lineList.Count; j++)
                 {
-                    Curve realJ = lineList[j];
+                    Curve candidate = lineList[j];
                     // This skips the current curve so it isn't matched to itself, and every curve
                     // already placed, so the source of a reversed copy isn't placed again.
-                    if (curveCt.Equals(realJ) || placed.Contains(realJ)) continue;
+                    if (current.Equals(candidate) || placed.Contains(candidate)) continue;
                     // The method returns as soon as every curve is placed, so a closed loop ends
                     // here. The outer loop only limits how many times the chain can be followed.
                     if (orderedList.Count == lineList.Count) return orderedList;
 
-                    bool getCont = curveCt.IsContinuedByStart(realJ);
-                    bool getContEnd = curveCt.IsContinuedByEnd(realJ);
-                    if (getCont == true)
+                    bool continuesByStart = current.IsContinuedByStart(candidate);
+                    bool continuesByEnd = current.IsContinuedByEnd(candidate);
+                    if (continuesByStart)
                     {
-                        curve = realJ;
+                        curve = candidate;
                         orderedList.Add(curve);
-                        placed.Add(realJ);
+                        placed.Add(candidate);
                         break;
                     }
-                    if (getContEnd == true)
+                    if (continuesByEnd)
                     {
                         // A curve that joins by its end is rebuilt as a reversed bound line, so
                         // any arc or spline in this position is replaced by its chord.
-                        Curve revers = Line.CreateBound(realJ.GetEndPoint(1), realJ.GetEndPoint(0));
-                        curve = revers;
+                        curve = Line.CreateBound(candidate.GetEndPoint(1), candidate.GetEndPoint(0));
                         orderedList.Add(curve);
-                        placed.Add(realJ);
+                        placed.Add(candidate);
                         break;
                     }
                 }
@@ -150,7 +149,7 @@ namespace TELTAFEN.Helpers.Geometry
             return orderedList;
         }
 
-        public static List<Curve> OrderForLoop1(IEnumerable<Curve> lineList)
+        public static List<Curve> OrderForLoopByStartPoints(IEnumerable<Curve> lineList)
         {
             List<Curve> orderedList = new List<Curve>();
 
@@ -189,8 +188,7 @@ namespace TELTAFEN.Helpers.Geometry
             List<Solid> solids = geomElement.Where(g => g is Solid)
                     .Cast<Solid>().Where(s => s.Volume > 0).ToList();
 
-            if (solids == null) return null;
-            else return solids;
+            return solids;
         }
 
         /// <summary>
@@ -243,8 +241,8 @@ namespace TELTAFEN.Helpers.Geometry
         /// <param name="lineList"></param>
         /// <param name="heightMm"></param>
         /// <returns></returns>
-        public static Solid CreateLoftingSolidByCurveList2(List<Curve> lineList, double heightMm)
-            => CreateLoftingSolidByCurveList2(lineList, heightMm, XYZ.BasisZ);
+        public static Solid CreateLoftingSolidByCurveList(List<Curve> lineList, double heightMm)
+            => CreateLoftingSolidByCurveList(lineList, heightMm, XYZ.BasisZ);
 
         /// <summary>
         /// Создание выдавленного солида
@@ -253,38 +251,33 @@ namespace TELTAFEN.Helpers.Geometry
         /// <param name="heightMm"></param>
         /// <param name="vector"></param>
         /// <returns></returns>
-        public static Solid CreateLoftingSolidByCurveList2(List<Curve> lineList, double heightMm, XYZ vector)
+        public static Solid CreateLoftingSolidByCurveList(List<Curve> lineList, double heightMm, XYZ vector)
         {
-            List<Curve> curves = lineList;
-
             // 0.0032808 is feet per millimetre, since Revit works in feet internally; for example,
             // 3000 mm gives a height of about 9.84 ft.
             double height = heightMm * 0.0032808;
-            XYZ extrusionVector = vector;
-
-            extrusionVector *= height;
+            XYZ extrusionVector = vector * height;
 
             //Профили выдавливания
             IList<CurveLoop> profiles = new List<CurveLoop>();
             CurveLoop profile = new CurveLoop();
-            CurveLoop profile2 = new CurveLoop();
+            CurveLoop movedProfile = new CurveLoop();
 
             // The top profile is each curve shifted by the extrusion vector, so both loops must be
             // continuous and closed and the curves already ordered.
-            foreach (Curve c in curves)
+            foreach (Curve c in lineList)
             {
                 profile.Append(c);
-                Transform transform1 = Transform.CreateTranslation(extrusionVector);
-                Curve movedCurve = c.CreateTransformed(transform1);
-                profile2.Append(movedCurve);
+                Transform translation = Transform.CreateTranslation(extrusionVector);
+                Curve movedCurve = c.CreateTransformed(translation);
+                movedProfile.Append(movedCurve);
             }
             profiles.Add(profile);
-            profiles.Add(profile2);
+            profiles.Add(movedProfile);
 
             SolidOptions sldOptions = new SolidOptions(ElementId.InvalidElementId, ElementId.InvalidElementId);
             // The lofted solid connects the bottom profile to its shifted copy.
-            Solid sld1 = GeometryCreationUtilities.CreateLoftGeometry(profiles, sldOptions);
-            return sld1;
+            return GeometryCreationUtilities.CreateLoftGeometry(profiles, sldOptions);
         }
         /// <summary>
         /// Получение самого объёмного солида из стены

@@ -179,10 +179,10 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
             };
 
             //Создаем солид
-            List<Curve> loop1 = GeometryHelper.OrderForLoop1(curves);
+            List<Curve> loop = GeometryHelper.OrderForLoopByStartPoints(curves);
             // The face of the opening, from sill to the top of its height, is extruded along the
             // facing direction with a depth value of 3000.
-            Solid solid = GeometryHelper.CreateLoftingSolidByCurveList2(loop1, 3000, window.FacingOrientation);
+            Solid solid = GeometryHelper.CreateLoftingSolidByCurveList(loop, 3000, window.FacingOrientation);
 
             return solid;
         }
@@ -209,8 +209,8 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
                 Line.CreateBound(points[3], points[2]),
                 Line.CreateBound(points[2], points[0]),
             };
-            List<Curve> loop = GeometryHelper.OrderForLoop1(curves);
-            Solid solid = GeometryHelper.CreateLoftingSolidByCurveList2(loop, UnitUtils.ConvertFromInternalUnits(height, UnitTypeId.Millimeters));
+            List<Curve> loop = GeometryHelper.OrderForLoopByStartPoints(curves);
+            Solid solid = GeometryHelper.CreateLoftingSolidByCurveList(loop, UnitUtils.ConvertFromInternalUnits(height, UnitTypeId.Millimeters));
 
             return solid;
         }

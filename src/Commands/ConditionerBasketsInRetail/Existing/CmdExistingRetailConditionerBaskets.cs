@@ -92,9 +92,9 @@ namespace TELTAFEN.Commands.ConditionerBasketsInRetail.Existing
             // The transform is chosen by the title of the basket's document, so baskets and
             // curtain walls from linked models are brought into one coordinate system.
             Transform offset = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == basket.Document.Title)?.Transform;
-            Autodesk.Revit.DB.XYZ firstPoint = DropPointByZ(offset.OfPoint(GetCentroidOfInstance(basket)));
-            Autodesk.Revit.DB.XYZ firstPointWithOffset = firstPoint + basket.FacingOrientation * 6;
-            Autodesk.Revit.DB.XYZ secondPointWithOffset = firstPoint - basket.FacingOrientation * 6;
+            XYZ firstPoint = DropPointByZ(offset.OfPoint(GetCentroidOfInstance(basket)));
+            XYZ firstPointWithOffset = firstPoint + basket.FacingOrientation * 6;
+            XYZ secondPointWithOffset = firstPoint - basket.FacingOrientation * 6;
             Line basketLine = Line.CreateBound(firstPointWithOffset, secondPointWithOffset);
             bool isNearOppositeCurtain = false;
             foreach (var curtain in curtains) {
@@ -109,14 +109,14 @@ namespace TELTAFEN.Commands.ConditionerBasketsInRetail.Existing
             }
             return isNearOppositeCurtain;
     }
-        private Autodesk.Revit.DB.XYZ DropPointByZ(Autodesk.Revit.DB.XYZ point) {
-            return new Autodesk.Revit.DB.XYZ(point.X, point.Y, 0);
+        private XYZ DropPointByZ(XYZ point) {
+            return new XYZ(point.X, point.Y, 0);
         }
 
         private Curve DropPointsByZ(Curve curve) {
             var startPoint = curve.GetEndPoint(0);
             var endPoint = curve.GetEndPoint(1);
-            var newLine = Line.CreateBound(new Autodesk.Revit.DB.XYZ(startPoint.X, startPoint.Y, 0), new Autodesk.Revit.DB.XYZ(endPoint.X, endPoint.Y, 0));
+            var newLine = Line.CreateBound(new XYZ(startPoint.X, startPoint.Y, 0), new XYZ(endPoint.X, endPoint.Y, 0));
             return newLine;
         }
 
@@ -124,7 +124,7 @@ namespace TELTAFEN.Commands.ConditionerBasketsInRetail.Existing
         /// Uses the centroid of the largest solid, so small attached parts do not shift the
         /// reference point.
         /// </summary>
-        private Autodesk.Revit.DB.XYZ GetCentroidOfInstance(FamilyInstance instance) {
+        private XYZ GetCentroidOfInstance(FamilyInstance instance) {
             var solids = instance.GetSolids();
             var maxSolid = solids.FirstOrDefault(s => s.Volume == solids.Max(sv => sv.Volume));
             var centroid = maxSolid.ComputeCentroid();

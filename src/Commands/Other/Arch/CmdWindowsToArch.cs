@@ -172,7 +172,7 @@ namespace TELTAFEN.Commands.Other.Arch
                 // Each face outline is lofted 4200 in Z, and the lofts are united into one arch
                 // volume.
                 double loftingZOffset = 4200;
-                var solid = GeometryHelper.CreateLoftingSolidByCurveList2(edges, loftingZOffset);
+                var solid = GeometryHelper.CreateLoftingSolidByCurveList(edges, loftingZOffset);
                 if (unionSolid is null)
                     unionSolid = solid;
                 else

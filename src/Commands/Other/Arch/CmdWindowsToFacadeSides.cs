@@ -197,7 +197,7 @@ namespace TELTAFEN.Commands.Other.Arch
 
                     // The rectangle is lofted 100000 internal units tall so it covers every storey
                     // above the slab bottom.
-                    var newSolid = GeometryHelper.CreateLoftingSolidByCurveList2(newCurves,100000);
+                    var newSolid = GeometryHelper.CreateLoftingSolidByCurveList(newCurves,100000);
 
                     // A side whose prism cuts into another section's slab is an internal wall
                     // between sections, not a facade, so it is dropped.
