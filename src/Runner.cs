@@ -27,17 +27,17 @@ namespace TELTAFEN
                 AppDomain.CurrentDomain.AssemblyResolve -= AssemblyResolver.CurrentDomainOnAssemblyResolve;
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolver.CurrentDomainOnAssemblyResolve);
 
-                StartCollector.CollectAll(commandData.Application.ActiveUIDocument.Document);
+                StartCollector.CollectAll(doc);
 
 
                 var choise = ChoiseCollector();
 
                 if (choise == null) return Result.Cancelled;
                 TaskDialog.Show("Загрузка", $"Загрузка элементов может занимать до 15 мин.");
-                RoomModelCollector.CollectRoomModelCollection(commandData.Application.ActiveUIDocument.Document, (bool)choise);
-                PPAndRetailRoomModelCollector.CollectRoomModelCollection(commandData.Application.ActiveUIDocument.Document, (bool)choise);
-                BasketModelCollector.CollectBasketModelCollection(commandData.Application.ActiveUIDocument.Document, (bool)choise);
-                RetailBasketModelCollector.CollectBasketModelCollection(commandData.Application.ActiveUIDocument.Document, (bool)choise);
+                RoomModelCollector.CollectRoomModelCollection(doc, (bool)choise);
+                PPAndRetailRoomModelCollector.CollectRoomModelCollection(doc, (bool)choise);
+                BasketModelCollector.CollectBasketModelCollection(doc, (bool)choise);
+                RetailBasketModelCollector.CollectBasketModelCollection(doc, (bool)choise);
 
 
                 var checkView = new TELTAFENMainWindow(commandData, ref message, elements);

@@ -25,7 +25,7 @@ namespace TELTAFEN
                 AppDomain.CurrentDomain.AssemblyResolve -= AssemblyResolver.CurrentDomainOnAssemblyResolve;
                 AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolver.CurrentDomainOnAssemblyResolve);
 
-                StartCollector.CollectAll(commandData.Application.ActiveUIDocument.Document);
+                StartCollector.CollectAll(doc);
 
                 List<Element> radiatorsElements = StartCollector.CollectRadiators(StartCollector.Documents).Select(r => (Element)r).ToList();
                 List<Validation.ValidationComponent> validationComponents = new List<Validation.ValidationComponent>
@@ -39,7 +39,7 @@ namespace TELTAFEN
                     new Validation.ValidationComponentPPRooms(StartCollector.CollectPPRooms(StartCollector.Documents).Select(r => (Element)r).ToList())
                 };
 
-                var validatorView = new ValidationView(validationComponents, commandData.Application.ActiveUIDocument.Document);
+                var validatorView = new ValidationView(validationComponents, doc);
 
                 validatorView.Show();
                 validatorView.Activate();

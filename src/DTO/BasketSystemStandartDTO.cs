@@ -36,8 +36,7 @@ namespace TELTAFEN.DTO
 
         public override bool Equals(object obj)
         {
-            BasketDTO item;
-            if (obj != null && (object)(item = obj as BasketDTO) != null)
+            if (obj is BasketDTO item)
                 return this == item;
             return false;
         }
@@ -95,8 +94,7 @@ namespace TELTAFEN.DTO
 
         public override bool Equals(object obj)
         {
-            BasketSystemStandartDTO item;
-            if (obj != null && (object)(item = obj as BasketSystemStandartDTO) != null)
+            if (obj is BasketSystemStandartDTO item)
                 return this == item;
             return false;
         }

@@ -13,11 +13,7 @@ namespace TELTAFEN.DTO
         public CustomXYZ(XYZ point) : this(point.X, point.Y, point.Z) { }
         public override bool Equals(object obj)
         {
-            if (obj == null)
-                return false;
-
-            CustomXYZ item = obj as CustomXYZ;
-            if ((object)item == null)
+            if (!(obj is CustomXYZ item))
                 return false;
 
             if (this == item) return true;
@@ -33,7 +29,7 @@ namespace TELTAFEN.DTO
 
         public static bool operator ==(CustomXYZ a, CustomXYZ b)
         {
-            if ((object)a == null || (object)b == null)
+            if (a is null || b is null)
                 return false;
             if (a.X == b.X && a.Y == b.Y && a.Z == b.Z)
                 return true;

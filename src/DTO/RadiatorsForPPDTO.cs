@@ -13,8 +13,7 @@ namespace TELTAFEN.DTO
 
         public override bool Equals(object obj)
         {
-            RadiatorsForPPDTO item = obj as RadiatorsForPPDTO;
-            if((object)item != null)
+            if (obj is RadiatorsForPPDTO item)
             {
                 return this == item;
             }

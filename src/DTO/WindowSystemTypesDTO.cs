@@ -13,8 +13,7 @@ namespace TELTAFEN.DTO
 
         public override bool Equals(object obj)
         {
-            var item = obj as WindowSystemTypesDTO;
-            if ((object)item != null) 
+            if (obj is WindowSystemTypesDTO item)
             {
                 return this == item;
             }

@@ -79,7 +79,6 @@ namespace TELTAFEN.Validation
             // Slots alternate between instance and type: [instance name0, type name0, instance
             // name1, ...]. The instance value wins over the type value for the same name.
             string[] values = new string[SizeParamNames.Length * 2];
-            string key = "";
 
             for (int i = 0; i < SizeParamNames.Length; i++)
             {
@@ -90,7 +89,7 @@ namespace TELTAFEN.Validation
             }
 
             // The first non-empty value in slot order becomes the size text.
-            key = values.FirstOrDefault(s => s != "") ?? "";
+            string key = values.FirstOrDefault(s => s != "") ?? "";
             return (key != "", key, instance.Id.IntegerValue);
         }
     }

@@ -30,10 +30,6 @@ namespace TELTAFEN.DTO.JSONDTO
             {
                 values[i] = window.LookupParameter(parameters[i / 2])?.AsDouble();
                 values[i+1] = window.Symbol.LookupParameter(parameters[i / 2])?.AsDouble();
-                if (values[i].HasValue)
-                    values[i] = values[i].Value;
-                if (values[i+1].HasValue)
-                    values[i+1] = values[i+1].Value;
             }
             // With none of the parameters found the value is 0.
             double max = values.Max() ?? 0;
@@ -47,8 +43,8 @@ namespace TELTAFEN.DTO.JSONDTO
         /// </summary>
         private int GetBottomBeamHeight(FamilyInstance window)
         {
-            double util = window.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM).AsDouble();
-            int value = (int)UnitUtils.ConvertFromInternalUnits(util, UnitTypeId.Millimeters);
+            double offset = window.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM).AsDouble();
+            int value = (int)UnitUtils.ConvertFromInternalUnits(offset, UnitTypeId.Millimeters);
             return value;
         }
     }

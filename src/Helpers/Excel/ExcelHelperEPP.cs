@@ -46,9 +46,9 @@ namespace TELTAFEN.Helpers.Excel
                     int topLine = 1;
                     // The title is merged across columns 1 to 6, matching the six data columns
                     // below.
-                    var title = $"{"ПРОДУКТОВЫЕ ПРОВЕРКИ"}";
+                    var title = "ПРОДУКТОВЫЕ ПРОВЕРКИ";
 
-                    worksheet.Cells[topLine, 1].Value = $"{title}";
+                    worksheet.Cells[topLine, 1].Value = title;
 
                     // Настройка шрифта цвета заливки и размера
                     worksheet.Cells[topLine, 1, topLine, 6].Style.Font.Name = "Helvetica Neue";
@@ -100,7 +100,7 @@ namespace TELTAFEN.Helpers.Excel
                     foreach (var group in groups)
                     {
                         // определяем заголовок группы в excel документе
-                        string grpName = group.Key.Contains("Прочее") ? group.Key : $"{group.FirstOrDefault().TabItemName.Split()[1]}{". "}" + $"{group.FirstOrDefault().GroupName}";
+                        string grpName = group.Key.Contains("Прочее") ? group.Key : $"{group.FirstOrDefault().TabItemName.Split()[1]}. {group.FirstOrDefault().GroupName}";
 
                         worksheet.Cells[topLine, 1].Value = grpName;
 
@@ -122,11 +122,10 @@ namespace TELTAFEN.Helpers.Excel
 
                         foreach (var command in sortedCommands)
                         {
-                            int nmbr = 0;
                             // Command names are expected to start with a number before a dot; when
                             // they don't, the row shows 666.
-                            bool res = int.TryParse(command.Name.Split('.')[0], out nmbr);
-                            if (!res) nmbr = 666;
+                            bool hasNumber = int.TryParse(command.Name.Split('.')[0], out int number);
+                            if (!hasNumber) number = 666;
 
                             // Записываем данные команды в строку
                             try
@@ -136,15 +135,14 @@ namespace TELTAFEN.Helpers.Excel
                                 foreach (var result in command.Logs)
                                 {
                                     worksheet.Row(topLine).Height = 80;
-                                    string description = result.Description;
-                                    worksheet.Cells[topLine, 1].Value = nmbr;
+                                    worksheet.Cells[topLine, 1].Value = number;
                                     // Drops the number, the dot and the following space, e.g. "12.
                                     // Стены" loses 2 + 2 characters and leaves "Стены"; a name
                                     // without a number is written whole.
-                                    worksheet.Cells[topLine, 2].Value = $"{command.Name.Remove(0, res ? nmbr.ToString().Length + 2 : 0)}";
+                                    worksheet.Cells[topLine, 2].Value = $"{command.Name.Remove(0, hasNumber ? number.ToString().Length + 2 : 0)}";
                                     worksheet.Cells[topLine, 3].Value = command.IsValid ? "Соответствует" : $"Не соответствует";
-                                    worksheet.Cells[topLine, 4].Value = command.Description.ToString();
-                                    worksheet.Cells[topLine, 5].Value = result.LogReport.ToString();
+                                    worksheet.Cells[topLine, 4].Value = command.Description;
+                                    worksheet.Cells[topLine, 5].Value = result.LogReport;
                                     // Shows passed over total, e.g. 10 checkable with 3 failing
                                     // gives "7 / 10".
                                     worksheet.Cells[topLine, 6].Value = $"{command.AllCheckableCount - command.NotValidCheckableCount} / {command.AllCheckableCount}";
@@ -201,9 +199,9 @@ namespace TELTAFEN.Helpers.Excel
                 int topLine = 1;
                 // The title is merged across columns 1 to 7, one more column than the checks
                 // report because of the element-ID column.
-                var title = $"{"ПРОДУКТОВАЯ ВАЛИДАЦИЯ"}";
+                var title = "ПРОДУКТОВАЯ ВАЛИДАЦИЯ";
 
-                worksheet.Cells[topLine, 1].Value = $"{title}";
+                worksheet.Cells[topLine, 1].Value = title;
 
                 // Настройка шрифта цвета заливки и размера
                 worksheet.Cells[topLine, 1, topLine, 7].Style.Font.Name = "Helvetica Neue";
@@ -251,7 +249,7 @@ namespace TELTAFEN.Helpers.Excel
 
                 topLine++;
                 // Numbering is sequential over the components and does not depend on their names.
-                int nmbr = 1;
+                int number = 1;
 
                 // Записываем все компоненты в эксель файл
                 foreach (var component in components)
@@ -259,9 +257,8 @@ namespace TELTAFEN.Helpers.Excel
                     // Добавляем разделитель каждого компонента
                     topLine = AddDivider(topLine, col, worksheet);
 
-                    string groupName = component.Name;
-                    worksheet.Cells[topLine, 1].Value = $"{nmbr++}";
-                    worksheet.Cells[topLine, 2].Value = $"{groupName}";
+                    worksheet.Cells[topLine, 1].Value = $"{number++}";
+                    worksheet.Cells[topLine, 2].Value = component.Name;
                     // The name spans columns 2 to 6, and column 7 stays outside the merge.
                     worksheet.Cells[topLine, 2, topLine, 6].Merge = true;
 
@@ -281,7 +278,6 @@ namespace TELTAFEN.Helpers.Excel
                     {
                         // Выставляем колонку, меняем соответственно результату в результат валидации
                         worksheet.Row(topLine).Height = 80;
-                        string description = component.Description;
                         worksheet.Cells[topLine, 2].Value = component.Description;
                         worksheet.Cells[topLine, 3].Value = component.Result ? "Соответствует" : "Не соответствует";
                         worksheet.Cells[topLine, 4].Value = component.Log;

@@ -28,8 +28,6 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Dimensions
                 BasketModelCollector.CollectBasketModelCollection(doc, false);
             var log = new LogModel("Габариты корзин кондиционеров", "","");
             var baskets = BasketModelCollector.Collection;
-            // standarts is read here but not passed on; CheckBaskets uses only the baskets.
-            var standarts = BasketModelCollector.Standarts;
             var result = CheckBaskets(baskets, log);
             AddLog(log);
             return result;

@@ -48,10 +48,8 @@ namespace TELTAFEN.Commands.ConditionerBasketsInRetail.Locations
             AllCheckableCount = 0;
             if (baskets.Count == 0) {
                 string noElementLog = "Отсутсвуют элементы для проверки";
-                string logProject= noElementLog;
-                string logReport = noElementLog;
-                log.AddToLogProject(logProject);
-                log.AddToLogReport(logReport);
+                log.AddToLogProject(noElementLog);
+                log.AddToLogReport(noElementLog);
                 return false;
             }
             foreach (var bask in baskets) {

@@ -100,10 +100,8 @@ namespace TELTAFEN.Commands.Other.Arch
                 AllCheckableCount = 0;
                 NotValidCheckableCount = 0;
                 const string message = "Не найдены арка";
-                string logText = message ?? "";
-                string checkLogText = message ?? "";
-                log.AddToLogProject(logText);
-                log.AddToLogReport(checkLogText);
+                log.AddToLogProject(message);
+                log.AddToLogReport(message);
             }
 
             else if(checkCount == 0)
@@ -111,10 +109,8 @@ namespace TELTAFEN.Commands.Other.Arch
                 AllCheckableCount = 1;
                 NotValidCheckableCount = 1;
                 const string message = "Не найдены окна в арке";
-                string logText = message ?? "";
-                string checkLogText = message ?? "";
-                log.AddToLogProject(logText);
-                log.AddToLogReport(checkLogText);
+                log.AddToLogProject(message);
+                log.AddToLogReport(message);
             }
 
             else if (checkCount < archSolids.Count)
@@ -122,10 +118,8 @@ namespace TELTAFEN.Commands.Other.Arch
                 AllCheckableCount = 1;
                 NotValidCheckableCount = 1;
                 const string message = "Не найдены окна слева/справа от арки";
-                string logText = message ?? "";
-                string checkLogText = message ?? "";
-                log.AddToLogProject(logText);
-                log.AddToLogReport(checkLogText);
+                log.AddToLogProject(message);
+                log.AddToLogReport(message);
             }
             else
             {
@@ -134,7 +128,7 @@ namespace TELTAFEN.Commands.Other.Arch
                 isValid = true;
             }
 
-                return isValid;
+            return isValid;
         }
 
         private List<Solid> GetArchSolids(List<Element> plates, Document doc = null)

@@ -65,7 +65,7 @@ namespace TELTAFEN.Commands.Other.Arch
             bool noErrors = false;
             // Every facade side of every section is one checkable item, so a section with three
             // kept sides adds 3.
-            AllCheckableCount = solidsSect.Values.SelectMany(l => l.ToList()).ToList().Count;
+            AllCheckableCount = solidsSect.Values.SelectMany(l => l).Count();
             var numberOfCorrectCheckableElements = 0;
             foreach (var solidDict in solidsSect)
             {
@@ -123,11 +123,9 @@ namespace TELTAFEN.Commands.Other.Arch
 
                 if (count != sidesWithWindows)
                 {
-                    var str = $"На фасадной стороне {sectionNumber} не найдены окна";
-                    var projectMsg = str ?? "";
-                    var reportMsg = str ?? "";
-                    log.AddToLogProject(projectMsg);
-                    log.AddToLogReport(reportMsg);
+                    var message = $"На фасадной стороне {sectionNumber} не найдены окна";
+                    log.AddToLogProject(message);
+                    log.AddToLogReport(message);
                 }
             }
 
@@ -135,11 +133,9 @@ namespace TELTAFEN.Commands.Other.Arch
             // No sides at all is reported as a failure rather than a vacuous pass.
             if (AllCheckableCount == 0)
             {
-                var str = $"Не удалось распознать стороны секций";
-                var projectMsg = str ?? "";
-                var reportMsg = str ?? "";
-                log.AddToLogProject(projectMsg);
-                log.AddToLogReport(reportMsg);
+                var message = "Не удалось распознать стороны секций";
+                log.AddToLogProject(message);
+                log.AddToLogReport(message);
                 noErrors = false;
             }
             else if (AllCheckableCount == numberOfCorrectCheckableElements)

@@ -92,7 +92,6 @@ namespace TELTAFEN.Commands.Radiators.Locations
             // NotValidCheckableCount.
             NotValidCheckableCount = 0;
             AllCheckableCount = 0;
-            var totalWindowsCount = winSystemsOnFloor.SelectMany(w => w.Radiators).Count();
 
             // A model with no floor-length windows is reported and returns false, so the check
             // fails rather than passing vacuously; the counters stay at zero.
@@ -260,7 +259,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             var windowsOnFloor = collection
                 .SelectMany(room => room.WindowSystems)
                 .SelectMany(winsys => winsys.Windows)
-                .Where(IsWindowOnFloor).Cast<FamilyInstance>().ToList();
+                .Where(IsWindowOnFloor).ToList();
             return windowsOnFloor;
         }
 

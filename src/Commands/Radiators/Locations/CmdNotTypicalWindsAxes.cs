@@ -54,8 +54,6 @@ namespace TELTAFEN.Commands.Radiators.Locations
         {
             bool res = false;
             NotValidCheckableCount = 0;
-            // This value counts radiators, not systems, and it is not read later.
-            int winSystemCount = winSystemsOnFloor.SelectMany(w => w.Radiators).Count();
 
             if (winSystemsOnFloor.Count == 0)
             {
@@ -133,7 +131,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             }
             // The check passes only when no system failed. An empty input returns false earlier,
             // with a "nothing to check" message.
-            return NotValidCheckableCount > 0 ? false : res = true;
+            return NotValidCheckableCount <= 0;
         }
 
         private bool CheckDistBetweenRadAndRoomWalls(WindowSystem winsys, FamilyInstance rad, XYZ handOrient, LogModel log)
@@ -207,13 +205,10 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 line = (Line)line.CreateTransformed(radTransform);
                 line = (Line)line.CreateTransformed(inverseRoomTransform);
 
-                var pts = new List<XYZ>() { line.GetEndPoint(0), line.GetEndPoint(1) };
-
                 foreach (Solid wallSolid in solids)
                 {
                     try
                     {
-                        var d = wallSolid.ComputeCentroid();
                         SolidCurveIntersection sci = wallSolid.IntersectWithCurve(line, new SolidCurveIntersectionOptions());
 
                         // Any overlap between a 99 mm probe and any bounding wall counts as a

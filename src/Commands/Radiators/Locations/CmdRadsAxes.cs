@@ -109,7 +109,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 // more windows are counted too but never judged.
                 this.AllCheckableCount++;
             }
-            if (this.NotValidCheckableCount > 0) result = false; else result = result = true;
+            if (this.NotValidCheckableCount > 0) result = false; else result = true;
             return result;
         }
 
@@ -140,9 +140,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
             // The centroid of the largest solid is used as the radiator body centre rather than
             // the family insertion point.
-            var radiatorSolids = winsys.Radiators[0].GetMaxSolid();
-            var radiatorCoords = radiatorSolids.ComputeCentroid();
-            XYZ pointRadiator = radiatorCoords;
+            XYZ pointRadiator = winsys.Radiators[0].GetMaxSolid().ComputeCentroid();
             
             pointRadiator = radTransform.OfPoint(pointRadiator);
             XYZ orientation = winsys.Windows[0].FacingOrientation;
@@ -177,9 +175,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             Transform winTransform = StartCollector.Transforms.FirstOrDefault(t => t.Document.Title == winsys.Windows.FirstOrDefault()?.Document.Title)?.Transform;
             XYZ pointWindow = ((winsys.Windows[0].Location as LocationPoint).Point);
             pointWindow = winTransform.OfPoint(pointWindow);
-            var radiatorSolids = winsys.Radiators[0].GetMaxSolid();
-            var radiatorCoords = radiatorSolids.ComputeCentroid();
-            XYZ pointRadiator = radiatorCoords;
+            XYZ pointRadiator = winsys.Radiators[0].GetMaxSolid().ComputeCentroid();
             pointRadiator = radTransform.OfPoint(pointRadiator);
             XYZ orientation = winsys.Windows[0].FacingOrientation;
             pointWindow = new XYZ(pointWindow.X, pointWindow.Y, 0);

@@ -84,9 +84,8 @@ namespace TELTAFEN.Commands.Radiators.Locations
             if (rooms.SelectMany(r => r.WindowSystems).SelectMany(w => w.Radiators).Count() == 0 || rooms.SelectMany(r => r.WindowSystems).ToList().Count == 0)
             {
                 string logDataProject = "Отсутсвуют элементы для проверки";
-                string logDataReport = logDataProject;
                 log.AddToLogProject(logDataProject);
-                log.AddToLogReport(logDataReport);
+                log.AddToLogReport(logDataProject);
                 return result;
             }
 
@@ -113,7 +112,6 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 var floorType = GetFloorTypeForRoom(room, sectDic);
                 var elev = GetElev(floorType);
                 var radiators = winsys.Radiators;
-                var windows = winsys.Windows;
                 string premisePartNumber = winsys.Parent.LookupParameter(PremisePartNumberPN)?.AsString();
                 // This transform is looked up by the title of the window's document. It places the
                 // wall geometry, read below, in the host model.
@@ -148,9 +146,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                                                      $" Стандартное значение {elev}мм";
                             log.AddToLogProject(logDataProject);
                             log.AddToLogReport(logDataReport);
-                            if (AddFailureId(rad.Id))
-                            {
-                            }
+                            AddFailureId(rad.Id);
                         }
 
                         var solid = winsys.BaseWall.get_Geometry(new Options()).Where(g => g is Solid).FirstOrDefault() as Solid;
@@ -175,9 +171,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
                                                      $" Стандартное значение {MinDistanceBetRadAndWind}мм";
                             log.AddToLogProject(logDataProject);
                             log.AddToLogReport(logDataReport);
-                            if (AddFailureId(rad.Id))
-                            {
-                            }
+                            AddFailureId(rad.Id);
                         }
 
                         // Checking stops at the first failing radiator, so a system is counted as
@@ -205,8 +199,8 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 AllCheckableCount++;
             }
 
-            if (NotValidCheckableCount > 0) return result = false;
-            return result = true;
+            if (NotValidCheckableCount > 0) return false;
+            return true;
         }
 
         /// <summary>
@@ -225,8 +219,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
             FloorType floorType;
             var sectNum = room?.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty;
             var floorNum = room?.LookupParameter("BRU_Этаж_Число").AsDouble() ?? 0;
-            Dictionary<double, FloorType> flor = new Dictionary<double, FloorType>();
-            if (sectDic.TryGetValue(sectNum, out flor) && flor.TryGetValue(floorNum, out floorType)) return floorType;
+            if (sectDic.TryGetValue(sectNum, out var flor) && flor.TryGetValue(floorNum, out floorType)) return floorType;
             else return FloorType.None;
         }
 
@@ -237,12 +230,12 @@ namespace TELTAFEN.Commands.Radiators.Locations
         /// </summary>
         public static List<Face> GetFacesFromSolidByMinNormal(Solid solid, double minZValueOfNormal, bool equality = false)
         {
-            FaceArray FaceArray = solid.Faces;
+            FaceArray faces = solid.Faces;
             List<Face> faceList = new List<Face>();
             List<Face> newFaceList = new List<Face>();
-            foreach (object f in FaceArray)
+            foreach (Face f in faces)
             {
-                faceList.Add(f as Autodesk.Revit.DB.Face);
+                faceList.Add(f);
             }
             if (!equality)
                 newFaceList = faceList.Where(it =>

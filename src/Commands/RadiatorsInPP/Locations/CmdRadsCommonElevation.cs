@@ -79,7 +79,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                     .Select(s => s.Key)
                     .ToList();
 
-                var fCount = floors.ToList().Count;
+                var fCount = floors.Count;
                 for (int i = 0; i < floors.Count; i++)
                 {
                     // The lowest floor is First, the highest is Last, and the rest are Typical. A
@@ -133,7 +133,6 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
                 var floorType = GetFloorTypeForRoom(room, sectDic);
                 double mustRadHeight = GetElev(floorType, roomName);
                 var radiators = winSys.Radiators;
-                var windows = winSys.Windows;
                 var premisePartNumber = room.LookupParameter(PremisePartNumberPN)?.AsString();
                 var failedBefore = count;
 
@@ -187,7 +186,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
 
 
             // The check passes only if no radiator deviated.
-            result = count > 0 ? false : (true && !noParamRads);
+            result = count == 0 && !noParamRads;
 
             return result;
         }
@@ -228,8 +227,7 @@ namespace TELTAFEN.Commands.RadiatorsInPP.Locations
             string section = room?.LookupParameter("ADSK_Номер секции").AsString() ?? string.Empty;
             double floor = room?.LookupParameter("BRU_Этаж_Число").AsDouble() ?? 0;
 
-            Dictionary<double, FloorType> flDic = new();
-            if (sectDic.TryGetValue(section, out flDic) && flDic.TryGetValue(floor, out floorType))
+            if (sectDic.TryGetValue(section, out var flDic) && flDic.TryGetValue(floor, out floorType))
                 return floorType;
 
             return FloorType.None;

@@ -60,9 +60,7 @@ namespace TELTAFEN.Windows.CheckWindow.Model
 
             // Sorts by the integer before the first dot in Name, e.g. "12. ..." comes after "2.
             // ...". Every Name must start with an integer, or int.Parse throws.
-            result = result.OrderBy(c=>int.Parse(c.Name.Split('.')[0])).ToList();
-            var alives = result;
-            return alives;
+            return result.OrderBy(c=>int.Parse(c.Name.Split('.')[0])).ToList();
         }
 
         public void RunAll()

@@ -139,8 +139,7 @@ namespace TELTAFEN.Windows.CheckWindow.View
                         // The result button carries the command's type name; ColorResButton and
                         // GetLogWindow find the command by it, so no two commands may share a type
                         // name.
-                        var lt = cmd.GetType().Name;
-                        buttonRes.Name = lt;
+                        buttonRes.Name = cmd.GetType().Name;
                         buttonRes.Click += _dataContext.ShowLog;
                         dpTwoButts.Children.Add(buttonRes);
                     }
@@ -160,7 +159,7 @@ namespace TELTAFEN.Windows.CheckWindow.View
         private void ShowResOnWindow(IList<TELTAFENCommand> listSOLMEREN)
         {
             var checkedCount = listSOLMEREN.Where(it => it.IsValid).Count();
-            double per = (double)checkedCount / (double)listSOLMEREN.Count;
+            double per = (double)checkedCount / listSOLMEREN.Count;
             if (per > 0.75)
             {
                 Result.Foreground = new SolidColorBrush(Color.FromRgb(0, 102, 185));
