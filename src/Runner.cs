@@ -30,14 +30,14 @@ namespace TELTAFEN
                 StartCollector.CollectAll(doc);
 
 
-                var choise = ChoiseCollector();
+                var choice = ChoiceCollector();
 
-                if (choise == null) return Result.Cancelled;
+                if (choice == null) return Result.Cancelled;
                 TaskDialog.Show("Загрузка", $"Загрузка элементов может занимать до 15 мин.");
-                RoomModelCollector.CollectRoomModelCollection(doc, (bool)choise);
-                PPAndRetailRoomModelCollector.CollectRoomModelCollection(doc, (bool)choise);
-                BasketModelCollector.CollectBasketModelCollection(doc, (bool)choise);
-                RetailBasketModelCollector.CollectBasketModelCollection(doc, (bool)choise);
+                RoomModelCollector.CollectRoomModelCollection(doc, (bool)choice);
+                PPAndRetailRoomModelCollector.CollectRoomModelCollection(doc, (bool)choice);
+                BasketModelCollector.CollectBasketModelCollection(doc, (bool)choice);
+                RetailBasketModelCollector.CollectBasketModelCollection(doc, (bool)choice);
 
 
                 var checkView = new TELTAFENMainWindow(commandData, ref message, elements);
@@ -56,7 +56,7 @@ namespace TELTAFEN
                 return Result.Failed;
             }
         }
-        private bool? ChoiseCollector()
+        private bool? ChoiceCollector()
         {
             bool? result = null;
             TaskDialog dlg = new TaskDialog("Что ты выберешь?");

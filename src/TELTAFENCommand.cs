@@ -48,7 +48,7 @@ namespace TELTAFEN
         protected List<ElementId> FailureIds { get => _failureIds; }
         protected UIDocument UIDoc { get => _uiDoc; }
         protected double WorkTime { get => _workTime; }
-        public bool SilentMood { get => _silentMode; set => _silentMode = value; }
+        public bool SilentMode { get => _silentMode; set => _silentMode = value; }
 
         protected TELTAFENCommand(string name, string groupName, string tabItemName, string description)
         {

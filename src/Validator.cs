@@ -56,7 +56,7 @@ namespace TELTAFEN
                 return Result.Failed;
             }
         }
-        private bool? ChoiseCollector()
+        private bool? ChoiceCollector()
         {
             bool? result = null;
             TaskDialog dlg = new TaskDialog("Что ты выберешь?");

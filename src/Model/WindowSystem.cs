@@ -126,7 +126,7 @@ namespace TELTAFEN.Model
 
         #region Instance Methods
 
-        public Wall AddBaseWall()
+        public Wall GetBaseWall()
         {
             return _baseWall;
         }

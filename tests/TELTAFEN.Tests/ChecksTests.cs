@@ -21,7 +21,7 @@ namespace TELTAFEN.Tests
         {
             Document doc = Host.Collect(model);
             Host.CollectModels(doc, false);
-            command.SilentMood = true;
+            command.SilentMode = true;
             string message = "";
             Assert.Equal(Autodesk.Revit.UI.Result.Succeeded, command.Execute(Host.CommandData(doc), ref message, new ElementSet()));
             return command;

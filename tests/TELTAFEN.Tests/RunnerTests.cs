@@ -20,7 +20,7 @@ namespace TELTAFEN.Tests
             string message = "";
             foreach (TELTAFENCommand command in commands)
             {
-                command.SilentMood = true;
+                command.SilentMode = true;
                 command.Execute(Host.CommandData(doc), ref message, new ElementSet());
             }
             return commands;

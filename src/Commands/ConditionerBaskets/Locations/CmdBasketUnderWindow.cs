@@ -129,11 +129,11 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
         {
             // Both spans are taken in the host model's coordinates and flattened to Z = 0, so only
             // their plan positions are compared.
-            XYZ[] windowPoints = GetRigthLeftPointsOfFamilyInstance(basket.Windows[0], basket.WindowWidth);
+            XYZ[] windowPoints = GetRightLeftPointsOfFamilyInstance(basket.Windows[0], basket.WindowWidth);
             windowPoints = PerformPointsZeroZ(windowPoints);
             Line windowLine = Line.CreateBound(windowPoints[0], windowPoints[1]);
 
-            XYZ[] basketPoints = GetRigthLeftPointsOfFamilyInstance(basket.Instance, basket.BasketLength, true);
+            XYZ[] basketPoints = GetRightLeftPointsOfFamilyInstance(basket.Instance, basket.BasketLength, true);
             basketPoints = PerformPointsZeroZ(basketPoints);
             Line basketLine = Line.CreateBound(basketPoints[0], basketPoints[1]);
 
@@ -166,7 +166,7 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
         /// instance and lying across its facing direction. For example, a width of 1200 gives
         /// points 600 mm to either side of the centre.
         /// </summary>
-        private XYZ[] GetRigthLeftPointsOfFamilyInstance(FamilyInstance instance, int width, bool isBasket = false)
+        private XYZ[] GetRightLeftPointsOfFamilyInstance(FamilyInstance instance, int width, bool isBasket = false)
         {
             // The transform of the model that holds the instance moves its points and its facing
             // direction into the coordinates of the host document.
@@ -177,14 +177,14 @@ namespace TELTAFEN.Commands.ConditionerBaskets.Locations
             XYZ point = isBasket ? BasketModelCollector.GetCentroidOfInstance(instance) : (instance.Location as LocationPoint).Point;
             point = transform.OfPoint(point);
 
-            XYZ toRigthLeft = transform.OfVector(instance.FacingOrientation) * (UnitUtils.ConvertToInternalUnits(width, UnitTypeId.Millimeters) / 2);
-            XYZ rigthPoint = point + toRigthLeft;
+            XYZ toRightLeft = transform.OfVector(instance.FacingOrientation) * (UnitUtils.ConvertToInternalUnits(width, UnitTypeId.Millimeters) / 2);
+            XYZ rightPoint = point + toRightLeft;
 
             XYZ[] convertedLocationPoints = new XYZ[2];
             // Turning the facing offset by 90° about Z gives one end, and turning that end by a
             // further 180° gives the opposite end.
             Transform moveTransform = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI / 2, point);
-            convertedLocationPoints[0] = moveTransform.OfPoint(rigthPoint);
+            convertedLocationPoints[0] = moveTransform.OfPoint(rightPoint);
             moveTransform = Transform.CreateRotationAtPoint(XYZ.BasisZ, Math.PI, point);
             convertedLocationPoints[1] = moveTransform.OfPoint(convertedLocationPoints[0]);
 

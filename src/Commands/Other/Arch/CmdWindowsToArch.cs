@@ -178,7 +178,7 @@ namespace TELTAFEN.Commands.Other.Arch
             // The arch volume is shifted 500 mm to each side; the part of each shifted copy
             // outside the other becomes a check zone.
             var moveByMM = 500;
-            var rightLeftSolids = CreateRigthLeftSolids(unionSolid, moveByMM);
+            var rightLeftSolids = CreateRightLeftSolids(unionSolid, moveByMM);
             return rightLeftSolids;
         }
 
@@ -193,7 +193,7 @@ namespace TELTAFEN.Commands.Other.Arch
         /// Returns two solids: the strips on each side of the arch that the shifted copies do not
         /// share.
         /// </summary>
-        public static List<Solid> CreateRigthLeftSolids(Solid unionSolid, double moveBy)
+        public static List<Solid> CreateRightLeftSolids(Solid unionSolid, double moveBy)
         {
 
             var moveByFt = UnitUtils.ConvertToInternalUnits(moveBy, DisplayUnitType.DUT_MILLIMETERS);

@@ -114,9 +114,8 @@ namespace TELTAFEN.Commands.Other.Arch
                                 break;
                             }
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
-                            // Пустой блок
                         }
                     }
                 }

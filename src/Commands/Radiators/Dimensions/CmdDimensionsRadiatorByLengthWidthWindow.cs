@@ -82,7 +82,7 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
             // Only systems with exactly one radiator facing exactly one window below 2500 mm
             // count, so the central radiator between two windows is never checked here.
             AllCheckableCount = rooms.SelectMany(r => r.WindowSystems).Count(s => s.Radiators.Count == 1 && s.Windows.Count == 1
-                && IsWinAndRadOpposite(s.Windows[0], s.Radiators[0]) && IsWinNotHeight(s.Windows[0]));
+                && IsWinAndRadOpposite(s.Windows[0], s.Radiators[0]) && IsWinNotHigh(s.Windows[0]));
 
             // An empty selection is reported as a failed check, not as a pass.
             if (AllCheckableCount == 0)
@@ -94,7 +94,7 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
 
             foreach (var room in rooms)
             {
-                var sysWithOneRadAndWin = room.WindowSystems.Where(s => s.Radiators.Count == 1 && s.Windows.Count == 1 && IsWinAndRadOpposite(s.Windows[0], s.Radiators[0]) && IsWinNotHeight(s.Windows[0])).ToList();
+                var sysWithOneRadAndWin = room.WindowSystems.Where(s => s.Radiators.Count == 1 && s.Windows.Count == 1 && IsWinAndRadOpposite(s.Windows[0], s.Radiators[0]) && IsWinNotHigh(s.Windows[0])).ToList();
 
                 foreach (var sys in sysWithOneRadAndWin)
                 {
@@ -137,7 +137,7 @@ namespace TELTAFEN.Commands.Radiators.Dimensions
         /// <summary>
         /// True for windows lower than 2500 mm; taller openings are left out of the width rule.
         /// </summary>
-        private bool IsWinNotHeight(FamilyInstance window)
+        private bool IsWinNotHigh(FamilyInstance window)
         {
             // высота окна
             var height = RoomModelCollector.GetMaxOfParametersWindowInMM(window, HeightParamNames);

@@ -71,9 +71,9 @@ namespace TELTAFEN.Windows.CheckWindow.Model
             td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Показывать лог команд");
             td.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Не показывать лог команд");
             if (td.Show() == TaskDialogResult.CommandLink1)
-                _commands.ToList().ForEach(c => c.SilentMood = false);
+                _commands.ToList().ForEach(c => c.SilentMode = false);
             else
-                _commands.ToList().ForEach(c => c.SilentMood = true);
+                _commands.ToList().ForEach(c => c.SilentMode = true);
 
 
             // Commands run in the sorted order from CollectAll and share the same message field.
