@@ -459,8 +459,8 @@ namespace TELTAFEN.Model
                 // Проверяем есть ли следующий элемент в найденной секции
                 if (position.Item2 != levels.Last())
                 {
-                    var I = levels.IndexOf(position.Item2) + 1;
-                    position.Item2 = levels[I];
+                    var next = levels.IndexOf(position.Item2) + 1;
+                    position.Item2 = levels[next];
                 }
                 // Если следующего элемента нет в секции
                 else if (position.Item2 == levels.Last())
@@ -468,8 +468,8 @@ namespace TELTAFEN.Model
                     //проверяем есть ли следующая секция
                     if (position.Item1 != sections.Last())
                     {
-                        var I = sections.IndexOf(position.Item1) + 1;
-                        position = (sections[I], levels.First());
+                        var next = sections.IndexOf(position.Item1) + 1;
+                        position = (sections[next], levels.First());
                     }
                     // если нет, то возвращаем false
                     else if (position.Item1 == sections.Last())
