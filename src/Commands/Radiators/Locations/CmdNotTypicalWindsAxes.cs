@@ -209,6 +209,8 @@ namespace TELTAFEN.Commands.Radiators.Locations
                 {
                     try
                     {
+                        // A wall solid whose centroid can't be computed is skipped by the catch.
+                        var centroid = wallSolid.ComputeCentroid();
                         SolidCurveIntersection sci = wallSolid.IntersectWithCurve(line, new SolidCurveIntersectionOptions());
 
                         // Any overlap between a 99 mm probe and any bounding wall counts as a
@@ -358,7 +360,7 @@ namespace TELTAFEN.Commands.Radiators.Locations
 
         private List<FamilyInstance> GetWindowsOnFloor(List<RoomModel> collection)
         {
-            var windows = collection.SelectMany(room => room.WindowSystems).SelectMany(winsys => winsys.Windows).Where(IsWindowOnFloor).ToList();
+            var windows = collection.SelectMany(room => room.WindowSystems).SelectMany(winsys => winsys.Windows).Where(IsFloorWindow).ToList();
             return windows;
         }
 
@@ -367,5 +369,6 @@ namespace TELTAFEN.Commands.Radiators.Locations
         /// limit, so windows at exactly 300 mm count as floor windows.
         /// </summary>
         bool IsWindowOnFloor(FamilyInstance w) => UnitUtils.ConvertFromInternalUnits(w.get_Parameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM).AsDouble(), UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor;
+        bool IsFloorWindow(FamilyInstance it) => UnitUtils.ConvertFromInternalUnits(it.get_Parameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM).AsDouble(), UnitTypeId.Millimeters) <= MaxElevForWindowsOnFloor;
     }
 }
